@@ -203,7 +203,7 @@ namespace Ixvavo.MultiplayerRPG
                         Handler.GetLookAtActionTargetRotation());
                 }
                 // Apply by skill usage
-                Handler.ApplyBuffs(BuffApplyType.BySkill, skill.dataName, skill.Buffs);
+                Handler.ApplyBuffs(CharacterBuff.APPLIER_TYPE_SKILL, skill.dataName, skill.Buffs);
                 // Add active effect
                 if (skill.Data.activeSkillEffect != null)
                 {

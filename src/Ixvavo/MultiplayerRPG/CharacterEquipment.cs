@@ -62,7 +62,7 @@ namespace Ixvavo.MultiplayerRPG
             if (haveDualWeapon)
             {
                 bool isMainAttacking = false;
-                if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Sequence)
+                if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.ByOrder)
                     isMainAttacking = currentAttackStep == 0;
                 else if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Random)
                     isMainAttacking = Random.Range(0, 2) == 1;
@@ -104,7 +104,7 @@ namespace Ixvavo.MultiplayerRPG
                     if (currentAttackStep >= attackActionIdsCount)
                         currentAttackStep = 0;
 
-                    if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Sequence)
+                    if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.ByOrder)
                         attackActionId = weapon.Data.primaryAttackActionIds[currentAttackStep];
                     else if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Random)
                         attackActionId = weapon.Data.GetRandomedPrimaryAttackActionId();
@@ -123,7 +123,7 @@ namespace Ixvavo.MultiplayerRPG
                     if (currentAttackStep >= attackActionIdsCount)
                         currentAttackStep = 0;
 
-                    if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Sequence)
+                    if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.ByOrder)
                         attackActionId = weapon.Data.secondaryAttackActionIds[currentAttackStep];
                     else if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Random)
                         attackActionId = weapon.Data.GetRandomedSecondaryAttackActionIds();
@@ -144,7 +144,7 @@ namespace Ixvavo.MultiplayerRPG
                 if (currentAttackStep >= attackActionIdsCount)
                     currentAttackStep = 0;
 
-                if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Sequence)
+                if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.ByOrder)
                     attackActionId = Handler.Data.attackActionIds[currentAttackStep];
                 else if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Random)
                     attackActionId = Handler.Data.GetRandomedAttackActionId();

@@ -121,7 +121,7 @@ namespace Ixvavo.MultiplayerRPG
             string characterId = msg.userId;
             string characterName = msg.name;
             // Validating
-            if (GlobalNetworkManager.Singleton.hostType == HostType.Standalone)
+            if (GlobalNetworkManager.Singleton.hostType == HostType.Multiplayer)
             {
                 AddChatUser(netMsg.conn, characterId, characterName);
             }

@@ -104,7 +104,7 @@ namespace Ixvavo.MultiplayerRPG
             HostType hostType = GlobalNetworkManager.Singleton.hostType;
             switch (hostType)
             {
-                case HostType.LAN:
+                case HostType.Multiplayer:
                     {
                         MsgCharacterJoinFromClient msg = netMsg.ReadMessage<MsgCharacterJoinFromClient>();
                         CharacterDatabase character = null;

@@ -29,7 +29,7 @@ namespace Ixvavo.MultiplayerRPG
         public static string AddToSceneCharacterJson;
 
         [Header("General Setting")]
-        public HostType hostType = HostType.UNET;
+        public HostType hostType = HostType.Multiplayer;
         public string serverSecret;
         public bool hostLoginServer = false;
         public bool hostChatServer = false;
@@ -126,7 +126,7 @@ namespace Ixvavo.MultiplayerRPG
             LoginScene = SceneManager.GetActiveScene().name;
 
             // A UNET host runs every server itself, overriding the inspector flags.
-            if (hostType == HostType.UNET)
+            if (hostType == HostType.Multiplayer)
             {
                 hostLoginServer = true;
                 hostChatServer = true;

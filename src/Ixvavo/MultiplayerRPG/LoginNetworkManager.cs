@@ -248,13 +248,13 @@ namespace Ixvavo.MultiplayerRPG
 
         public void LoadOfflinePlayer()
         {
-            if (GlobalNetworkManager.Singleton.hostType == HostType.Online)
+            if (GlobalNetworkManager.Singleton.hostType == HostType.Multiplayer)
                 PlayerDatabase.me = GlobalNetworkManager.DatabaseHandler.GetOfflinePlayer();
         }
 
         public void SaveOfflinePlayer()
         {
-            if (GlobalNetworkManager.Singleton.hostType == HostType.Online)
+            if (GlobalNetworkManager.Singleton.hostType == HostType.Multiplayer)
                 GlobalNetworkManager.DatabaseHandler.SavePlayerDatabase(PlayerDatabase.me, null);
         }
 
@@ -290,7 +290,7 @@ namespace Ixvavo.MultiplayerRPG
 
         public void SelectMultiPlayerCharacter(string jsonData)
         {
-            if (GlobalNetworkManager.Singleton.hostType == HostType.Online)
+            if (GlobalNetworkManager.Singleton.hostType == HostType.Multiplayer)
             {
                 var connection = client.connection;
                 var message = new MsgCharacterJoinFromClient();

@@ -408,7 +408,7 @@ namespace Ixvavo.MultiplayerRPG
             HostType hostType = GlobalNetworkManager.Singleton.hostType;
             BaseDatabaseHandler databaseHandler = GlobalNetworkManager.DatabaseHandler;
             // Status validation
-            if (hostType != HostType.Standalone)
+            if (hostType != HostType.Multiplayer)
             {
                 // Error log
                 networkManager.ClientSendError(netMsg.conn, ErrorCode.ServerNotReady, true);

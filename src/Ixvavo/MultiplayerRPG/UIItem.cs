@@ -500,7 +500,7 @@ namespace Ixvavo.MultiplayerRPG
                     UIInGameController.Singleton.DestroySelectedIcon();
                 }
                 // Swap equip item
-                else if (characterItem.EquippedPosition != EquipPosition.NONE && selectedItem.EquippedPosition != EquipPosition.NONE)
+                else if (characterItem.EquippedPosition != ItemData.EquipablePosition.None && selectedItem.EquippedPosition != ItemData.EquipablePosition.None)
                 {
                     if (equipment.CanSwapEquip(characterItem, selectedItem))
                     {
@@ -509,7 +509,7 @@ namespace Ixvavo.MultiplayerRPG
                     }
                 }
                 // Equip item
-                else if (characterItem.EquippedPosition == EquipPosition.NONE && selectedItem.EquippedPosition != EquipPosition.NONE)
+                else if (characterItem.EquippedPosition == ItemData.EquipablePosition.None && selectedItem.EquippedPosition != ItemData.EquipablePosition.None)
                 {
                     if (equipment.CanEquip(characterItem, selectedItem.EquippedPosition))
                     {
@@ -518,7 +518,7 @@ namespace Ixvavo.MultiplayerRPG
                     }
                 }
                 // Unequip item
-                else if (characterItem.EquippedPosition != EquipPosition.NONE && selectedItem.EquippedPosition == EquipPosition.NONE)
+                else if (characterItem.EquippedPosition != ItemData.EquipablePosition.None && selectedItem.EquippedPosition == ItemData.EquipablePosition.None)
                 {
                     if (equipment.CanEquip(selectedItem, characterItem.EquippedPosition))
                     {
