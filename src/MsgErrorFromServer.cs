@@ -15,6 +15,7 @@ public class MsgErrorFromServer : MessageBase
     public const short ErrorAccountLoggedIn = 7;
     public const short ErrorSceneNotReady = 8;
     public const short ErrorCharacterNameAlreadyExists = 9;
+    public const short ErrorDatabase = 10;
     public short errorCode;
     public bool causesDisconnect;
 
@@ -44,6 +45,8 @@ public class MsgErrorFromServer : MessageBase
                 return "ErrorMapNotReady";
             case ErrorCharacterNameAlreadyExists:
                 return "ErrorCharacterNameAlreadyExists";
+            case ErrorDatabase:
+                return "ErrorDatabase";
             default:
                 return string.Empty;
         }

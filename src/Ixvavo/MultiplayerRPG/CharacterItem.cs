@@ -197,7 +197,7 @@ namespace Ixvavo.MultiplayerRPG
                 {
                     var unEquipItem = unEquipItems[i];
                     if (!unEquipItem.IsEmpty())
-                        removeStatus -= unEquipItem.AddStatus;
+                        removeStatus += unEquipItem.AddStatus;
                 }
             }
             var totalStatus = characterStatus.StatusCalculation.TotalStatus - removeStatus;

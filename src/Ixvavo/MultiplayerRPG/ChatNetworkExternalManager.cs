@@ -13,7 +13,7 @@ namespace Ixvavo.MultiplayerRPG
             netMsg.conn.SetMaxDelay(LoginNetworkManager.Singleton.maxDelay);
             MsgConnectRequestBetweenServers m = new MsgConnectRequestBetweenServers();
             m.Init(string.Empty, networkManager.machineNetworkAddress, networkManager.networkPort);
-            loginNetworkClient.connection.Send(MessageTypes.ServerConnReq, m);
+            loginNetworkClient.connection.Send(MsgConnectRequestBetweenServers.ChatToLoginMsgId, m);
         }
     }
 }

@@ -47,14 +47,14 @@ namespace Ixvavo.MultiplayerRPG
         {
             base.RegisterServerMessages();
             server.RegisterHandler(MessageTypes.ClientChat, chatManager.OnServerChatReceive);
-            server.RegisterHandler(MessageTypes.ClientChatLogin, OnServerLoginRequest);
+            server.RegisterHandler(MsgChatLoginRequestWithTokenFromClient.MsgId, OnServerLoginRequest);
         }
 
         protected override void RegisterClientMessages(NetworkClient client)
         {
             base.RegisterClientMessages(client);
             client.RegisterHandler(MessageTypes.ServerChat, chatManager.OnClientChatReceive);
-            client.RegisterHandler(MessageTypes.ServerChatLogin, chatManager.OnClientLoginSuccess);
+            client.RegisterHandler(MsgChatLoginSuccessFromServer.MsgId, chatManager.OnClientLoginSuccess);
         }
 
         public override void OnServerDisconnect(NetworkConnection conn)
@@ -109,7 +109,7 @@ namespace Ixvavo.MultiplayerRPG
                 m.loginToken = loginToken;
                 m.userId = characterId;
                 m.name = characterName;
-                client.connection.Send(MessageTypes.ClientChatLogin, m);
+                client.connection.Send(MsgChatLoginRequestWithTokenFromClient.MsgId, m);
             }
         }
 

@@ -54,7 +54,7 @@ namespace Ixvavo.MultiplayerRPG
                     }
                 default:
                     {
-                        networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorCode.OperationNotAllowed, true);
+                        networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorInvalidHostType, true);
                         break;
                     }
             }
@@ -88,11 +88,11 @@ namespace Ixvavo.MultiplayerRPG
                             });
                         }
                         else
-                            networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorCode.InvalidData, false);
+                            networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorInvalidData, false);
                     });
                 }
                 else
-                    networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorCode.InvalidData, false);
+                    networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorInvalidData, false);
             });
         }
         #endregion
@@ -123,12 +123,12 @@ namespace Ixvavo.MultiplayerRPG
                             }
                         }
                         else
-                            networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorCode.InvalidData, false);
+                            networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorInvalidData, false);
                         break;
                     }
                 default:
                     {
-                        networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorCode.OperationNotAllowed, true);
+                        networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorInvalidHostType, true);
                         break;
                     }
             }

@@ -99,7 +99,7 @@ namespace Ixvavo.MultiplayerRPG
             if (hostType != HostType.MMO)
             {
                 // Error log
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.ServerNotReady, true);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidHostType, true);
                 return;
             }
             MsgLoginFromClient msg = netMsg.ReadMessage<MsgLoginFromClient>();
@@ -113,7 +113,7 @@ namespace Ixvavo.MultiplayerRPG
                 }
                 else
                 {
-                    networkManager.ClientSendError(netMsg.conn, ErrorCode.DatabaseError, true);
+                    networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorDatabase, true);
                 }
             });
         }
@@ -133,7 +133,7 @@ namespace Ixvavo.MultiplayerRPG
                 }
                 else
                 {
-                    networkManager.ClientSendError(netMsg.conn, ErrorCode.DatabaseError, true);
+                    networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorDatabase, true);
                 }
             });
         }
@@ -156,7 +156,7 @@ namespace Ixvavo.MultiplayerRPG
                 }
                 else
                 {
-                    networkManager.ClientSendError(conn, ErrorCode.AlreadyLogin, true);
+                    networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorAccountLoggedIn, true);
                 }
             });
         }
@@ -171,13 +171,13 @@ namespace Ixvavo.MultiplayerRPG
                     networkManager.LoginPlayers.Add(conn, player.Id);
                     MsgPlayerReceiveFromServer m = new MsgPlayerReceiveFromServer();
                     m.jsonPlayerData = PlayerDatabase.ToJson(player);
-                    conn.Send(MessageTypes.ServerPlayerReceive, m);
+                    conn.Send(MsgPlayerReceiveFromServer.MsgId, m);
                 });
             }
             else
             {
                 // Unable to save player database
-                networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
             }
         }
 
@@ -190,7 +190,7 @@ namespace Ixvavo.MultiplayerRPG
             if (hostType != HostType.MMO)
             {
                 // Error log
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.ServerNotReady, true);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidHostType, true);
                 return;
             }
             MsgCharacterCreateFromClient msg = netMsg.ReadMessage<MsgCharacterCreateFromClient>();
@@ -204,7 +204,7 @@ namespace Ixvavo.MultiplayerRPG
                 !GameNetworkManagerConfig.CharacterDataMap[dataName].canPlayerCreate)
             {
                 // Error log
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.DatabaseError, false);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorDatabase, false);
                 return;
             }
 
@@ -227,7 +227,7 @@ namespace Ixvavo.MultiplayerRPG
                 else
                 {
                     // Error log
-                    networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                    networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
                 }
             });
         }
@@ -251,7 +251,7 @@ namespace Ixvavo.MultiplayerRPG
             }
             else
             {
-                networkManager.ClientSendError(conn, ErrorCode.NameExists, false);
+                networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorCharacterNameAlreadyExists, false);
             }
         }
 
@@ -262,12 +262,12 @@ namespace Ixvavo.MultiplayerRPG
             {
                 MsgCharacterCreateFromServer m = new MsgCharacterCreateFromServer();
                 m.jsonCharacter = CharacterDatabase.ToJson(character);
-                conn.Send(MessageTypes.ServerCharacterCreate, m);
+                conn.Send(MsgCharacterCreateFromServer.MsgId, m);
             }
             else
             {
                 // Error log
-                networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
             }
         }
 
@@ -280,7 +280,7 @@ namespace Ixvavo.MultiplayerRPG
             if (hostType != HostType.MMO)
             {
                 // Error log
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.ServerNotReady, true);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidHostType, true);
                 return;
             }
             MsgCharacterDeleteFromClient msg = netMsg.ReadMessage<MsgCharacterDeleteFromClient>();
@@ -310,14 +310,14 @@ namespace Ixvavo.MultiplayerRPG
                         else
                         {
                             // Error log
-                            networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                            networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
                         }
                     });
                 }
                 else
                 {
                     // Error log
-                    networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                    networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
                 }
             });
         }
@@ -329,12 +329,12 @@ namespace Ixvavo.MultiplayerRPG
             {
                 MsgCharacterDeleteFromServer m = new MsgCharacterDeleteFromServer();
                 m.characterId = characterId;
-                conn.Send(MessageTypes.ServerCharacterDelete, m);
+                conn.Send(MsgCharacterDeleteFromServer.MsgId, m);
             }
             else
             {
                 // Error log
-                networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
             }
         }
 
@@ -347,7 +347,7 @@ namespace Ixvavo.MultiplayerRPG
             if (hostType != HostType.MMO)
             {
                 // Error log
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.ServerNotReady, true);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidHostType, true);
                 return;
             }
             MsgCharacterSelectFromClient msg = netMsg.ReadMessage<MsgCharacterSelectFromClient>();
@@ -377,14 +377,14 @@ namespace Ixvavo.MultiplayerRPG
                         else
                         {
                             // Error log
-                            networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                            networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
                         }
                     });
                 }
                 else
                 {
                     // Error log
-                    networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                    networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
                 }
             });
         }
@@ -398,7 +398,7 @@ namespace Ixvavo.MultiplayerRPG
             }
             else
             {
-                networkManager.ClientSendError(conn, ErrorCode.DatabaseError, false);
+                networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorDatabase, false);
             }
         }
 
@@ -411,7 +411,7 @@ namespace Ixvavo.MultiplayerRPG
             if (hostType != HostType.Multiplayer)
             {
                 // Error log
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.ServerNotReady, true);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidHostType, true);
                 return;
             }
             MsgCharacterJoinFromClient msg = netMsg.ReadMessage<MsgCharacterJoinFromClient>();
@@ -424,7 +424,7 @@ namespace Ixvavo.MultiplayerRPG
             }
             else
             {
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.DatabaseError, false);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorDatabase, false);
             }
         }
 
@@ -447,11 +447,11 @@ namespace Ixvavo.MultiplayerRPG
                 m.iapNetworkPort = networkManager.iapNetworkPort;
                 m.gameNetworkAddress = gameServer.networkAddress;
                 m.gameNetworkPort = gameServer.networkPort;
-                conn.Send(MessageTypes.ServerGameServer, m);
+                conn.Send(MsgGameServerReceiveFromServer.MsgId, m);
                 sent = true;
             }
             if (!sent)
-                networkManager.ClientSendError(conn, ErrorCode.NoGameServer, false);
+                networkManager.ClientSendError(conn, MsgErrorFromServer.ErrorSceneNotReady, false);
         }
 
         public static void OnGameServerConnectRequest(NetworkMessage netMsg)
@@ -476,7 +476,7 @@ namespace Ixvavo.MultiplayerRPG
             }
             MsgConnectResponseBetweenServers response = new MsgConnectResponseBetweenServers();
             response.Init(isSuccess);
-            netMsg.conn.Send(MessageTypes.ServerConnResp, response);
+            netMsg.conn.Send(MsgConnectResponseBetweenServers.LoginToAnyMsgId, response);
         }
 
         public static void OnChatServerConnectRequest(NetworkMessage netMsg)
@@ -492,7 +492,7 @@ namespace Ixvavo.MultiplayerRPG
             }
             MsgConnectResponseBetweenServers response = new MsgConnectResponseBetweenServers();
             response.Init(isSuccess);
-            netMsg.conn.Send(MessageTypes.ServerConnResp, response);
+            netMsg.conn.Send(MsgConnectResponseBetweenServers.LoginToAnyMsgId, response);
         }
 
         public static void OnIAPServerConnectRequest(NetworkMessage netMsg)
@@ -508,7 +508,7 @@ namespace Ixvavo.MultiplayerRPG
             }
             MsgConnectResponseBetweenServers response = new MsgConnectResponseBetweenServers();
             response.Init(isSuccess);
-            netMsg.conn.Send(MessageTypes.ServerConnResp, response);
+            netMsg.conn.Send(MsgConnectResponseBetweenServers.LoginToAnyMsgId, response);
         }
     }
 }

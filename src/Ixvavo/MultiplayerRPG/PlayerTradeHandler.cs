@@ -139,7 +139,7 @@ namespace Ixvavo.MultiplayerRPG
             // Send opponent's items to me
             foreach (CharacterItem item in TargetTradeHandler.tradeItems)
             {
-                TargetPlayer.Inventory.RemoveItem(item.ItemId);
+                TargetPlayer.Inventory.DecreaseItem(item.ItemId, item.Amount);
                 Handler.Inventory.AddItem(item);
             }
             TargetPlayer.Inventory.Money -= TargetTradeHandler.tradeMoney;
@@ -147,7 +147,7 @@ namespace Ixvavo.MultiplayerRPG
             // Send my items to opponent
             foreach (CharacterItem item in tradeItems)
             {
-                Handler.Inventory.RemoveItem(item.ItemId);
+                Handler.Inventory.DecreaseItem(item.ItemId, item.Amount);
                 TargetPlayer.Inventory.AddItem(item);
             }
             Handler.Inventory.Money -= tradeMoney;

@@ -19,7 +19,7 @@ namespace Ixvavo.MultiplayerRPG
             // Validating username
             if (!IsUserNameLengthValid(loginMsg.username))
             {
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.InvalidAccountLength, true);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidLoginUserNameLength, true);
                 if (result != null)
                     result.Invoke(false);
                 return;
@@ -28,7 +28,7 @@ namespace Ixvavo.MultiplayerRPG
             // Validating username again
             if (!IsUserNameValid(loginMsg.username))
             {
-                networkManager.ClientSendError(netMsg.conn, ErrorCode.InvalidAccountFormat, true);
+                networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidLoginUserName, true);
                 if (result != null)
                     result.Invoke(false);
                 return;
@@ -59,12 +59,12 @@ namespace Ixvavo.MultiplayerRPG
                                 if (result != null)
                                     result.Invoke(success == BaseDatabaseHandler.DatabaseResult.SUCCESS);
                                 if (success != BaseDatabaseHandler.DatabaseResult.SUCCESS)
-                                    networkManager.ClientSendError(netMsg.conn, ErrorCode.DatabaseError, false);
+                                    networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorDatabase, false);
                             });
                         }
                         else
                         {
-                            networkManager.ClientSendError(netMsg.conn, ErrorCode.InvalidLogin, true);
+                            networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidLoginAccount, true);
                             if (result != null)
                                 result.Invoke(false);
                         }
@@ -73,7 +73,7 @@ namespace Ixvavo.MultiplayerRPG
                 else
                 {
                     // Login invalid, does not create a new account
-                    networkManager.ClientSendError(netMsg.conn, ErrorCode.InvalidLogin, true);
+                    networkManager.ClientSendError(netMsg.conn, MsgErrorFromServer.ErrorInvalidLoginAccount, true);
                     if (result != null)
                         result.Invoke(false);
                 }

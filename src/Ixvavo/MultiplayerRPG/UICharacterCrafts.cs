@@ -130,5 +130,10 @@ namespace Ixvavo.MultiplayerRPG
             }
             Craftings.Clear();
         }
+
+        protected void OnItemCraftsUpdated(SyncList<CharacterItemCraft>.Operation op, int itemIndex)
+        {
+            ForceUpdate();
+        }
     }
 }

@@ -173,5 +173,10 @@ namespace Ixvavo.MultiplayerRPG
                 }
             }
         }
+
+        protected void OnEquipmentsUpdated(UnityEngine.Networking.SyncList<CharacterItem>.Operation op, int itemIndex)
+        {
+            ForceUpdate();
+        }
     }
 }

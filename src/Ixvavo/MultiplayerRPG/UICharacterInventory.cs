@@ -167,5 +167,10 @@ namespace Ixvavo.MultiplayerRPG
             if (characterInventory.CanAddItem(item) && item.EquippedPosition != ItemData.EquipablePosition.None)
                 characterEquipment.MoveToInventory(item.EquippedPosition);
         }
+
+        protected void OnItemsUpdated(SyncList<CharacterItem>.Operation op, int itemIndex)
+        {
+            ForceUpdate();
+        }
     }
 }

@@ -135,5 +135,10 @@ namespace Ixvavo.MultiplayerRPG
             if (uiQuestInformation != null)
                 uiQuestInformation.characterQuest = characterQuest;
         }
+
+        protected void OnQuestsUpdated(UnityEngine.Networking.SyncList<CharacterQuest>.Operation op, int itemIndex)
+        {
+            ForceUpdate();
+        }
     }
 }

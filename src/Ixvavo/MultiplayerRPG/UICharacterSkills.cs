@@ -112,5 +112,10 @@ namespace Ixvavo.MultiplayerRPG
             if (labelSkillPoint != null)
                 labelSkillPoint.text = string.Empty;
         }
+
+        protected void OnSkillsUpdated(SyncList<CharacterSkill>.Operation op, int itemIndex)
+        {
+            ForceUpdate();
+        }
     }
 }

@@ -153,5 +153,10 @@ namespace Ixvavo.MultiplayerRPG
                     hotkeySlot.DestroyActivateIcon();
             }
         }
+
+        protected void OnHotKeysUpdated(SyncList<CharacterHotKey>.Operation op, int itemIndex)
+        {
+            ForceUpdate();
+        }
     }
 }

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using Example;
+using Ixvavo.MultiplayerRPG;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MultiplayerRPG.Tests
+{
+    /// <summary>
+    /// Builds the example's scene in a fresh world and drives its frame loop, as the program does.
+    /// </summary>
+    public static class TestWorld
+    {
+        public static string NewDataFolder()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "rpgtests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>A new world on the given data folder (a new one when null): the program started again.</summary>
+        public static GlobalNetworkManager Start(HostType hostType, string dataFolder = null, bool mysql = false, params string[] commandLine)
+        {
+            EngineLoop.Reset();
+            Application.persistentDataPath = dataFolder ?? NewDataFolder();
+            EngineLoop.commandLineArgs = commandLine;
+            ExampleScene.hostType = hostType;
+            ExampleScene.databaseHandlerFactory = mysql ? ExampleScene.MySQLHandler : null;
+            var global = ExampleScene.Build();
+            Run(2);
+            return global;
+        }
+
+        public static void Run(int frames)
+        {
+            EngineLoop.Run(frames);
+        }
+
+        public static void Until(Func<bool> condition, int maxFrames = 2000)
+        {
+            Assert.True(EngineLoop.RunUntil(condition, maxFrames), "condition not reached in " + maxFrames + " frames");
+        }
+
+        public static void Seconds(float seconds)
+        {
+            EngineLoop.Run((int)Math.Ceiling(seconds / EngineLoop.frameTime));
+        }
+
+        public static UILobbyController Lobby { get { return UILobbyController.Singleton; } }
+
+        /// <summary>Multiplayer host: the lobby's Host button, a character created with the given class, Start game.</summary>
+        public static PlayerCharacterHandler EnterMultiplayer(string characterName = "Hero", CharacterData characterClass = null)
+        {
+            Lobby.lobbyStartScene.OnHostButtonClick();
+            Until(() => Lobby.sceneState == UILobbyController.SceneState.CharacterList);
+            CreateCharacter(characterName, characterClass);
+            Lobby.StartGame();
+            Until(() => PlayerCharacterHandler.Me != null && GlobalNetworkManager.State == GameState.Play);
+            Run(5);
+            return PlayerCharacterHandler.Me;
+        }
+
+        public static void CreateCharacter(string characterName, CharacterData characterClass = null)
+        {
+            Lobby.characterListScene.OnCreateCharacterClick();
+            Until(() => Lobby.sceneState == UILobbyController.SceneState.CharacterCreate);
+            var create = Lobby.characterCreateScene;
+            if (characterClass != null)
+                create.SelectCharacter(create.SelectableCharacters.Find(s => s.characterDatabase.DataName == characterClass.name));
+            create.inputCharacterName.text = characterName;
+            create.OnConfirmCreateCharacterClick();
+            Until(() => Lobby.sceneState == UILobbyController.SceneState.CharacterList);
+        }
+    }
+}
