@@ -1,4 +1,7 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using Ixvavo.MultiplayerRPG;
 using Ixvavo.UnityIAP;
 using UnityEngine;
@@ -50,6 +53,8 @@ namespace Example
                 actor.weaponDamageSpawnTransform = actor.transform;
                 data.actor = actor;
             }
+            foreach (var item in Config.itemDataList)
+                item.dropModel = ExampleScene.New(item.name + "Model", prefabs);
             GameNetworkManagerConfig.WeaponDamageMap.Clear();
             GameNetworkManagerConfig.CharacterDataMap.Clear();
             GameNetworkManagerConfig.ItemDataMap.Clear();
@@ -70,7 +75,7 @@ namespace Example
             potion.type = ItemData.ItemType.Consumable;
             potion.maxAmount = 10;
             potion.sellPrice = 5;
-            potion.potionBuffs = new[] { new SkillBuff { applyType = SkillBuff.BuffApplyType.Self, regenHp = 20, buffDuration = 1f } };
+            potion.potionBuffs = new[] { new SkillBuff { applyType = SkillBuff.BuffApplyType.Self, regenHp = 20, buffDuration = 1f, applyRate = 1f } };
             sword = Asset<ItemData>("Sword");
             sword.title = "Sword";
             sword.type = ItemData.ItemType.Equipment;
@@ -108,7 +113,7 @@ namespace Example
             ironSkin.title = "Iron Skin";
             ironSkin.actionExecuteDuration = 0.1f;
             ironSkin.totalActionDuration = 0.3f;
-            ironSkin.levels = new[] { new SkillLevel { usageMana = 5, coolDown = 1f, buffs = new[] { new SkillBuff { applyType = SkillBuff.BuffApplyType.Self, addStr = 5, addArmor = 10, buffDuration = 3f } } } };
+            ironSkin.levels = new[] { new SkillLevel { usageMana = 5, coolDown = 1f, buffs = new[] { new SkillBuff { applyType = SkillBuff.BuffApplyType.Self, addStr = 5, addArmor = 10, buffDuration = 3f, applyRate = 1f } } } };
 
             goblin = Asset<CharacterData>("Goblin");
             goblin.characterName = "Goblin";
@@ -176,6 +181,8 @@ namespace Example
             charmRecipe.materialItems = new[] { new ItemAmount { item = goblinEar, amount = 3 }, new ItemAmount { item = potion, amount = 1 } };
             charmRecipe.craftDuration = 5f;
 
+            foreach (var asset in new ScriptableObject[] { potion, sword, armor, goblinEar, goblinCharm, powerStrike, ironSkin, goblin, goblinHunt, merchantScript, merchant, warrior, mage, charmRecipe })
+                Serialized(asset);
             Config = new GameNetworkManagerConfig
             {
                 weaponDamageList = new CharacterWeaponDamage[0],
@@ -186,6 +193,32 @@ namespace Example
                 questDataList = new[] { goblinHunt },
                 expList = new[] { 100, 200, 400, 800, 1600 },
             };
+        }
+
+        /// <summary>Empty arrays and lists, and new serializable objects, where the data left them unset, as Unity loads assets.</summary>
+        static object Serialized(object value)
+        {
+            foreach (var field in value.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                var type = field.FieldType;
+                var current = field.GetValue(value);
+                if (current == null && type.IsArray)
+                    current = Array.CreateInstance(type.GetElementType(), 0);
+                else if (current == null && typeof(IList).IsAssignableFrom(type) && type.IsGenericType)
+                    current = Activator.CreateInstance(type);
+                else if (current == null && type.IsClass && type != typeof(string) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+                    current = Activator.CreateInstance(type);
+                if (current is IList list && !(current is string))
+                {
+                    for (int i = 0; i < list.Count; ++i)
+                        if (list[i] != null && !(list[i] is UnityEngine.Object) && !(list[i] is string) && !list[i].GetType().IsPrimitive && !list[i].GetType().IsEnum)
+                            list[i] = Serialized(list[i]);
+                }
+                else if (current != null && !(current is UnityEngine.Object) && !(current is string) && !type.IsPrimitive && !type.IsEnum && type.Namespace != "UnityEngine")
+                    current = Serialized(current);
+                field.SetValue(value, current);
+            }
+            return value;
         }
 
         public static void SetupIAP(GameIAPManager iapManager)

@@ -36,9 +36,9 @@ namespace Example
                 var type = field.FieldType;
                 if (type == typeof(Transform))
                     field.SetValue(component, ExampleScene.New(field.Name, component.transform).transform);
-                else if (type == typeof(GameObject))
+                else if (type == typeof(GameObject) && field.Name != "root")
                     field.SetValue(component, ExampleScene.New(field.Name, component.transform));
-                else if (typeof(Component).IsAssignableFrom(type) && type.Namespace == "UnityEngine.UI")
+                else if (typeof(Component).IsAssignableFrom(type) && type.Namespace == "UnityEngine.UI" && !type.IsAbstract)
                     field.SetValue(component, ExampleScene.New(field.Name, component.transform).AddComponent(type));
                 else if (!typeof(UnityEngine.Object).IsAssignableFrom(type) && type.IsClass && !type.IsArray && type != typeof(string)
                     && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
@@ -95,6 +95,11 @@ namespace Example
 
             var characterController = ExampleScene.Inactive<UIInGameCharacterController>("UIInGameCharacterController");
             characterController.gameObject.SetActive(true);
+            UnityEngine.Object.DontDestroyOnLoad(ExampleScene.New("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject);
+            var camera = ExampleScene.New("MainCamera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.gameObject.AddComponent<UnityStandardAssets.Cameras.FreeLookCam>();
+            UnityEngine.Object.DontDestroyOnLoad(camera.gameObject);
 
             var canvas = ExampleScene.Inactive<Canvas>("InGameCanvas");
             var ui = Add<UIInGameController>("UIInGameController", canvas.transform);
@@ -166,6 +171,11 @@ namespace Example
             ui.trade.uiTradeItemPrototype = itemPrototype;
             ui.duelRequest = Add<UIDuelRequest>("DuelRequest", t);
             ui.duel = Add<UIDuel>("Duel", t);
+            foreach (var window in new UIBase[] { ui.status, ui.skills, ui.inventory, ui.equipment, ui.crafts, ui.quests, ui.shop, ui.exit,
+                ui.itemInfoToolTip, ui.skillInfoToolTip, ui.itemCraftInfoToolTip, ui.itemInfoDialog, ui.skillInfoDialog, ui.itemCraftInfoDialog,
+                ui.npcDialog, ui.itemAmount, ui.playerContextMenu, ui.tradeRequest, ui.trade, ui.duelRequest, ui.duel })
+                window.gameObject.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(canvas.gameObject);
             canvas.gameObject.SetActive(true);
             return ui;
         }

@@ -433,10 +433,10 @@ namespace Ixvavo.MultiplayerRPG
             LoginNetworkManager networkManager = LoginNetworkManager.Singleton;
             GameNetworkManager gameManager = GameNetworkManager.Singleton;
             bool sent = false;
-            if (networkManager.GameServers.Count > 0)
+            if (networkManager.GameServers.Count > 0 || NetworkServer.active)
             {
                 MsgGameServerReceiveFromServer m = new MsgGameServerReceiveFromServer();
-                GameServerConnection gameServer = networkManager.GameServers.First().Value;
+                GameServerConnection gameServer = networkManager.GameServers.Count > 0 ? networkManager.GameServers.First().Value : new GameServerConnection() { sceneName = gameManager.MapScene, networkPort = gameManager.networkPort };
                 GameServerConnection selectedGameServer = null;
                 if (networkManager.GameServers.TryGetByScene(character.currentMap, out selectedGameServer))
                     gameServer = selectedGameServer;

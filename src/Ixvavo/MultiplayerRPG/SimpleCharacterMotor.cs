@@ -41,6 +41,12 @@ namespace Ixvavo.MultiplayerRPG
             get { return !IsGrounded && velocity.y > 0f; }
         }
 
+        protected virtual void Start()
+        {
+            if (Handler != null && ShouldUpdate())
+                UpdateSurfacePosition();
+        }
+
         protected virtual void Update()
         {
             if (Handler == null || !ShouldUpdate())
@@ -73,12 +79,12 @@ namespace Ixvavo.MultiplayerRPG
         }
 
         /// <summary>
-        /// Sets the controller's bottom on the nearest surface below its middle.
+        /// Sets the controller's bottom on the nearest surface below its top.
         /// </summary>
         public override void UpdateSurfacePosition()
         {
             var controller = CacheCharacterController;
-            var ray = new Ray(transform.position + controller.center, Vector3.down);
+            var ray = new Ray(transform.position + controller.center + Vector3.up * controller.height * 0.5f, Vector3.down);
             var surfaceY = float.MinValue;
             foreach (var hit in Physics.RaycastAll(ray))
             {
