@@ -58,6 +58,7 @@ namespace Example
             global.hostType = hostType;
             global.serverSecret = ServerSecret;
             global.config = ExampleData.Config;
+            global.hostLoginServer = global.hostChatServer = global.hostIAPServer = global.hostGameServer = true;
             if (databaseHandlerFactory != null)
                 global.databaseHandler = databaseHandlerFactory(global.gameObject);
 

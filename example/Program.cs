@@ -24,14 +24,27 @@ namespace Example
             var running = true;
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; running = false; };
             ExampleScene.Build();
+            var reported = new bool[5];
             while (running)
             {
                 EngineLoop.Step();
+                Report(reported, 0, LoginNetworkManager.Singleton.IsSetChatConnectionConfig, "Login server accepted the chat server's link");
+                Report(reported, 1, LoginNetworkManager.Singleton.IsSetIAPConnectionConfig, "Login server accepted the IAP server's link");
+                Report(reported, 2, LoginNetworkManager.Singleton.GameServers.ContainsScene(ExampleScene.MapScene), "Login server accepted the game server's link for " + ExampleScene.MapScene);
+                Report(reported, 3, IAPNetworkManager.Singleton.GameServers.ContainsScene(ExampleScene.MapScene), "IAP server accepted the game server's link for " + ExampleScene.MapScene);
+                Report(reported, 4, GameNetworkManager.Singleton.isMapSceneReady, "Game server loaded the map " + ExampleScene.MapScene);
                 Thread.Sleep(TimeSpan.FromSeconds(EngineLoop.frameTime));
             }
             GlobalNetworkManager.Singleton.StopHost();
             EngineLoop.Step();
             return 0;
+        }
+
+        static void Report(bool[] reported, int index, bool state, string message)
+        {
+            if (state && !reported[index])
+                Debug.Log(message);
+            reported[index] = state;
         }
     }
 }
