@@ -65,6 +65,7 @@ namespace Example
             questPrototype.taskPrototype = taskPrototype;
             npcMenuPrototype = Add<UINpcDialogMenu>("UINpcDialogMenu", prefabs);
             iapEntryPrototype = Add<UIIAPEntry>("UIIAPEntry", prefabs);
+            iapEntryPrototype.uiItemPrototype = itemPrototype;
             chatMessagePrototype = Add<UIChatMessage>("UIChatMessage", prefabs);
             listSelectionPrototype = Add<UICharacterSelection>("UICharacterSelectionList", prefabs);
             listSelectionPrototype.type = UICharacterSelection.Type.LIST_SCENE;

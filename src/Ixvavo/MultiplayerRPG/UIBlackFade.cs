@@ -17,7 +17,7 @@ namespace Ixvavo.MultiplayerRPG
             FadeOutDone,
         }
 
-        public Graphic blackImage;
+        public Image blackImage;
         public float fadeDuration = 0.5f;
         public FadeState CurrentFadeState { get; protected set; }
 

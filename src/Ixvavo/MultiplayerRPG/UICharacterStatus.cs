@@ -125,7 +125,7 @@ namespace Ixvavo.MultiplayerRPG
             {
                 // Past max level there is no next threshold to index, so the label reads MAX
                 // instead of reading expList.
-                if (!characterStatus.IsLevelMax)
+                if (statusCalculation.level <= config.expList.Length)
                     labelExp.text = exp.ToString("N0") + "/" + config.expList[statusCalculation.level - 1].ToString("N0");
                 else
                     labelExp.text = "MAX";
@@ -133,7 +133,7 @@ namespace Ixvavo.MultiplayerRPG
 
             if (gageExp != null)
             {
-                if (!characterStatus.IsLevelMax)
+                if (statusCalculation.level <= config.expList.Length)
                     gageExp.fillAmount = (float)exp / (float)config.expList[statusCalculation.level - 1];
                 else
                     gageExp.fillAmount = 1f;
