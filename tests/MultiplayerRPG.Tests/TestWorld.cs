@@ -63,6 +63,33 @@ namespace MultiplayerRPG.Tests
             return PlayerCharacterHandler.Me;
         }
 
+        /// <summary>
+        /// A second player of the same process: a character made in the lobby joins the game server through a second
+        /// client connection, as a joining program's GameNetworkManager would send it.
+        /// </summary>
+        public static PlayerCharacterHandler JoinSecondPlayer(string characterName, CharacterData characterClass = null)
+        {
+            var me = PlayerCharacterHandler.Me;
+            var known = new System.Collections.Generic.HashSet<PlayerCharacterHandler>(GameNetworkManager.Singleton.RegisteredCharacterHandlers.Values);
+            var create = Lobby.characterCreateScene;
+            create.LoadCharacters();
+            var selection = characterClass == null ? create.SelectableCharacters[0] : create.SelectableCharacters.Find(s => s.characterDatabase.DataName == characterClass.name);
+            var character = selection.characterDatabase.Clone();
+            character.CharacterId = GlobalNetworkManager.DatabaseHandler.GenerateCharacterId();
+            character.CharacterName = characterName;
+            character.CurrentHp = character.StatusCalculation.MaxHp;
+            character.CurrentMana = character.StatusCalculation.MaxMana;
+            var client = new UnityEngine.Networking.NetworkClient();
+            client.Connect("localhost", ExampleScene.GamePort);
+            Until(() => client.isConnected);
+            UnityEngine.Networking.ClientScene.AddPlayer(client.connection, 0, new MsgCharacterJoinFromClient { jsonCharacter = CharacterDatabase.ToJson(character) });
+            PlayerCharacterHandler second = null;
+            Until(() => (second = System.Linq.Enumerable.FirstOrDefault(GameNetworkManager.Singleton.RegisteredCharacterHandlers.Values, h => !known.Contains(h))) != null);
+            Run(5);
+            Assert.Same(me, PlayerCharacterHandler.Me);
+            return second;
+        }
+
         public static void CreateCharacter(string characterName, CharacterData characterClass = null)
         {
             Lobby.characterListScene.OnCreateCharacterClick();

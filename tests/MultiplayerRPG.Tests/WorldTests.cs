@@ -16,6 +16,9 @@ namespace MultiplayerRPG.Tests
             Assert.Equal("Hero", me.Status.CharacterName);
             Assert.True(me.isLocalPlayer);
             Assert.NotNull(me.InputController);
+            var other = TestWorld.JoinSecondPlayer("Other", ExampleData.mage);
+            Assert.Equal("Other", other.Status.CharacterName);
+            Assert.False(other.isLocalPlayer);
         }
     }
 }
