@@ -64,7 +64,9 @@ namespace Example
             Config.playerCharacterHandlerPrototype = null;
             Config.npcHandlerPrototype = null;
             Config.monsterHandlerPrototype = null;
-            Config.itemDropPrototype = null;
+            // A click must hit a drop: its prototype carries a trigger collider (the game's default one has none).
+            Config.itemDropPrototype = ExampleScene.New("ItemDrop", prefabs).AddComponent<CharacterItemDrop>();
+            Config.itemDropPrototype.gameObject.AddComponent<SphereCollider>().isTrigger = true;
             Config.defaultWeaponDamage = null;
         }
 

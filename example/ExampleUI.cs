@@ -57,10 +57,13 @@ namespace Example
         {
             itemPrototype = Add<UIItem>("UIItem", prefabs);
             skillPrototype = Add<UISkill>("UISkill", prefabs);
+            itemPrototype.gameObject.AddComponent<RectTransform>();
+            skillPrototype.gameObject.AddComponent<RectTransform>();
             itemCraftPrototype = Add<UIItemCraft>("UIItemCraft", prefabs);
             itemCraftPrototype.uiCraftItem = Add<UIItem>("uiCraftItem", itemCraftPrototype.transform);
             itemCraftPrototype.uiMaterialItemsPrototype = itemPrototype;
             var taskPrototype = Add<UIQuestTask>("UIQuestTask", prefabs);
+            taskPrototype.showCurrentProgress = true;
             questPrototype = Add<UIQuest>("UIQuest", prefabs);
             questPrototype.taskPrototype = taskPrototype;
             npcMenuPrototype = Add<UINpcDialogMenu>("UINpcDialogMenu", prefabs);
@@ -96,11 +99,15 @@ namespace Example
 
             var characterController = ExampleScene.Inactive<UIInGameCharacterController>("UIInGameCharacterController");
             characterController.gameObject.SetActive(true);
-            UnityEngine.Object.DontDestroyOnLoad(ExampleScene.New("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject);
-            var camera = ExampleScene.New("MainCamera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            camera.gameObject.AddComponent<UnityStandardAssets.Cameras.FreeLookCam>();
-            UnityEngine.Object.DontDestroyOnLoad(camera.gameObject);
+            // Kept across loads: made once, not again when leaving the game loads this scene anew.
+            if (Camera.main == null)
+            {
+                UnityEngine.Object.DontDestroyOnLoad(ExampleScene.New("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject);
+                var camera = ExampleScene.New("MainCamera").AddComponent<Camera>();
+                camera.tag = "MainCamera";
+                camera.gameObject.AddComponent<UnityStandardAssets.Cameras.FreeLookCam>();
+                UnityEngine.Object.DontDestroyOnLoad(camera.gameObject);
+            }
 
             var canvas = ExampleScene.Inactive<Canvas>("InGameCanvas");
             var ui = Add<UIInGameController>("UIInGameController", canvas.transform);

@@ -80,6 +80,9 @@ namespace MultiplayerRPG.Tests
             character.CurrentHp = character.StatusCalculation.MaxHp;
             character.CurrentMana = character.StatusCalculation.MaxMana;
             var client = new UnityEngine.Networking.NetworkClient();
+            // This process's managers are the first player's: the second client only takes the game server's messages.
+            client.RegisterHandler(MsgCharacterAddedToGameFromServer.MsgId, (msg) => { });
+            client.RegisterHandler(MsgServerTimeFromServer.MsgId, (msg) => { });
             client.Connect("localhost", ExampleScene.GamePort);
             Until(() => client.isConnected);
             UnityEngine.Networking.ClientScene.AddPlayer(client.connection, 0, new MsgCharacterJoinFromClient { jsonCharacter = CharacterDatabase.ToJson(character) });
@@ -96,7 +99,7 @@ namespace MultiplayerRPG.Tests
             Until(() => Lobby.sceneState == UILobbyController.SceneState.CharacterCreate);
             var create = Lobby.characterCreateScene;
             if (characterClass != null)
-                create.SelectCharacter(create.SelectableCharacters.Find(s => s.characterDatabase.DataName == characterClass.name));
+                create.SelectableCharacters.Find(s => s.characterDatabase.DataName == characterClass.name).OnSelectClick();
             create.inputCharacterName.text = characterName;
             create.OnConfirmCreateCharacterClick();
             Until(() => Lobby.sceneState == UILobbyController.SceneState.CharacterList);

@@ -16,7 +16,6 @@ namespace Calnerex.ChatSystem
         public ChatChannelData defaultChannel = new ChatChannelData();
         public NetworkClient client;
 
-        public string UserId { get; protected set; }
         public string UserName { get; protected set; }
 
         protected Dictionary<NetworkConnection, string> users;
@@ -66,11 +65,9 @@ namespace Calnerex.ChatSystem
             var msg = netMsg.ReadMessage<MsgChat>();
             string name;
             // Only logged-in users chat; the sender is the name they logged in with.
-            if (!Users.TryGetValue(netMsg.conn, out name) || string.IsNullOrEmpty(msg.message))
+            if (!Users.TryGetValue(netMsg.conn, out name))
                 return;
             msg.sender = name;
-            if (string.IsNullOrEmpty(msg.channelId))
-                msg.channelId = defaultChannel.channelId;
             foreach (var conn in Users.Keys)
                 conn.Send(MessageTypes.ServerChat, msg);
         }
@@ -90,7 +87,6 @@ namespace Calnerex.ChatSystem
         public void OnClientLoginSuccess(NetworkMessage netMsg)
         {
             var msg = netMsg.ReadMessage<MsgChatLoginSuccessFromServer>();
-            UserId = msg.userId;
             UserName = msg.name;
         }
 

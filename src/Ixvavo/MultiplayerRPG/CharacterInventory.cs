@@ -149,11 +149,6 @@ namespace Ixvavo.MultiplayerRPG
             return item;
         }
 
-        public CharacterItem RemoveItem(string itemId)
-        {
-            return RemoveItem(GetItemIndexById(itemId));
-        }
-
         /// <summary>
         /// Takes an amount from one slot, emptying the slot when nothing is left; refused when the
         /// slot holds less.
@@ -201,13 +196,6 @@ namespace Ixvavo.MultiplayerRPG
             if (item.Data.usePotionEffect != null)
                 Handler.RpcAddGenericEffect(item.Data.usePotionEffect.name, item.DataName);
         }
-
-        public void DoDropItem(int index, int amount)
-        {
-            var item = GetItem(index);
-            if (DecreaseItem(item.ItemId, amount))
-                Handler.SpawnDropItem(item, amount, transform.position);
-        }
         #endregion
 
         #region Requests (client)
@@ -219,11 +207,6 @@ namespace Ixvavo.MultiplayerRPG
         public void UseItem(int index)
         {
             CmdUseItem(index);
-        }
-
-        public void DropItem(int index, int amount)
-        {
-            CmdDropItem(index, amount);
         }
 
         [Command]
@@ -238,14 +221,6 @@ namespace Ixvavo.MultiplayerRPG
             if (Handler.IsDead())
                 return;
             DoUseItem(index);
-        }
-
-        [Command]
-        private void CmdDropItem(int index, int amount)
-        {
-            if (Handler.IsDead())
-                return;
-            DoDropItem(index, amount);
         }
         #endregion
 

@@ -7,7 +7,7 @@ namespace Ixvavo.MultiplayerRPG
     /// <summary>
     /// Server side: on its first frame it hurts, once each, the characters within damageDistance of
     /// its owner and at most damageAngle degrees off the owner's forward that are not on the owner's
-    /// team, then it goes.
+    /// team (players only when they duel each other), then it goes.
     /// </summary>
     public class CharacterWeaponDamage : NetworkBehaviour
     {
@@ -31,6 +31,8 @@ namespace Ixvavo.MultiplayerRPG
                 {
                     var target = collider.GetComponent<CharacterHandler>();
                     if (target == null || target == owner || target.IsDead() || target.IsSameTeamWith(owner) || !damagedCharacters.Add(target))
+                        continue;
+                    if (target is PlayerCharacterHandler && owner is PlayerCharacterHandler && !target.IsDuelWith(owner))
                         continue;
                     var direction = target.transform.position - owner.transform.position;
                     direction.y = 0f;

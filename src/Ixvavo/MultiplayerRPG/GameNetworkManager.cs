@@ -406,6 +406,7 @@ namespace Ixvavo.MultiplayerRPG
             Events.RaiseOnStopServer();
             // Change scene to login scene (empty scene)
             ServerChangeScene(GlobalNetworkManager.LoginScene);
+            SaveOfflineCharacter();
             SaveServerCharacters();
             RegisteredCharacterHandlers.Clear();
             isMapSceneReady = false;

@@ -48,7 +48,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             // Clears leftover input so the character does not keep walking after switching to
             // point-click.
-            if (Motor != null)
+            if (Handler != null && Motor != null)
                 Motor.ClearInputs();
         }
 

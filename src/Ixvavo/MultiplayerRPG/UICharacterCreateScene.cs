@@ -67,6 +67,7 @@ namespace Ixvavo.MultiplayerRPG
             {
                 // The handler is added only for the request about to be sent and removes itself on
                 // the first reply, so repeated clicks never stack replies onto one handler.
+                LoginNetworkManager.Events.onClientCharacterCreated -= OnClientCharacterCreatedCallback;
                 LoginNetworkManager.Events.onClientCharacterCreated += OnClientCharacterCreatedCallback;
                 LoginNetworkManager.Singleton.CreateMMOCharacter(selectedCharacter.characterDatabase.DataName, characterName);
             }

@@ -420,6 +420,8 @@ namespace Ixvavo.MultiplayerRPG
                 ToggleInventoryDialog();
             if (Input.GetKeyDown(showQuestsKey))
                 ToggleQuestsDialog();
+            if (Input.GetKeyDown(showShopKey))
+                ToggleShopDialog();
             if (Input.GetKeyDown(showExitKey))
                 ToggleExitDialog();
         }
