@@ -8,33 +8,6 @@ namespace MultiplayerRPG.Tests
 {
     public class CombatTests
     {
-        static MonsterHandler[] Goblins()
-        {
-            return Object.FindObjectsOfType<MonsterHandler>();
-        }
-
-        /// <summary>
-        /// Puts the player 3 m west of a goblin and the other goblin behind the player (out of its swing), then walks the
-        /// player by the keys, steering at the goblin, until it is in reach.
-        /// </summary>
-        static MonsterHandler FaceAGoblin(PlayerCharacterHandler me)
-        {
-            var goblins = Goblins();
-            var position = goblins[0].transform.position;
-            me.Teleport(position + new Vector3(-3f, 0f, 0f));
-            goblins[1].Teleport(position + new Vector3(-5f, 0f, 0f));
-            TestWorld.Until(() =>
-            {
-                var direction = goblins[0].transform.position - me.transform.position;
-                Input.SetAxis("Horizontal", direction.x);
-                Input.SetAxis("Vertical", direction.z);
-                return me.ClosestDistanceToBounds(goblins[0]) <= me.AttackDistance;
-            });
-            Input.SetAxis("Horizontal", 0f);
-            Input.SetAxis("Vertical", 0f);
-            return goblins[0];
-        }
-
         static void Click(Vector3 worldPosition)
         {
             Input.mousePosition = new Vector3(worldPosition.x, worldPosition.z, 0f);
@@ -48,7 +21,7 @@ namespace MultiplayerRPG.Tests
         {
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
-            var goblin = FaceAGoblin(me);
+            var goblin = TestWorld.FaceAGoblin(me);
             Input.SetButton("Fire1", true);
             TestWorld.Until(() => goblin.IsDead());
             Input.SetButton("Fire1", false);
@@ -82,7 +55,7 @@ namespace MultiplayerRPG.Tests
             for (var i = 0; i < 2; ++i)
             {
                 // A click where a goblin died lands on its drop, so only the living are clicked.
-                var goblin = Goblins().FirstOrDefault(g => !g.IsDead());
+                var goblin = TestWorld.Goblins().FirstOrDefault(g => !g.IsDead());
                 if (goblin == null)
                     break;
                 Click(goblin.transform.position);
@@ -120,7 +93,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var other = TestWorld.JoinSecondPlayer("Other", ExampleData.mage);
-            var goblins = Goblins();
+            var goblins = TestWorld.Goblins();
             var owner = goblins[0];
             var position = owner.transform.position;
             goblins[1].Teleport(position + new Vector3(0.6f, 0f, 0.4f));
@@ -139,12 +112,12 @@ namespace MultiplayerRPG.Tests
         {
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
-            var goblin = Goblins()[0];
+            var goblin = TestWorld.Goblins()[0];
             me.Teleport(goblin.transform.position + new Vector3(-5f, 0f, 0f));
             var start = me.transform.position;
             TestWorld.Until(() => me.IsDead(), 5000);
             Assert.Equal(start, me.transform.position);
-            Assert.Contains(Goblins(), g => me.ClosestDistanceToBounds(g) <= g.AttackDistance);
+            Assert.Contains(TestWorld.Goblins(), g => me.ClosestDistanceToBounds(g) <= g.AttackDistance);
             TestWorld.Run(2);
             Assert.True(UIInGameController.Singleton.exit.IsVisible);
         }

@@ -26,33 +26,6 @@ namespace MultiplayerRPG.Tests
             return PlayerCharacterHandler.Me;
         }
 
-        static MonsterHandler[] Goblins()
-        {
-            return Object.FindObjectsOfType<MonsterHandler>();
-        }
-
-        /// <summary>
-        /// Puts the player 3 m west of a goblin and the other goblin behind the player (out of its swing), then walks the
-        /// player by the keys, steering at the goblin, until it is in reach.
-        /// </summary>
-        static MonsterHandler FaceAGoblin(PlayerCharacterHandler me)
-        {
-            var goblins = Goblins();
-            var position = goblins[0].transform.position;
-            me.Teleport(position + new Vector3(-3f, 0f, 0f));
-            goblins[1].Teleport(position + new Vector3(-5f, 0f, 0f));
-            TestWorld.Until(() =>
-            {
-                var direction = goblins[0].transform.position - me.transform.position;
-                Input.SetAxis("Horizontal", direction.x);
-                Input.SetAxis("Vertical", direction.z);
-                return me.ClosestDistanceToBounds(goblins[0]) <= me.AttackDistance;
-            });
-            Input.SetAxis("Horizontal", 0f);
-            Input.SetAxis("Vertical", 0f);
-            return goblins[0];
-        }
-
         /// <summary>The cast key for one frame, then the skill's action time.</summary>
         static void Cast()
         {
@@ -64,7 +37,7 @@ namespace MultiplayerRPG.Tests
 
         static float GoblinsHp()
         {
-            return Goblins().Sum(g => g.Status.CurrentHp);
+            return TestWorld.Goblins().Sum(g => g.Status.CurrentHp);
         }
 
         /// <summary>Casts; the goblin loses Power Strike's damage less its armour's share.</summary>
@@ -83,7 +56,7 @@ namespace MultiplayerRPG.Tests
         {
             TestWorld.Start(HostType.Multiplayer);
             var me = EnterWithSkills(ExampleData.powerStrike);
-            var goblin = FaceAGoblin(me);
+            var goblin = TestWorld.FaceAGoblin(me);
             var mana = me.Status.CurrentMana;
             CastPowerStrikeOn(goblin);
             Assert.InRange(mana - me.Status.CurrentMana, ExampleData.powerStrike.levels[0].usageMana - 0.2f, ExampleData.powerStrike.levels[0].usageMana);
@@ -94,7 +67,7 @@ namespace MultiplayerRPG.Tests
         {
             TestWorld.Start(HostType.Multiplayer);
             var me = EnterWithSkills(ExampleData.powerStrike);
-            var goblin = FaceAGoblin(me);
+            var goblin = TestWorld.FaceAGoblin(me);
             var usageMana = ExampleData.powerStrike.levels[0].usageMana;
             CastPowerStrikeOn(goblin);
             var hp = GoblinsHp();
@@ -145,7 +118,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Run(1);
             me.ApplyBuffs(CharacterBuff.APPLIER_TYPE_SKILL, ExampleData.ironSkin.name, new[] { buff });
             Assert.Single(other.Status.Buffs);
-            Assert.All(Goblins(), g => Assert.Empty(g.Status.Buffs));
+            Assert.All(TestWorld.Goblins(), g => Assert.Empty(g.Status.Buffs));
 
             other.Teleport(me.transform.position + new Vector3(4f, 0f, 0f));
             TestWorld.Run(1);

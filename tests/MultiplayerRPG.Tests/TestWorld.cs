@@ -93,6 +93,33 @@ namespace MultiplayerRPG.Tests
             return second;
         }
 
+        public static MonsterHandler[] Goblins()
+        {
+            return UnityEngine.Object.FindObjectsOfType<MonsterHandler>();
+        }
+
+        /// <summary>
+        /// Puts the player 3 m west of a goblin and the other goblin behind the player (out of its swing), then walks the
+        /// player by the keys, steering at the goblin, until it is in reach.
+        /// </summary>
+        public static MonsterHandler FaceAGoblin(PlayerCharacterHandler me)
+        {
+            var goblins = Goblins();
+            var position = goblins[0].transform.position;
+            me.Teleport(position + new Vector3(-3f, 0f, 0f));
+            goblins[1].Teleport(position + new Vector3(-5f, 0f, 0f));
+            Until(() =>
+            {
+                var direction = goblins[0].transform.position - me.transform.position;
+                Input.SetAxis("Horizontal", direction.x);
+                Input.SetAxis("Vertical", direction.z);
+                return me.ClosestDistanceToBounds(goblins[0]) <= me.AttackDistance;
+            });
+            Input.SetAxis("Horizontal", 0f);
+            Input.SetAxis("Vertical", 0f);
+            return goblins[0];
+        }
+
         public static void CreateCharacter(string characterName, CharacterData characterClass = null)
         {
             Lobby.characterListScene.OnCreateCharacterClick();
