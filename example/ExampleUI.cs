@@ -22,6 +22,7 @@ namespace Example
         public static UIChatMessage chatMessagePrototype;
         public static UICharacterSelection listSelectionPrototype;
         public static UICharacterSelection createSelectionPrototype;
+        public static UICharacterStatus statusPrototype;
 
         /// <summary>
         /// Gives every empty UI field (Text, InputField, Button, Image, RawImage, ScrollRect, a Transform or GameObject)
@@ -74,6 +75,7 @@ namespace Example
             listSelectionPrototype.type = UICharacterSelection.Type.LIST_SCENE;
             createSelectionPrototype = Add<UICharacterSelection>("UICharacterSelectionCreate", prefabs);
             createSelectionPrototype.type = UICharacterSelection.Type.CREATE_SCENE;
+            statusPrototype = Add<UICharacterStatus>("UICharacterStatus", prefabs);
         }
 
         public static UILobbyController BuildLobby()
@@ -115,6 +117,10 @@ namespace Example
             ui.uiItemPrototype = itemPrototype;
             ui.uiSkillPrototype = skillPrototype;
             ui.uiItemCraftPrototype = itemCraftPrototype;
+            ui.opponentCharacterStatusPrototype = statusPrototype;
+            ui.showOpponentCharacterStatus = true;
+            ui.showOpponentCharacterStatusDuration = 5f;
+            ui.showOpponentCharacterStatusAmount = 2;
             var t = ui.transform;
             ui.status = Add<UICharacterStatus>("Status", t);
             ui.statusHpMp = Add<UICharacterStatus>("StatusHpMp", t);

@@ -23,10 +23,14 @@ namespace MultiplayerRPG.Tests
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var goblin = TestWorld.FaceAGoblin(me);
             Input.SetButton("Fire1", true);
+            UICharacterStatus opponentBar = null;
+            TestWorld.Until(() => (opponentBar = UIInGameController.Singleton.characterStatusContainer.GetComponentInChildren<UICharacterStatus>()) != null);
+            Assert.Same(goblin.Status, opponentBar.characterStatus);
             TestWorld.Until(() => goblin.IsDead());
             Input.SetButton("Fire1", false);
             var deathPosition = goblin.transform.position;
             TestWorld.Run(2);
+            Assert.False(opponentBar.gameObject.activeSelf);
             Assert.Equal(ExampleData.goblin.rewardExpMin, me.Status.Exp);
             Assert.Equal(1, me.Status.Level);
             Assert.Equal(ExampleData.goblin.rewardMoneyMin, me.Inventory.Money);
