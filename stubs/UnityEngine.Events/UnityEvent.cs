@@ -36,11 +36,6 @@ namespace UnityEngine.Events
             Calls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            Calls.RemoveAll(call.Equals);
-        }
-
         public void Invoke()
         {
             foreach (UnityAction call in Calls.ToArray())
@@ -54,11 +49,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             Calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Calls.RemoveAll(call.Equals);
         }
 
         public void Invoke(T0 arg0)

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's networking layer (UNET): messages, their byte writer and reader, and message ids.
-using System;
 using System.IO;
 using System.Text;
 using Unity;
@@ -64,16 +63,12 @@ namespace UnityEngine.Networking
         }
 
         public byte[] ToArray() { return stream.ToArray(); }
-        public ArraySegment<byte> AsArraySegment() { return new ArraySegment<byte>(stream.GetBuffer(), 0, (int)stream.Length); }
         public void Write(bool value) { writer.Write(value); }
         public void Write(byte value) { writer.Write(value); }
         public void Write(sbyte value) { writer.Write(value); }
         public void Write(short value) { writer.Write(value); }
         public void Write(ushort value) { writer.Write(value); }
         public void Write(int value) { writer.Write(value); }
-        public void Write(uint value) { writer.Write(value); }
-        public void Write(long value) { writer.Write(value); }
-        public void Write(ulong value) { writer.Write(value); }
         public void Write(float value) { writer.Write(value); }
         public void Write(double value) { writer.Write(value); }
 
@@ -117,9 +112,6 @@ namespace UnityEngine.Networking
         public short ReadInt16() { return reader.ReadInt16(); }
         public ushort ReadUInt16() { return reader.ReadUInt16(); }
         public int ReadInt32() { return reader.ReadInt32(); }
-        public uint ReadUInt32() { return reader.ReadUInt32(); }
-        public long ReadInt64() { return reader.ReadInt64(); }
-        public ulong ReadUInt64() { return reader.ReadUInt64(); }
         public float ReadSingle() { return reader.ReadSingle(); }
         public double ReadDouble() { return reader.ReadDouble(); }
 

@@ -108,14 +108,9 @@ namespace UnityEngine.Networking
         }
 
         public bool isServer { get { return Identity.isServer; } }
-        public bool isClient { get { return Identity.isClient; } }
         public bool isLocalPlayer { get { return Identity.isLocalPlayer; } }
-        public bool hasAuthority { get { return Identity.hasAuthority; } }
-        public bool localPlayerAuthority { get { return Identity.localPlayerAuthority; } }
         public NetworkInstanceId netId { get { return Identity.netId; } }
-        public short playerControllerId { get { return Identity.playerControllerId; } }
         public NetworkConnection connectionToClient { get { return Identity.connectionToClient; } }
-        public NetworkConnection connectionToServer { get { return Identity.connectionToServer; } }
 
         public virtual void OnStartServer() { }
         public virtual void PreStartClient() { }
@@ -146,28 +141,16 @@ namespace UnityEngine.Networking
 
     // Commands and RPCs run directly on the one shared object; a SyncVar is a plain field.
     [AttributeUsage(AttributeTargets.Method)]
-    public class CommandAttribute : Attribute { public int channel; }
+    public class CommandAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Method)]
-    public class ClientRpcAttribute : Attribute { public int channel; }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class TargetRpcAttribute : Attribute { public int channel; }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ServerAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ClientAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ServerCallbackAttribute : Attribute { }
+    public class ClientRpcAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class ClientCallbackAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public class SyncVarAttribute : Attribute { public string hook; }
+    public class SyncVarAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkSettingsAttribute : Attribute

@@ -18,18 +18,12 @@ namespace UnityEngine.Networking
         public static bool active { get; private set; }
         public static bool localClientActive { get { return localConnection != null && localConnection.isConnected; } }
         public static ReadOnlyCollection<NetworkConnection> connections { get { return server.connections; } }
-        public static Dictionary<short, NetworkMessageDelegate> handlers { get { return server.handlers; } }
         public static Dictionary<NetworkInstanceId, NetworkIdentity> objects { get { return spawned; } }
 
         public static bool Listen(int serverPort)
         {
             active = server.Listen(serverPort);
             return active;
-        }
-
-        public static bool Listen(string ipAddress, int serverPort)
-        {
-            return Listen(serverPort);
         }
 
         public static void Shutdown()
@@ -47,16 +41,6 @@ namespace UnityEngine.Networking
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             server.RegisterHandler(msgType, handler);
-        }
-
-        public static void UnregisterHandler(short msgType)
-        {
-            server.UnregisterHandler(msgType);
-        }
-
-        public static void ClearHandlers()
-        {
-            server.ClearHandlers();
         }
 
         public static bool SendToAll(short msgType, MessageBase msg)
@@ -199,7 +183,6 @@ namespace UnityEngine.Networking
         public static Dictionary<NetworkHash128, GameObject> prefabs { get { return prefabMap; } }
         public static bool ready { get; private set; }
         public static NetworkConnection readyConnection { get; private set; }
-        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects { get { return NetworkServer.objects; } }
 
         public static bool Ready(NetworkConnection conn)
         {
@@ -344,8 +327,6 @@ namespace UnityEngine.Networking
             this.value = value;
         }
 
-        public static NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
-        public uint Value { get { return value; } }
         public bool IsEmpty() { return value == 0; }
         public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.value == b.value; }
         public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.value != b.value; }

@@ -132,7 +132,6 @@ namespace UnityEngine.Networking
     public class PlayerController
     {
         public short playerControllerId = -1;
-        public NetworkIdentity unetView;
         public GameObject gameObject;
 
         public PlayerController()
@@ -142,7 +141,6 @@ namespace UnityEngine.Networking
         internal PlayerController(GameObject go, short playerControllerId)
         {
             gameObject = go;
-            unetView = go.GetComponent<NetworkIdentity>();
             this.playerControllerId = playerControllerId;
         }
 
@@ -157,7 +155,6 @@ namespace UnityEngine.Networking
 
         public int listenPort { get; private set; }
         public int serverHostId { get; private set; } = -1;
-        public Dictionary<short, NetworkMessageDelegate> handlers { get { return messageHandlers; } }
 
         public ReadOnlyCollection<NetworkConnection> connections
         {
@@ -166,10 +163,6 @@ namespace UnityEngine.Networking
                 connectionList.RemoveAll(c => !c.isConnected);
                 return connectionList.AsReadOnly();
             }
-        }
-
-        public void Initialize()
-        {
         }
 
         public bool Configure(ConnectionConfig config, int maxConnections)
@@ -191,11 +184,6 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public bool Listen(string ipAddress, int serverListenPort)
-        {
-            return Listen(serverListenPort);
-        }
-
         public void Stop()
         {
             NetworkServerSimple other;
@@ -215,16 +203,6 @@ namespace UnityEngine.Networking
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             messageHandlers[msgType] = handler;
-        }
-
-        public void UnregisterHandler(short msgType)
-        {
-            messageHandlers.Remove(msgType);
-        }
-
-        public void ClearHandlers()
-        {
-            messageHandlers.Clear();
         }
 
         public virtual void OnConnected(NetworkConnection conn)
@@ -266,12 +244,10 @@ namespace UnityEngine.Networking
         private bool connected;
 
         public static bool active { get; private set; }
-        public static List<NetworkClient> allClients { get { return clients; } }
         public string serverIp { get; private set; } = string.Empty;
         public int serverPort { get; private set; }
         public NetworkConnection connection { get { return clientConnection; } }
         public bool isConnected { get { return connected; } }
-        public Dictionary<short, NetworkMessageDelegate> handlers { get { return messageHandlers; } }
 
         public NetworkClient()
         {
@@ -344,11 +320,6 @@ namespace UnityEngine.Networking
             return clientConnection;
         }
 
-        public bool Send(short msgType, MessageBase msg)
-        {
-            return clientConnection != null && clientConnection.Send(msgType, msg);
-        }
-
         public void Disconnect()
         {
             connected = false;
@@ -369,11 +340,6 @@ namespace UnityEngine.Networking
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             messageHandlers[msgType] = handler;
-        }
-
-        public void UnregisterHandler(short msgType)
-        {
-            messageHandlers.Remove(msgType);
         }
 
         internal static void Reset()

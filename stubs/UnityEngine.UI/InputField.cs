@@ -10,17 +10,10 @@ namespace UnityEngine.UI
         {
         }
 
-        [System.Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField]
         protected string m_Text = string.Empty;
         [SerializeField]
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField]
-        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         private bool m_AllowInput;
         protected int m_CaretPosition;
 
@@ -28,17 +21,6 @@ namespace UnityEngine.UI
         {
             get { return m_OnEndEdit; }
             set { m_OnEndEdit = value; }
-        }
-
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public bool isFocused
-        {
-            get { return m_AllowInput; }
         }
 
         public string text
@@ -50,7 +32,6 @@ namespace UnityEngine.UI
                 if (m_Text == value)
                     return;
                 m_Text = value;
-                m_OnValueChanged.Invoke(m_Text);
             }
         }
 

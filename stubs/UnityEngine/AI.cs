@@ -10,20 +10,14 @@ namespace UnityEngine.AI
     {
         Vector3 simPosition, m_Destination;
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool autoTraverseOffMeshLink { get; set; } = true;
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
-        public bool pathPending { get { return false; } }
         public bool isOnNavMesh { get { return true; } }
         public Vector3 velocity { get; set; }
-        public Vector3 destination { get { return m_Destination; } set { SetDestination(value); } }
         public float remainingDistance { get { return hasPath ? Vector3.Distance(simPosition, m_Destination) : 0f; } }
         public Vector3 nextPosition
         {
@@ -46,20 +40,6 @@ namespace UnityEngine.AI
             hasPath = true;
             return true;
         }
-        public void ResetPath()
-        {
-            hasPath = false;
-            velocity = Vector3.zero;
-        }
-        public bool Warp(Vector3 newPosition)
-        {
-            simPosition = newPosition;
-            transform.position = newPosition;
-            ResetPath();
-            return true;
-        }
-        public void Move(Vector3 offset) { nextPosition = simPosition + offset; }
-
         void OnEnable() { simPosition = transform.position; }
 
         void Update()

@@ -86,6 +86,7 @@ namespace UnityEngine
             Coroutines.Clear();
             SceneManager.Clear();
             Input.Clear();
+            Random.Reset();
             Time.time = Time.unscaledTime = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
@@ -101,9 +102,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get { return EngineLoop.frameTime * timeScale; } }
         public static float unscaledDeltaTime { get { return EngineLoop.frameTime; } }
-        public static float fixedDeltaTime { get { return EngineLoop.frameTime; } set { } }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time - SceneManager.loadTime; } }
     }
 
     internal static class Lifecycle

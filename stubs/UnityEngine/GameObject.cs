@@ -12,13 +12,7 @@ namespace UnityEngine
         internal bool keptOnLoad;
         internal bool m_Active = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components)
-                AddComponent(t);
-        }
         internal GameObject(string name, bool withTransform)
         {
             m_Name = name;
@@ -33,7 +27,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf { get { return m_Active; } }
         public bool activeInHierarchy { get { return m_Active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public void SetActive(bool value)
         {
@@ -58,9 +51,8 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (t != null && GetComponent(t) == null)
-                        AddComponent(t);
+                if (GetComponent(r.m_Type0) == null)
+                    AddComponent(r.m_Type0);
             if (componentType == typeof(RectTransform) && !(transform is RectTransform))
             {
                 var rt = new RectTransform();
@@ -81,7 +73,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         IEnumerable<GameObject> Descendants(bool includeInactive)
         {
@@ -93,11 +84,8 @@ namespace UnityEngine
                     yield return g;
         }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Descendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray(); }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); result.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component GetComponentInChildren(Type type, bool includeInactive = false) { return GetComponentsInChildren(type, includeInactive).FirstOrDefault(); }
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
         {
@@ -107,13 +95,7 @@ namespace UnityEngine
                     list.AddRange(t.gameObject.GetComponents(type));
             return list.ToArray();
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
         public Component GetComponentInParent(Type type) { return GetComponentsInParent(type).FirstOrDefault(); }
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-        public static GameObject Find(string name) { return AllLive.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.m_Name == name); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return AllLive.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray(); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
     }
 }

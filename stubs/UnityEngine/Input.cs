@@ -49,17 +49,12 @@ namespace UnityEngine
             mousePosition = Vector3.zero;
         }
 
-        public static bool anyKey { get { return now.Count > 0; } }
-        public static bool anyKeyDown { get { return !now.SetEquals(before) && !before.IsSupersetOf(now); } }
         public static bool GetKey(KeyCode key) { return now.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return now.Contains(key) && !before.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !now.Contains(key) && before.Contains(key); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static bool GetButton(string buttonName) { return buttonsNow.Contains(buttonName); }
-        public static bool GetButtonDown(string buttonName) { return buttonsNow.Contains(buttonName) && !buttonsBefore.Contains(buttonName); }
-        public static bool GetButtonUp(string buttonName) { return !buttonsNow.Contains(buttonName) && buttonsBefore.Contains(buttonName); }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
     }

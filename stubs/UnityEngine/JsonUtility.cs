@@ -80,14 +80,6 @@ namespace UnityEngine
             using (JsonDocument doc = JsonDocument.Parse(json))
                 return ReadObject(doc.RootElement, Serialization.Create(type));
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json))
-                return;
-            using (JsonDocument doc = JsonDocument.Parse(json))
-                ReadObject(doc.RootElement, objectToOverwrite);
-        }
-
         static object ReadObject(JsonElement e, object target)
         {
             if (e.ValueKind != JsonValueKind.Object)

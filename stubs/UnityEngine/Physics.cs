@@ -28,7 +28,6 @@ namespace UnityEngine
             }
         }
         public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
-        public virtual Vector3 ClosestPoint(Vector3 position) { return bounds.ClosestPoint(position); }
         internal virtual bool RaycastShape(Ray ray, out float distance) { return bounds.IntersectRay(ray, out distance) && !bounds.Contains(ray.origin); }
         internal virtual bool OverlapsSphere(Vector3 p, float r) { return bounds.SqrDistance(p) <= r * r; }
     }
@@ -48,11 +47,6 @@ namespace UnityEngine
         internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalExtents { get { return Vector3.one * radius; } }
         float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Mathf.Max(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)); } }
-        public override Vector3 ClosestPoint(Vector3 position)
-        {
-            Vector3 c = bounds.center, d = position - c;
-            return d.magnitude <= WorldRadius ? position : c + d.normalized * WorldRadius;
-        }
         internal override bool OverlapsSphere(Vector3 p, float r) { return (p - bounds.center).magnitude <= r + WorldRadius; }
         internal override bool RaycastShape(Ray ray, out float distance)
         {
@@ -68,7 +62,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
         internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalExtents { get { return new Vector3(radius, Math.Max(height * 0.5f, radius), radius); } }
     }
@@ -78,15 +71,11 @@ namespace UnityEngine
 
     public class CharacterController : Collider
     {
-        float fallSpeed;
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float slopeLimit { get; set; } = 45f;
         public float stepOffset { get; set; } = 0.3f;
-        public float skinWidth { get; set; } = 0.08f;
         public bool isGrounded { get; private set; }
-        public Vector3 velocity { get; private set; }
         public CollisionFlags collisionFlags { get; private set; }
         internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalExtents { get { return new Vector3(radius, Math.Max(height * 0.5f, radius), radius); } }
@@ -115,15 +104,7 @@ namespace UnityEngine
                 }
             }
             collisionFlags = isGrounded ? CollisionFlags.Below : CollisionFlags.None;
-            velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return collisionFlags;
-        }
-
-        public bool SimpleMove(Vector3 speed)
-        {
-            fallSpeed = isGrounded ? 0f : fallSpeed + Physics.gravity.y * Time.deltaTime;
-            Move(new Vector3(speed.x, fallSpeed, speed.z) * Time.deltaTime);
-            return isGrounded;
         }
     }
 
@@ -131,15 +112,13 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public const int DefaultRaycastLayers = -5, AllLayers = -1;
 
         internal static IEnumerable<Collider> LiveColliders(int layerMask = AllLayers)
         {
@@ -151,7 +130,6 @@ namespace UnityEngine
         {
             return LiveColliders(layerMask).Where(c => c.OverlapsSphere(position, radius)).ToArray();
         }
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return OverlapSphere(position, radius, layerMask).Length > 0; }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -160,16 +138,10 @@ namespace UnityEngine
             {
                 if (!c.RaycastShape(ray, out float d) || d > maxDistance)
                     continue;
-                Vector3 p = ray.GetPoint(d), n = p - c.bounds.center;
-                Vector3 e = c.bounds.extents, r = new Vector3(n.x / Math.Max(e.x, 1e-6f), n.y / Math.Max(e.y, 1e-6f), n.z / Math.Max(e.z, 1e-6f));
-                if (!(c is SphereCollider))
-                    n = Math.Abs(r.x) >= Math.Abs(r.y) && Math.Abs(r.x) >= Math.Abs(r.z) ? new Vector3(Math.Sign(r.x), 0, 0)
-                        : Math.Abs(r.y) >= Math.Abs(r.z) ? new Vector3(0, Math.Sign(r.y), 0) : new Vector3(0, 0, Math.Sign(r.z));
-                hits.Add(new RaycastHit { collider = c, point = p, normal = n.normalized, distance = d });
+                hits.Add(new RaycastHit { collider = c, point = ray.GetPoint(d), distance = d });
             }
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -177,20 +149,12 @@ namespace UnityEngine
             hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
             return hits.Length > 0;
         }
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(ray, maxDistance, layerMask).Length > 0; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), maxDistance, layerMask); }
     }
 
     [Serializable]
     public struct LayerMask
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Character" };
-        [SerializeField] int m_Mask;
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
         public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName); }
         public static int GetMask(params string[] layerNames)
         {

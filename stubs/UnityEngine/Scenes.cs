@@ -14,7 +14,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : 0.9f; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     public static class Resources
@@ -23,8 +22,6 @@ namespace UnityEngine
         public static void Register(Object asset) { assets.Add(asset); }
         internal static void Clear() { assets.Clear(); }
         public static T[] LoadAll<T>(string path) where T : Object { return assets.Where(a => a != null && a is T).Cast<T>().ToArray(); }
-        public static Object[] LoadAll(string path, Type systemTypeInstance) { return assets.Where(a => a != null && systemTypeInstance.IsInstanceOfType(a)).ToArray(); }
-        public static T Load<T>(string path) where T : Object { return LoadAll<T>(path).FirstOrDefault(a => a.name == path || path.EndsWith("/" + a.name)); }
     }
 
     public static class Application
@@ -35,12 +32,6 @@ namespace UnityEngine
             get { return Directory.CreateDirectory(persistent ?? (persistent = Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"))).FullName; }
             set { persistent = value; }
         }
-        public static string dataPath { get { return Directory.GetCurrentDirectory(); } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
-        public static void Quit() { }
     }
 }
 
@@ -51,8 +42,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded { get { return !string.IsNullOrEmpty(name); } }
-        public bool IsValid() { return isLoaded; }
     }
 
     public static class SceneManager
@@ -60,7 +49,6 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         static readonly List<AsyncOperation> pending = new List<AsyncOperation>();
         static string active = "";
-        internal static float loadTime;
 
         public static void RegisterScene(string name, Action build) { builders[name] = build; }
         public static Scene GetActiveScene() { return new Scene { name = active }; }
@@ -78,7 +66,6 @@ namespace UnityEngine.SceneManagement
                     if (go.transform.parent == null && !go.keptOnLoad)
                         Lifecycle.DestroyNow(go);
             active = sceneName;
-            loadTime = Time.time;
             build?.Invoke();
         }
 
@@ -111,7 +98,6 @@ namespace UnityEngine.SceneManagement
         {
             pending.Clear();
             active = "";
-            loadTime = 0f;
         }
     }
 }

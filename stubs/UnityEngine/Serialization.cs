@@ -86,7 +86,7 @@ namespace UnityEngine
 
     internal static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent, bool worldSpace, Tuple<Vector3, Quaternion> place)
+        internal static Object Clone(Object original)
         {
             var map = new Dictionary<object, Object>(ReferenceEqualityComparer.Instance);
             if (!(original is GameObject) && !(original is Component))
@@ -113,13 +113,8 @@ namespace UnityEngine
                     Serialization.CopyFields(pair.Key, pair.Value, map, true, 0);
             }
             Transform t = root.transform;
-            if (parent != null)
-                t.SetParent(parent, false);
-            if (place != null || parent == null || worldSpace)
-            {
-                t.position = place != null ? place.Item1 : src.transform.position;
-                t.rotation = place != null ? place.Item2 : src.transform.rotation;
-            }
+            t.position = src.transform.position;
+            t.rotation = src.transform.rotation;
             root.m_Active = src.activeSelf;
             if (root.activeInHierarchy)
                 Lifecycle.HierarchyActiveChanged(root, true);

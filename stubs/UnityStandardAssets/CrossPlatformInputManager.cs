@@ -24,10 +24,5 @@ namespace UnityStandardAssets.CrossPlatformInput
         {
             return Input.GetButton(name);
         }
-
-        public static bool GetButtonDown(string name)
-        {
-            return Input.GetButtonDown(name);
-        }
     }
 }

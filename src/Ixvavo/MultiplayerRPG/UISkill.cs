@@ -1,4 +1,3 @@
-using UnityEngine;
 using UnityEngine.UI;
 
 namespace Ixvavo.MultiplayerRPG
@@ -65,15 +64,6 @@ namespace Ixvavo.MultiplayerRPG
         public void OnPointerExit()
         {
             UIInGameController.Singleton.HideSkillInfoToolTip();
-        }
-
-        public virtual void OnClick()
-        {
-            var uiSelectedSkill = UIInGameController.Singleton.SelectedSkill;
-            if (uiSelectedSkill != null && uiSelectedSkill.characterSkill.Equals(characterSkill))
-                UIInGameController.Singleton.DestroySelectedIcon();
-            else
-                UIInGameController.Singleton.SelectSkill(characterSkill);
         }
     }
 }
