@@ -117,6 +117,8 @@ namespace Example
             ironSkin.totalActionDuration = 0.3f;
             ironSkin.levels = new[] { new SkillLevel { usageMana = 5, coolDown = 1f, buffs = new[] { new SkillBuff { applyType = SkillBuff.BuffApplyType.Self, addStr = 5, addArmor = 10, buffDuration = 3f, applyRate = 1f } } } };
 
+            sword.skills = new[] { new ItemSkill { skill = powerStrike, level = 1 } };
+
             goblin = Asset<CharacterData>("Goblin");
             goblin.characterName = "Goblin";
             goblin.status = Stats(3, 3, 1, 40, 0, 3, 5, 1f);

@@ -120,6 +120,8 @@ namespace MultiplayerRPG.Tests
             Assert.Empty(me.Inventory.Items);
             Assert.Equal(damage + 5, me.Status.StatusCalculation.MinDamage);
             Assert.Equal(ExampleData.sword.name, hand.equipItem.characterItem.DataName);
+            CharacterSkill skill;
+            Assert.True(me.Skills.IsSkillAvailable(ExampleData.powerStrike.name, out skill));
 
             hand.OnClick();
             UI.inventory.OnClick();
@@ -128,6 +130,7 @@ namespace MultiplayerRPG.Tests
             Assert.Equal(new[] { 1 }, Stacks(me, ExampleData.sword));
             Assert.Equal(damage, me.Status.StatusCalculation.MinDamage);
             Assert.True(hand.equipItem == null);
+            Assert.False(me.Skills.IsSkillAvailable(ExampleData.powerStrike.name, out skill));
         }
 
         [Fact]
