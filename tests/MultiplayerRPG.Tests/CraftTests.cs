@@ -8,14 +8,6 @@ namespace MultiplayerRPG.Tests
 {
     public class CraftTests
     {
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            TestWorld.Run(1);
-            Input.SetKey(key, false);
-            TestWorld.Run(3);
-        }
-
         static string[] Materials(UIItemCraft craft)
         {
             return craft.MaterialItems.Select(m => m.labelTitle.text + " " + m.labelAmount.text).ToArray();
@@ -27,7 +19,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.Multiplayer);
             TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var ui = UIInGameController.Singleton;
-            Press(ui.showCraftKey);
+            TestWorld.PressKey(ui.showCraftKey);
             Assert.True(ui.crafts.IsVisible);
             var entry = Assert.Single(ui.crafts.Craftables);
             Assert.Equal(ExampleData.charmRecipe.name, entry.characterItemCraft.dataName);
@@ -44,7 +36,7 @@ namespace MultiplayerRPG.Tests
             entry.OnClick();
             Assert.Null(ui.SelectedItemCraft);
 
-            Press(ui.showCraftKey);
+            TestWorld.PressKey(ui.showCraftKey);
             Assert.False(ui.crafts.IsVisible);
         }
     }

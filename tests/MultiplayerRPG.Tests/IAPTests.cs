@@ -16,7 +16,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var shop = UIInGameController.Singleton.shop;
-            PressKey(KeyCode.P);
+            TestWorld.PressKey(KeyCode.P);
             Assert.True(shop.IsVisible);
             TestWorld.Until(() => shop.Entries.Count == 1);
             TestWorld.Run(2);
@@ -55,14 +55,6 @@ namespace MultiplayerRPG.Tests
             TestWorld.Run(20);
             Assert.False(replied);
             Assert.Equal(money, me.Inventory.Money);
-        }
-
-        static void PressKey(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            TestWorld.Run(1);
-            Input.SetKey(key, false);
-            TestWorld.Run(1);
         }
     }
 }

@@ -10,14 +10,6 @@ namespace MultiplayerRPG.Tests
     {
         static UIInGameController UI { get { return UIInGameController.Singleton; } }
 
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            TestWorld.Run(1);
-            Input.SetKey(key, false);
-            TestWorld.Run(3);
-        }
-
         /// <summary>The server drops an item as a slain monster does, at the given distance east of the player.</summary>
         static void DropNear(PlayerCharacterHandler me, ItemData item, int amount, float distance = 0f)
         {
@@ -64,7 +56,7 @@ namespace MultiplayerRPG.Tests
             var prototype = GlobalNetworkManager.Config.playerCharacterHandlerPrototype.gameObject;
             (prototype.GetComponent<PlayerMixInputController>() ?? prototype.AddComponent<PlayerMixInputController>()).controllerMode = PlayerMixInputController.ControllerMode.KEY_INPUT;
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
-            Press(UI.showInventoryKey);
+            TestWorld.PressKey(UI.showInventoryKey);
             DropNear(me, ExampleData.potion, 12);
             PickKey();
             Assert.Equal(new[] { 10, 2 }, Stacks(me, ExampleData.potion));
@@ -91,12 +83,12 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             Give(me, ExampleData.potion, 2);
-            Press(UI.showInventoryKey);
+            TestWorld.PressKey(UI.showInventoryKey);
             SetPotionOnFirstHotKey();
             Assert.Equal(ExampleData.potion.name, me.HotKeys.GetHotKey(UI.hotkeys.hotkeys[0].keyId).ActivatePotionItemDataName);
             Assert.Null(UI.SelectedItem);
             me.Status.CurrentHp = 50;
-            Press(UI.hotkeys.hotkeys[0].key);
+            TestWorld.PressKey(UI.hotkeys.hotkeys[0].key);
             Assert.Equal(new[] { 1 }, Stacks(me, ExampleData.potion));
             Assert.Contains(me.Status.Buffs, b => b.dataName == ExampleData.potion.name && b.applierType == CharacterBuff.APPLIER_TYPE_ITEM);
             TestWorld.Seconds(1.2f);
@@ -109,8 +101,8 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             Give(me, ExampleData.sword, 1);
-            Press(UI.showInventoryKey);
-            Press(UI.showEquipmentKey);
+            TestWorld.PressKey(UI.showInventoryKey);
+            TestWorld.PressKey(UI.showEquipmentKey);
             var damage = me.Status.StatusCalculation.MinDamage;
             var hand = UI.equipment.Slots[ItemData.EquipablePosition.Hand1];
             Entry(ExampleData.sword).OnClick();
@@ -140,9 +132,9 @@ namespace MultiplayerRPG.Tests
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             Give(me, ExampleData.potion, 13);
             Give(me, ExampleData.sword, 1);
-            Press(UI.showInventoryKey);
+            TestWorld.PressKey(UI.showInventoryKey);
             SetPotionOnFirstHotKey();
-            Press(UI.hotkeys.hotkeys[0].key);
+            TestWorld.PressKey(UI.hotkeys.hotkeys[0].key);
             Assert.Equal(new[] { 9, 3 }, Stacks(me, ExampleData.potion));
 
             Entry(ExampleData.potion, 1).OnClick();
@@ -163,7 +155,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             Give(me, ExampleData.sword, 1);
-            Press(UI.showInventoryKey);
+            TestWorld.PressKey(UI.showInventoryKey);
             Entry(ExampleData.sword).OnClick();
             UI.equipment.Slots[ItemData.EquipablePosition.Hand1].OnClick();
             TestWorld.Run(3);
@@ -195,7 +187,7 @@ namespace MultiplayerRPG.Tests
             PickKey();
             Assert.Equal(new[] { 1, 1 }, Stacks(me, ExampleData.armor));
             // Unmet requirement: level 3 armour on a level 1 character
-            Press(UI.showInventoryKey);
+            TestWorld.PressKey(UI.showInventoryKey);
             Entry(ExampleData.armor).OnClick();
             UI.equipment.Slots[ItemData.EquipablePosition.Body].OnClick();
             TestWorld.Run(3);
@@ -220,7 +212,7 @@ namespace MultiplayerRPG.Tests
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             Give(me, ExampleData.potion, 3);
             Give(me, ExampleData.sword, 1);
-            Press(UI.showInventoryKey);
+            TestWorld.PressKey(UI.showInventoryKey);
             Entry(ExampleData.sword).OnClick();
             UI.equipment.Slots[ItemData.EquipablePosition.Hand1].OnClick();
             SetPotionOnFirstHotKey();

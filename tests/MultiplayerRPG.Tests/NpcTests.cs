@@ -23,14 +23,6 @@ namespace MultiplayerRPG.Tests
             TestWorld.Run(3);
         }
 
-        static void PressKey(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            TestWorld.Run(1);
-            Input.SetKey(key, false);
-            TestWorld.Run(3);
-        }
-
         /// <summary>Walks up to the merchant with the keys and talks with the active-target key.</summary>
         static void WalkUpAndTalk(PlayerCharacterHandler me)
         {
@@ -139,7 +131,7 @@ namespace MultiplayerRPG.Tests
 
             var goblins = Object.FindObjectsOfType<MonsterHandler>();
             Kill(goblins[0], me);
-            PressKey(KeyCode.Q);
+            TestWorld.PressKey(KeyCode.Q);
             Assert.True(ui.quests.IsVisible);
             Assert.Equal("Kill Goblin 1/2 Times", ui.quests.Quests.Single().Tasks.Single().labelDescription.text);
             Press("ActiveTarget");
@@ -148,7 +140,7 @@ namespace MultiplayerRPG.Tests
             ChooseMenu(0);
 
             Kill(goblins[1], me);
-            PressKey(KeyCode.Q);
+            TestWorld.PressKey(KeyCode.Q);
             Assert.Equal("Kill Goblin 2/2 Times", ui.quests.Quests.Single().Tasks.Single().labelDescription.text);
             var money = me.Inventory.Money;
             var exp = me.Status.Exp;
@@ -189,7 +181,7 @@ namespace MultiplayerRPG.Tests
             Assert.Equal(20, me.Inventory.Money);
             WalkUpAndTalk(me);
             ChooseMenu(1);
-            PressKey(KeyCode.I);
+            TestWorld.PressKey(KeyCode.I);
             Buy(0, 2);
             Assert.Equal(0, me.Inventory.Money);
             Assert.Equal(2, Count(me, ExampleData.potion));

@@ -49,6 +49,15 @@ namespace MultiplayerRPG.Tests
             EngineLoop.Run((int)Math.Ceiling(seconds / EngineLoop.frameTime));
         }
 
+        /// <summary>A key held for one frame, then released, with a few frames for what it opens.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Run(1);
+            Input.SetKey(key, false);
+            Run(3);
+        }
+
         public static UILobbyController Lobby { get { return UILobbyController.Singleton; } }
 
         /// <summary>Multiplayer host: the lobby's Host button, a character created with the given class, Start game.</summary>

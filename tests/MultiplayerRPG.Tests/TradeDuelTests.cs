@@ -68,10 +68,7 @@ namespace MultiplayerRPG.Tests
             Assert.True(UI.trade.IsVisible);
             Assert.Equal("Other", UI.trade.labelTargetCharacterName.text);
 
-            Input.SetKey(KeyCode.I, true);
-            TestWorld.Run(1);
-            Input.SetKey(KeyCode.I, false);
-            TestWorld.Run(2);
+            TestWorld.PressKey(KeyCode.I);
             UI.inventory.Items.Single(i => i.characterItem.DataName == ExampleData.potion.name).OnClick();
             UI.trade.OnClickItemArea();
             Assert.True(UI.itemAmount.IsVisible);

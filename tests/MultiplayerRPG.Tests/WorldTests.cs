@@ -139,10 +139,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.Multiplayer);
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var window = UIInGameController.Singleton.status;
-            Input.SetKey(UIInGameController.Singleton.showStatusKey, true);
-            TestWorld.Run(1);
-            Input.SetKey(UIInGameController.Singleton.showStatusKey, false);
-            TestWorld.Run(1);
+            TestWorld.PressKey(UIInGameController.Singleton.showStatusKey);
             Assert.True(window.IsVisible);
             Assert.Equal(0, me.Status.StatusPoint);
             window.OnAddStrClick();
