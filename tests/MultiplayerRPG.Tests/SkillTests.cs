@@ -8,22 +8,36 @@ namespace MultiplayerRPG.Tests
 {
     public class SkillTests
     {
-        /// <summary>
-        /// In a started world, a Multiplayer host whose warrior has the given skills at level 1 in its saved record (the
-        /// program has no path that learns a level: class skills start at level 0, not learned).
-        /// </summary>
+        static UIInGameController UI { get { return UIInGameController.Singleton; } }
+
+        static UISkill Entry(SkillData skill)
+        {
+            return UI.skills.Skills.Single(s => s.characterSkill.dataName == skill.name);
+        }
+
+        /// <summary>The learn button of the skill's entry in the skills window.</summary>
+        static void Learn(SkillData skill)
+        {
+            Entry(skill).OnAddLevelClick();
+            TestWorld.Run(3);
+        }
+
+        /// <summary>In a started world, a Multiplayer warrior host who learns the given skills with skill points given to it.</summary>
         static PlayerCharacterHandler EnterWithSkills(params SkillData[] skills)
         {
-            TestWorld.Lobby.lobbyStartScene.OnHostButtonClick();
-            TestWorld.Until(() => TestWorld.Lobby.sceneState == UILobbyController.SceneState.CharacterList);
-            TestWorld.CreateCharacter("Hero", ExampleData.warrior);
-            var record = PlayerDatabase.me.Characters[PlayerDatabase.me.selectedCharacterId];
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            me.Status.SkillPoint = skills.Length;
+            TestWorld.PressKey(UI.showSkillsKey);
             foreach (var skill in skills)
-                record.SkillLevels.SaveRecord(new CharacterSkillLevelDatabase { characterId = record.CharacterId, dataName = skill.name, level = 1 });
-            TestWorld.Lobby.StartGame();
-            TestWorld.Until(() => PlayerCharacterHandler.Me != null && GlobalNetworkManager.State == GameState.Play);
-            TestWorld.Run(5);
-            return PlayerCharacterHandler.Me;
+                Learn(skill);
+            return me;
+        }
+
+        /// <summary>The first hotkey slot's key, then the skill's action time.</summary>
+        static void HotKey()
+        {
+            TestWorld.PressKey(KeyCode.Alpha1);
+            TestWorld.Seconds(0.4f);
         }
 
         /// <summary>The cast key for one frame, then the skill's action time.</summary>
@@ -41,10 +55,10 @@ namespace MultiplayerRPG.Tests
         }
 
         /// <summary>Casts; the goblin loses Power Strike's damage less its armour's share.</summary>
-        static void CastPowerStrikeOn(MonsterHandler goblin)
+        static void CastPowerStrikeOn(MonsterHandler goblin, System.Action cast = null)
         {
             var hp = goblin.Status.CurrentHp;
-            Cast();
+            (cast ?? Cast)();
             var armor = goblin.Status.StatusCalculation.Armor;
             var rate = 1f - 0.06f * armor / (1f + 0.06f * Mathf.Abs(armor));
             var level = ExampleData.powerStrike.levels[0];
@@ -52,14 +66,69 @@ namespace MultiplayerRPG.Tests
         }
 
         [Fact]
-        public void PowerStrikeOnAGoblinDealsTheSkillsDamageForItsMana()
+        public void ANewWarriorLearnsPowerStrikeAtLevelTwoAndCastsItFromAHotKey()
         {
             TestWorld.Start(HostType.Multiplayer);
-            var me = EnterWithSkills(ExampleData.powerStrike);
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            me.Teleport(ExampleMap.MonsterAreaPosition + new Vector3(-8f, 0f, 0f));
+            foreach (var prey in TestWorld.Goblins())
+            {
+                TestWorld.Until(() =>
+                {
+                    var direction = prey.transform.position - me.transform.position;
+                    Input.SetAxis("Horizontal", direction.x);
+                    Input.SetAxis("Vertical", direction.z);
+                    return me.ClosestDistanceToBounds(prey) <= me.AttackDistance && Vector3.Dot(me.transform.forward, direction.normalized) > 0.9f;
+                });
+                Input.SetAxis("Horizontal", 0f);
+                Input.SetAxis("Vertical", 0f);
+                Input.SetButton("Fire1", true);
+                TestWorld.Until(() => prey.IsDead());
+                Input.SetButton("Fire1", false);
+            }
+            Assert.Equal(2, me.Status.Level);
+            TestWorld.PressKey(UI.showSkillsKey);
+            Assert.Equal(0, Entry(ExampleData.powerStrike).characterSkill.level);
+            Learn(ExampleData.powerStrike);
+            Assert.Equal(1, Entry(ExampleData.powerStrike).characterSkill.level);
+            Assert.Equal(0, me.Status.SkillPoint);
+
+            Entry(ExampleData.powerStrike).OnClick();
+            UI.hotkeys.hotkeys[0].OnClick();
+            TestWorld.PressKey(UI.showSkillsKey);
+            TestWorld.Until(() => !TestWorld.Goblins()[0].IsDead());
             var goblin = TestWorld.FaceAGoblin(me);
             var mana = me.Status.CurrentMana;
-            CastPowerStrikeOn(goblin);
+            CastPowerStrikeOn(goblin, HotKey);
             Assert.InRange(mana - me.Status.CurrentMana, ExampleData.powerStrike.levels[0].usageMana - 0.2f, ExampleData.powerStrike.levels[0].usageMana);
+        }
+
+        [Fact]
+        public void ALevelIsNotLearnedWithoutSkillPointsOrPastTheLastAndAHotKeyWaitsForTheRespawn()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            TestWorld.PressKey(UI.showSkillsKey);
+            Learn(ExampleData.ironSkin);
+            Assert.Equal(0, Entry(ExampleData.ironSkin).characterSkill.level);
+            me.Status.SkillPoint = 2;
+            Learn(ExampleData.ironSkin);
+            Learn(ExampleData.ironSkin);
+            Assert.Equal(1, Entry(ExampleData.ironSkin).characterSkill.level);
+            Assert.Equal(1, me.Status.SkillPoint);
+
+            Entry(ExampleData.ironSkin).OnClick();
+            UI.hotkeys.hotkeys[0].OnClick();
+            me.ReceiveDamage(null, 100000, true);
+            TestWorld.Run(2);
+            var mana = me.Status.CurrentMana;
+            HotKey();
+            Assert.Equal(mana, me.Status.CurrentMana);
+            Assert.Empty(me.Status.Buffs);
+            UI.exit.OnClickRespawn();
+            TestWorld.Run(2);
+            HotKey();
+            Assert.Single(me.Status.Buffs);
         }
 
         [Fact]

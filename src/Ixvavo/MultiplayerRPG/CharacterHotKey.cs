@@ -67,13 +67,13 @@ namespace Ixvavo.MultiplayerRPG
         }
 
         /// <summary>
-        /// Checked against the local player: the potion is in the inventory, the equipment is in
-        /// the inventory (to be equipped), or the skill is learned and cooled down.
+        /// Checked against the local player, who must be alive: the potion is in the inventory, the
+        /// equipment is in the inventory (to be equipped), or the skill is learned and cooled down.
         /// </summary>
         public bool CanActive()
         {
             var me = PlayerCharacterHandler.Me;
-            if (me == null || IsEmpty())
+            if (me == null || me.IsDead() || IsEmpty())
                 return false;
             if (!string.IsNullOrEmpty(activatePotionItemDataName))
                 return me.Inventory.CountItemByDataName(activatePotionItemDataName) > 0;

@@ -95,6 +95,28 @@ namespace Ixvavo.MultiplayerRPG
             LearnSkills.Add(newSkill);
         }
 
+        #region Skill points
+        public void AddSkillLevel(string dataName)
+        {
+            CmdAddSkillLevel(dataName);
+        }
+
+        /// <summary>
+        /// Raises a learned skill by one level when its next level's requirements pass, for that
+        /// level's skill points.
+        /// </summary>
+        [Command]
+        protected void CmdAddSkillLevel(string dataName)
+        {
+            var index = LearnSkills.FindIndex(a => a.dataName == dataName);
+            if (index < 0 || !LearnSkills[index].IsPassRequirements(Handler.Status, this))
+                return;
+            Handler.Status.SkillPoint -= LearnSkills[index].RequireSkillPoint;
+            DoAddSkillLevelWithoutValidate(dataName, 1);
+            UpdateEquipmentSkills();
+        }
+        #endregion
+
         /// <summary>
         /// Rebuilds Skills in place; an equipped item's skill adds its level to the learned one, and
         /// each skill keeps its last cast time.

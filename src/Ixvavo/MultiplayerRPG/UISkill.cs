@@ -56,6 +56,25 @@ namespace Ixvavo.MultiplayerRPG
                 labelLevel.text = string.Empty;
         }
 
+        /// <summary>
+        /// A second click on the selected skill deselects it; a click on another skill replaces the
+        /// selection.
+        /// </summary>
+        public virtual void OnClick()
+        {
+            var uiSelectedSkill = UIInGameController.Singleton.SelectedSkill;
+            if (uiSelectedSkill != null && uiSelectedSkill.characterSkill.Equals(characterSkill))
+                UIInGameController.Singleton.DestroySelectedIcon();
+            else
+                UIInGameController.Singleton.SelectSkill(characterSkill);
+        }
+
+        public void OnAddLevelClick()
+        {
+            if (PlayerCharacterHandler.Me != null)
+                PlayerCharacterHandler.Me.Skills.AddSkillLevel(characterSkill.dataName);
+        }
+
         public void OnPointerEnter()
         {
             UIInGameController.Singleton.ShowSkillInfoToolTip(this);
