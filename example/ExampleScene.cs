@@ -85,6 +85,13 @@ namespace Example
             ExampleUI.BuildInGame();
             foreach (var manager in new MonoBehaviour[] { global, login, chat, iap, game })
                 manager.gameObject.SetActive(true);
+            // The player prefab: the config's own, with the mix controller (keys move; a click on the ground, a monster, an
+            // item or an NPC acts). Made once a world: the start scene loaded again keeps it.
+            if (global.config.playerCharacterHandlerPrototype == null)
+            {
+                global.config.playerCharacterHandlerPrototype = GameNetworkManagerConfig.CreatePlayerCharacterHandlerPrototype("_characterHandlerPrototype_");
+                global.config.playerCharacterHandlerPrototype.gameObject.AddComponent<PlayerMixInputController>().controllerMode = PlayerMixInputController.ControllerMode.BOTH;
+            }
         }
 
         public static GameObject New(string name, Transform parent = null)

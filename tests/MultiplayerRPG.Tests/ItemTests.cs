@@ -53,8 +53,6 @@ namespace MultiplayerRPG.Tests
         public void PickedUpItemsStackInTheInventoryWindow()
         {
             TestWorld.Start(HostType.Multiplayer);
-            var prototype = GlobalNetworkManager.Config.playerCharacterHandlerPrototype.gameObject;
-            (prototype.GetComponent<PlayerMixInputController>() ?? prototype.AddComponent<PlayerMixInputController>()).controllerMode = PlayerMixInputController.ControllerMode.KEY_INPUT;
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             TestWorld.PressKey(UI.showInventoryKey);
             DropNear(me, ExampleData.potion, 12);

@@ -84,8 +84,7 @@ namespace MultiplayerRPG.Tests
         public void TalkShowsTheDialogAndItsMenusMoveOnOrClose()
         {
             TestWorld.Start(HostType.Multiplayer);
-            var prototype = GlobalNetworkManager.Config.playerCharacterHandlerPrototype.gameObject;
-            (prototype.GetComponent<PlayerMixInputController>() ?? prototype.AddComponent<PlayerMixInputController>()).controllerMode = PlayerMixInputController.ControllerMode.POINT_CLICK;
+            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>().controllerMode = PlayerMixInputController.ControllerMode.POINT_CLICK;
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             ClickMerchant();
             Assert.True(Dialog.IsVisible);

@@ -21,6 +21,9 @@ namespace MultiplayerRPG.Tests
             return path;
         }
 
+        /// <summary>The mode of the example player's mix controller, which Start sets to the keys.</summary>
+        public static PlayerMixInputController.ControllerMode ExampleControllerMode { get; private set; }
+
         /// <summary>A new world on the given data folder (a new one when null): the program started again.</summary>
         public static GlobalNetworkManager Start(HostType hostType, string dataFolder = null, bool mysql = false, params string[] commandLine)
         {
@@ -30,6 +33,11 @@ namespace MultiplayerRPG.Tests
             ExampleScene.hostType = hostType;
             ExampleScene.databaseHandlerFactory = mysql ? ExampleScene.MySQLHandler : null;
             var global = ExampleScene.Build();
+            // The example's player mixes clicks and keys (BOTH), where the action keys act only while a move key is held;
+            // the tests press them standing, so they play by the keys unless a test sets another mode.
+            var mix = GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>();
+            ExampleControllerMode = mix.controllerMode;
+            mix.controllerMode = PlayerMixInputController.ControllerMode.KEY_INPUT;
             Run(2);
             return global;
         }

@@ -107,8 +107,8 @@ namespace MultiplayerRPG.Tests
         public void MixControllerSwitchesBetweenClicksAndKeys()
         {
             TestWorld.Start(HostType.Multiplayer);
-            // A game whose player prefab carries the mix controller, set to switch by the input.
-            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.gameObject.AddComponent<PlayerMixInputController>().controllerMode = PlayerMixInputController.ControllerMode.BOTH;
+            // The example's player prefab carries the mix controller; in the example's mode it switches by the input.
+            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>().controllerMode = TestWorld.ExampleControllerMode;
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var keys = me.GetComponent<PlayerKeyInputController>();
             var clicks = me.GetComponent<PlayerPointClickInputController>();
