@@ -26,7 +26,8 @@ namespace Example
 
         /// <summary>
         /// Gives every empty UI field (Text, InputField, Button, Image, RawImage, ScrollRect, a Transform or GameObject)
-        /// a child object of its own, and every empty serializable event or class field a new instance.
+        /// a child object of its own, every empty array field an empty array, and every empty serializable event or class
+        /// field a new instance.
         /// </summary>
         public static void Fill(Component component)
         {
@@ -41,6 +42,8 @@ namespace Example
                     field.SetValue(component, ExampleScene.New(field.Name, component.transform));
                 else if (typeof(Component).IsAssignableFrom(type) && type.Namespace == "UnityEngine.UI" && !type.IsAbstract)
                     field.SetValue(component, ExampleScene.New(field.Name, component.transform).AddComponent(type));
+                else if (type.IsArray)
+                    field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
                 else if (!typeof(UnityEngine.Object).IsAssignableFrom(type) && type.IsClass && !type.IsArray && type != typeof(string)
                     && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
                     field.SetValue(component, Activator.CreateInstance(type));

@@ -134,6 +134,28 @@ namespace MultiplayerRPG.Tests
         }
 
         [Fact]
+        public void ThePointerOverAWindowStopsAWalk()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>().controllerMode = TestWorld.ExampleControllerMode;
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            TestWorld.PressKey(UIInGameController.Singleton.showInventoryKey);
+            var stopped = Vector3.zero;
+            var log = CaptureLog(() =>
+            {
+                Input.SetAxis("Vertical", 1f);
+                TestWorld.Run(5);
+                UnityEngine.EventSystems.EventSystem.current.objectsUnderPointer.Add(UIInGameController.Singleton.inventory.gameObject);
+                TestWorld.Run(1);
+                stopped = me.transform.position;
+                TestWorld.Seconds(0.5f);
+                Input.SetAxis("Vertical", 0f);
+            });
+            Assert.Equal(stopped, me.transform.position);
+            Assert.DoesNotContain("Error:", log);
+        }
+
+        [Fact]
         public void StatusPointsAreSpentThroughTheStatusWindowWhileAnyAreLeft()
         {
             TestWorld.Start(HostType.Multiplayer);
