@@ -45,6 +45,19 @@ namespace MultiplayerRPG.Tests
         }
 
         [Fact]
+        public void StartGameWithNoCharacterIsIgnored()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            var lobby = TestWorld.Lobby;
+            lobby.lobbyStartScene.OnHostButtonClick();
+            TestWorld.Until(() => lobby.sceneState == UILobbyController.SceneState.CharacterList);
+            lobby.StartGame();
+            TestWorld.Run(10);
+            Assert.Equal(UILobbyController.SceneState.CharacterList, lobby.sceneState);
+            Assert.Equal(GameState.Lobby, GlobalNetworkManager.State);
+        }
+
+        [Fact]
         public void LiteDBHandlerRoundTripsRecordsAndAnswersNullOrEmptyWhereNothingMatches()
         {
             TestWorld.Start(HostType.Multiplayer);

@@ -111,6 +111,7 @@ namespace Ixvavo.MultiplayerRPG
             {
                 player = new PlayerDatabase();
                 player.Id = OfflinePlayerId;
+                player.selectedCharacterId = string.Empty;
                 Players.Upsert(player);
             }
             foreach (var character in Characters.Find(x => x.PlayerId == OfflinePlayerId).ToList())
