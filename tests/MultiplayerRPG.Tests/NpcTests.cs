@@ -113,6 +113,25 @@ namespace MultiplayerRPG.Tests
             Assert.Null(me.NpcTalkHandler.TargetNpcTalk);
         }
 
+        /// <summary>The talk key on each side of the merchant, 0.5 m and 0.9 m between the bodies (the talk distance is 1 m).</summary>
+        [Fact]
+        public void TheTalkKeyOpensTheMerchantFromEachSideWithinTheTalkDistance()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            var merchant = Merchant();
+            foreach (var gap in new[] { 0.5f, 0.9f })
+            foreach (var side in new[] { Vector3.right, Vector3.forward, -Vector3.right, -Vector3.forward })
+            {
+                me.Teleport(merchant.transform.position + side * ((me.PhysicCollider.bounds.size.x + merchant.PhysicCollider.bounds.size.x) / 2f + gap));
+                TestWorld.Run(2);
+                Assert.Equal(gap, me.ClosestDistanceBetweenColliders(merchant), 2);
+                Press("ActiveTarget");
+                Assert.True(Dialog.IsVisible, gap + " m at " + side);
+                ChooseMenu(2);
+            }
+        }
+
         [Fact]
         public void AcceptedQuestProgressesWithKillsAndRewardsOnceAndIsSaved()
         {

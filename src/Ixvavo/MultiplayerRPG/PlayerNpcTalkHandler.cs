@@ -12,22 +12,18 @@ namespace Ixvavo.MultiplayerRPG
         public NpcHandler TargetNpcTalk { get; protected set; }
 
         /// <summary>
-        /// Talks to the nearest NPC within the talk distance.
+        /// Talks to the nearest NPC within the talk distance, measured between the two bodies as the server does.
         /// </summary>
         public void NpcTalk()
         {
             NpcHandler nearestNpc = null;
-            var nearestDistance = float.MaxValue;
-            var hitColliders = Physics.OverlapSphere(transform.position, GlobalNetworkManager.Config.npcTalkDistance, LayerMask.GetMask("Character"));
-            foreach (var hitCollider in hitColliders)
+            var nearestDistance = GlobalNetworkManager.Config.npcTalkDistance;
+            foreach (var npc in FindObjectsOfType<NpcHandler>())
             {
-                if (hitCollider == null)
+                if (npc.GetNpcResponseTypeForCharacter(Handler) != NpcHandler.NpcResponseType.TALK)
                     continue;
-                var npc = hitCollider.GetComponent<NpcHandler>();
-                if (npc == null || npc.GetNpcResponseTypeForCharacter(Handler) != NpcHandler.NpcResponseType.TALK)
-                    continue;
-                var distance = Vector3.Distance(transform.position, npc.transform.position);
-                if (distance < nearestDistance)
+                var distance = Handler.ClosestDistanceBetweenColliders(npc);
+                if (distance <= nearestDistance)
                 {
                     nearestNpc = npc;
                     nearestDistance = distance;
