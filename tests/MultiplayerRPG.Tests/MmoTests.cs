@@ -64,8 +64,8 @@ namespace MultiplayerRPG.Tests
 
         /// <summary>
         /// Each refusal reaches the lobby's error event with its code: a short username, one with other characters, a
-        /// taken character name (a new one is then made), no game server for the map (this program hosts none), a
-        /// wrong password, and, on a dedicated server, an account another program has logged in.
+        /// taken character name (the error dialog says so; a new one is then made), no game server for the map (this
+        /// program hosts none), a wrong password, and, on a dedicated server, an account another program has logged in.
         /// </summary>
         [Fact]
         public void RefusalsReachTheLobbyWithTheirCodes()
@@ -99,6 +99,7 @@ namespace MultiplayerRPG.Tests
                 lobby.characterListScene.OnCreateCharacterClick();
                 lobby.characterCreateScene.inputCharacterName.text = "Alpha";
                 refused(lobby.characterCreateScene.OnConfirmCreateCharacterClick, MsgErrorFromServer.ErrorCharacterNameAlreadyExists);
+                Assert.Equal("Character name already exists", UIGameSceneController.Singleton.messageDialog.Message);
                 TestWorld.CreateCharacter("Gamma");
                 Assert.Equal(2, lobby.characterListScene.SelectableCharacters.Count);
                 refused(lobby.StartGame, MsgErrorFromServer.ErrorSceneNotReady);

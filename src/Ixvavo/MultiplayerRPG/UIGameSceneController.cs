@@ -43,7 +43,7 @@ namespace Ixvavo.MultiplayerRPG
                 messageDialog.IsShowButtonCancel = false;
                 messageDialog.Title = "Error";
                 messageDialog.ButtonYesText = "OK";
-                // Codes outside 1–8 leave the previous message text in the dialog.
+                // Codes outside 1–10 leave the previous message text in the dialog.
                 switch (message.errorCode)
                 {
                     case 1:
@@ -69,6 +69,12 @@ namespace Ixvavo.MultiplayerRPG
                         break;
                     case 8:
                         messageDialog.Message = "Scene server is not ready";
+                        break;
+                    case 9:
+                        messageDialog.Message = "Character name already exists";
+                        break;
+                    case 10:
+                        messageDialog.Message = "Database error";
                         break;
                 }
                 messageDialog.Show();
