@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Net;
 using System.Runtime.CompilerServices;
 using UnityEngine.Networking.NetworkSystem;
 
@@ -266,7 +267,7 @@ namespace UnityEngine.Networking
             this.serverPort = serverPort;
             var conn = NewConnection(serverIp);
             NetworkServerSimple server;
-            if (LocalTransport.ports.TryGetValue(serverPort, out server))
+            if (IsThisMachine(serverIp) && LocalTransport.ports.TryGetValue(serverPort, out server))
             {
                 server.Accept(conn, false);
                 LocalTransport.Enqueue(() =>
@@ -278,7 +279,7 @@ namespace UnityEngine.Networking
                 });
                 return;
             }
-            // Nobody listens there: the attempt ends in an error (UNET's Timeout) and a disconnect.
+            // Another machine, or nobody listens there: the attempt ends in an error (UNET's Timeout) and a disconnect.
             LocalTransport.Enqueue(() =>
             {
                 if (!conn.isConnected)
@@ -290,6 +291,12 @@ namespace UnityEngine.Networking
                 conn.InvokeHandler(MsgType.Error, new NetworkReader(writer.ToArray()), 0);
                 conn.Lost();
             });
+        }
+
+        // No sockets: only this machine's addresses reach the servers of this process.
+        private static bool IsThisMachine(string address)
+        {
+            return Array.Exists(new[] { "localhost", "127.0.0.1", Dns.GetHostName() }, name => string.Equals(name, address, StringComparison.OrdinalIgnoreCase));
         }
 
         internal void ConnectLocal()

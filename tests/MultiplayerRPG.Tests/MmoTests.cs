@@ -125,6 +125,26 @@ namespace MultiplayerRPG.Tests
             }
         }
 
+        /// <summary>A Join to an address that is not this machine's fails as a connection does: the client is disconnected.</summary>
+        [Fact]
+        public void JoinToAnotherMachineIsRefused()
+        {
+            TestWorld.Start(HostType.MMO);
+            var lobby = TestWorld.Lobby;
+            lobby.lobbyStartScene.OnServerButtonClick();
+            TestWorld.Until(() => LoginNetworkManager.Singleton.GameServers.ContainsScene(ExampleScene.MapScene));
+            var disconnected = false;
+            GenericNetworkManagerEvents.GenericEvent onDisconnect = () => disconnected = true;
+            LoginNetworkManager.Events.onClientDisconnect += onDisconnect;
+            SetCredentials("player_one", "secret");
+            lobby.lobbyStartScene.inputNetworkAddress.text = "no.such.host";
+            lobby.lobbyStartScene.OnJoinButtonClick();
+            TestWorld.Until(() => disconnected);
+            LoginNetworkManager.Events.onClientDisconnect -= onDisconnect;
+            TestWorld.Run(10);
+            Assert.Equal(UILobbyController.SceneState.MainMenu, lobby.sceneState);
+        }
+
         static void SetCredentials(string username, string password)
         {
             TestWorld.Lobby.lobbyStartScene.inputUsername.text = username;
