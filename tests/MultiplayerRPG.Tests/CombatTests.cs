@@ -53,7 +53,7 @@ namespace MultiplayerRPG.Tests
         public void ClickedGoblinsAreWalkedToAndKilledAndTheSecondKillLevelsUp()
         {
             TestWorld.Start(HostType.Multiplayer);
-            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>().controllerMode = PlayerMixInputController.ControllerMode.POINT_CLICK;
+            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>().controllerMode = TestWorld.ExampleControllerMode;
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             me.Teleport(ExampleMap.MonsterAreaPosition + new Vector3(-8f, 0f, 0f));
             for (var i = 0; i < 2; ++i)

@@ -63,8 +63,8 @@ namespace MultiplayerRPG.Tests
             Assert.Equal(new[] { 10, 7 }, Stacks(me, ExampleData.potion));
             Assert.Equal(new[] { "10/10", "7/10" }, UI.inventory.Items.Select(i => i.labelAmount.text));
 
-            // In point-click mode, a click on a drop a little way off: the player walks to it and picks it up.
-            me.GetComponent<PlayerMixInputController>().controllerMode = PlayerMixInputController.ControllerMode.POINT_CLICK;
+            // In the example's mode, a click on a drop a little way off: the player walks to it and picks it up.
+            me.GetComponent<PlayerMixInputController>().controllerMode = TestWorld.ExampleControllerMode;
             DropNear(me, ExampleData.sword, 1, 3f);
             var drop = Object.FindObjectOfType<CharacterItemDrop>();
             Input.mousePosition = new Vector3(drop.transform.position.x, drop.transform.position.z, 0f);

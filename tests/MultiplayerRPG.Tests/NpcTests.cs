@@ -84,7 +84,7 @@ namespace MultiplayerRPG.Tests
         public void TalkShowsTheDialogAndItsMenusMoveOnOrClose()
         {
             TestWorld.Start(HostType.Multiplayer);
-            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>().controllerMode = PlayerMixInputController.ControllerMode.POINT_CLICK;
+            GlobalNetworkManager.Config.playerCharacterHandlerPrototype.GetComponent<PlayerMixInputController>().controllerMode = TestWorld.ExampleControllerMode;
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             ClickMerchant();
             Assert.True(Dialog.IsVisible);
