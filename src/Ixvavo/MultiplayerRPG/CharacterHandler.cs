@@ -381,18 +381,28 @@ namespace Ixvavo.MultiplayerRPG
         /// </summary>
         public void PickItem()
         {
-            CharacterItemDrop nearestItemDrop = null;
-            var nearestDistance = GlobalNetworkManager.Config.itemPickDistance;
-            foreach (var itemDrop in FindObjectsOfType<CharacterItemDrop>())
+            PickItem(FindNearest<CharacterItemDrop>(GlobalNetworkManager.Config.itemPickDistance));
+        }
+
+        /// <summary>
+        /// The nearest T that the filter accepts within the distance, measured between the two
+        /// bodies; null when there is none.
+        /// </summary>
+        public T FindNearest<T>(float distance, System.Func<T, bool> filter = null) where T : GameEntity
+        {
+            T nearest = null;
+            foreach (var entity in FindObjectsOfType<T>())
             {
-                var distance = ClosestDistanceBetweenColliders(itemDrop);
-                if (distance <= nearestDistance)
+                if (filter != null && !filter(entity))
+                    continue;
+                var entityDistance = ClosestDistanceBetweenColliders(entity);
+                if (entityDistance <= distance)
                 {
-                    nearestItemDrop = itemDrop;
-                    nearestDistance = distance;
+                    nearest = entity;
+                    distance = entityDistance;
                 }
             }
-            PickItem(nearestItemDrop);
+            return nearest;
         }
 
         public void PickItem(CharacterItemDrop itemDrop)

@@ -16,21 +16,8 @@ namespace Ixvavo.MultiplayerRPG
         /// </summary>
         public void NpcTalk()
         {
-            NpcHandler nearestNpc = null;
-            var nearestDistance = GlobalNetworkManager.Config.npcTalkDistance;
-            foreach (var npc in FindObjectsOfType<NpcHandler>())
-            {
-                if (npc.GetNpcResponseTypeForCharacter(Handler) != NpcHandler.NpcResponseType.TALK)
-                    continue;
-                var distance = Handler.ClosestDistanceBetweenColliders(npc);
-                if (distance <= nearestDistance)
-                {
-                    nearestNpc = npc;
-                    nearestDistance = distance;
-                }
-            }
-            if (nearestNpc != null)
-                NpcTalk(nearestNpc);
+            NpcTalk(Handler.FindNearest<NpcHandler>(GlobalNetworkManager.Config.npcTalkDistance,
+                npc => npc.GetNpcResponseTypeForCharacter(Handler) == NpcHandler.NpcResponseType.TALK));
         }
 
         public void NpcTalk(NpcHandler npc)
