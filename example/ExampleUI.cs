@@ -44,7 +44,7 @@ namespace Example
                     field.SetValue(component, ExampleScene.New(field.Name, component.transform).AddComponent(type));
                 else if (type.IsArray)
                     field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
-                else if (!typeof(UnityEngine.Object).IsAssignableFrom(type) && type.IsClass && !type.IsArray && type != typeof(string)
+                else if (!typeof(UnityEngine.Object).IsAssignableFrom(type) && type.IsClass && type != typeof(string)
                     && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
                     field.SetValue(component, Activator.CreateInstance(type));
             }
