@@ -73,15 +73,7 @@ namespace MultiplayerRPG.Tests
             me.Teleport(ExampleMap.MonsterAreaPosition + new Vector3(-8f, 0f, 0f));
             foreach (var prey in TestWorld.Goblins())
             {
-                TestWorld.Until(() =>
-                {
-                    var direction = prey.transform.position - me.transform.position;
-                    Input.SetAxis("Horizontal", direction.x);
-                    Input.SetAxis("Vertical", direction.z);
-                    return me.ClosestDistanceToBounds(prey) <= me.AttackDistance && Vector3.Dot(me.transform.forward, direction.normalized) > 0.9f;
-                });
-                Input.SetAxis("Horizontal", 0f);
-                Input.SetAxis("Vertical", 0f);
+                TestWorld.WalkInReach(me, prey);
                 Input.SetButton("Fire1", true);
                 TestWorld.Until(() => prey.IsDead());
                 Input.SetButton("Fire1", false);

@@ -117,7 +117,7 @@ namespace MultiplayerRPG.Tests
 
         /// <summary>
         /// Puts the player 3 m west of a goblin and the other goblin behind the player (out of its swing), then walks the
-        /// player by the keys, steering at the goblin, until it is in reach.
+        /// player into the goblin's reach.
         /// </summary>
         public static MonsterHandler FaceAGoblin(PlayerCharacterHandler me)
         {
@@ -125,16 +125,22 @@ namespace MultiplayerRPG.Tests
             var position = goblins[0].transform.position;
             me.Teleport(position + new Vector3(-3f, 0f, 0f));
             goblins[1].Teleport(position + new Vector3(-5f, 0f, 0f));
+            WalkInReach(me, goblins[0]);
+            return goblins[0];
+        }
+
+        /// <summary>Walks the player by the keys, steering at the target, until it is in reach and faces it.</summary>
+        public static void WalkInReach(PlayerCharacterHandler me, GameEntity target)
+        {
             Until(() =>
             {
-                var direction = goblins[0].transform.position - me.transform.position;
+                var direction = target.transform.position - me.transform.position;
                 Input.SetAxis("Horizontal", direction.x);
                 Input.SetAxis("Vertical", direction.z);
-                return me.ClosestDistanceToBounds(goblins[0]) <= me.AttackDistance;
+                return me.ClosestDistanceToBounds(target) <= me.AttackDistance && Vector3.Dot(me.transform.forward, direction.normalized) > 0.9f;
             });
             Input.SetAxis("Horizontal", 0f);
             Input.SetAxis("Vertical", 0f);
-            return goblins[0];
         }
 
         public static void CreateCharacter(string characterName, CharacterData characterClass = null)
