@@ -100,6 +100,7 @@ namespace Example
             var sceneController = ExampleScene.Inactive<UIGameSceneController>("UIGameSceneController");
             sceneController.blackFade = Add<UIBlackFade>("BlackFade", sceneController.transform);
             sceneController.messageDialog = Add<UIMessageDialog>("MessageDialog", sceneController.transform);
+            sceneController.messageDialog.gameObject.SetActive(false);
             sceneController.gameObject.SetActive(true);
 
             var characterController = ExampleScene.Inactive<UIInGameCharacterController>("UIInGameCharacterController");

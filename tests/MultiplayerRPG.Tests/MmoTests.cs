@@ -73,6 +73,8 @@ namespace MultiplayerRPG.Tests
             TestWorld.Start(HostType.MMO);
             GlobalNetworkManager.Singleton.hostGameServer = false;
             var lobby = TestWorld.Lobby;
+            var dialog = UIGameSceneController.Singleton.messageDialog;
+            Assert.False(dialog.IsVisible);
             var errors = new List<short>();
             GenericNetworkManagerEvents.ClientErrorEvent onError = message => errors.Add(message.errorCode);
             LoginNetworkManager.Events.onClientError += onError;
@@ -85,6 +87,7 @@ namespace MultiplayerRPG.Tests
                     TestWorld.Until(() => errors.Count > 0);
                     TestWorld.Run(5);
                     Assert.Equal(new[] { code }, errors);
+                    Assert.True(dialog.IsVisible);
                 };
                 SetCredentials("abc", "secret");
                 refused(lobby.lobbyStartScene.OnHostButtonClick, MsgErrorFromServer.ErrorInvalidLoginUserNameLength);
@@ -95,6 +98,8 @@ namespace MultiplayerRPG.Tests
                 SetCredentials("player_one", "secret");
                 lobby.lobbyStartScene.OnHostButtonClick();
                 TestWorld.Until(() => lobby.sceneState == UILobbyController.SceneState.CharacterList);
+                dialog.buttonYes.onClick.Invoke();
+                Assert.False(dialog.IsVisible);
                 TestWorld.CreateCharacter("Alpha");
                 lobby.characterListScene.OnCreateCharacterClick();
                 lobby.characterCreateScene.inputCharacterName.text = "Alpha";
@@ -107,6 +112,7 @@ namespace MultiplayerRPG.Tests
 
                 SetCredentials("player_one", "wrong");
                 refused(lobby.lobbyStartScene.OnHostButtonClick, MsgErrorFromServer.ErrorInvalidLoginAccount);
+                Assert.Equal("Invalid username or password", dialog.Message);
 
                 lobby.lobbyStartScene.OnServerButtonClick();
                 var other = new NetworkClient();
