@@ -112,6 +112,20 @@ namespace MultiplayerRPG.Tests
         }
 
         [Fact]
+        public void WeaponDamagesOfLikeNamesAreEachSpawnedByTheirOwnAssetId()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            var names = new[] { "Stomp", "Storm", "SwordSlash01", "SwordSlash02" };
+            foreach (var name in names)
+                GameNetworkManagerConfig.AddWeaponDamageToMap(GameNetworkManagerConfig.CreateWeaponDamagePrototype(name));
+            foreach (var name in names)
+            {
+                var prefab = GameNetworkManagerConfig.GetWeaponDamage(name).gameObject;
+                Assert.Same(prefab, UnityEngine.Networking.ClientScene.prefabs[prefab.GetComponent<UnityEngine.Networking.NetworkIdentity>().assetId]);
+            }
+        }
+
+        [Fact]
         public void AGoblinHuntsAnIdlePlayerDown()
         {
             TestWorld.Start(HostType.Multiplayer);

@@ -270,7 +270,8 @@ namespace Ixvavo.MultiplayerRPG
                     // Register prototypes
                     if (!ClientScene.prefabs.ContainsValue(instantiatedWeaponDamage.gameObject))
                     {
-                        ClientScene.RegisterPrefab(instantiatedWeaponDamage.gameObject, NetworkHash128.Parse(weaponDamagePrototypeAssetId + assetId));
+                        byte[] assetHash = System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(weaponDamagePrototypeAssetId + assetId));
+                        ClientScene.RegisterPrefab(instantiatedWeaponDamage.gameObject, NetworkHash128.Parse(System.BitConverter.ToString(assetHash).Replace("-", string.Empty)));
                     }
                 }
             }
