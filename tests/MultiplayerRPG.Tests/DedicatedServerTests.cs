@@ -15,6 +15,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Until(() => GameNetworkManager.Singleton.isMapSceneReady && IAPNetworkManager.Singleton.GameServers.ContainsScene(ExampleScene.MapScene)
                 && LoginNetworkManager.Singleton.GameServers.ContainsScene(ExampleScene.MapScene));
             Assert.True(LoginNetworkManager.Singleton.isNetworkActive && ChatNetworkManager.Singleton.isNetworkActive && IAPNetworkManager.Singleton.isNetworkActive);
+            Assert.Null(LoginNetworkManager.Singleton.client);
             Assert.True(LoginNetworkManager.Singleton.IsSetChatConnectionConfig);
             Assert.True(LoginNetworkManager.Singleton.IsSetIAPConnectionConfig);
             Assert.Equal(ExampleScene.MapScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

@@ -182,7 +182,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             if (result == BaseDatabaseHandler.DatabaseResult.SUCCESS)
             {
-                StartHost();
+                StartServer();
                 return;
             }
             // Show error
