@@ -226,6 +226,26 @@ namespace MultiplayerRPG.Tests
         }
 
         [Fact]
+        public void EverySpawnPointOfTheMapIsChosenAtRandomAndFoundByItsId()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            foreach (var id in new[] { "North", "South" })
+            {
+                var point = ExampleScene.Inactive<PlayerSpawnPoint>(id);
+                point.id = id;
+                point.transform.position = new Vector3(0f, 0f, id == "North" ? 30f : -30f);
+                point.gameObject.SetActive(true);
+            }
+            Assert.Equal(new Vector3(0f, 0f, 30f), PlayerSpawnPoint.GetPlayerSpawnPointById("North"));
+            Assert.Equal(new Vector3(0f, 0f, -30f), PlayerSpawnPoint.GetPlayerSpawnPointById("South"));
+            var chosen = new System.Collections.Generic.HashSet<Vector3>();
+            for (var i = 0; i < 100; ++i)
+                chosen.Add(PlayerSpawnPoint.GetRandomPlayerSpawnPoint());
+            Assert.Equal(3, chosen.Count);
+        }
+
+        [Fact]
         public void DeadCharacterCannotMoveAndRespawnsFullAtTheSpawnPoint()
         {
             TestWorld.Start(HostType.Multiplayer);

@@ -33,16 +33,19 @@ namespace Ixvavo.MultiplayerRPG
 
         private void Awake()
         {
-            // The last spawn point to wake becomes Singleton; the static getters need one in the
-            // scene.
-            Singleton = this;
-            SpecificSpawnPoints.Clear();
-            SpawnPoints.Clear();
+            // The first spawn point to wake in a scene becomes Singleton and every point adds itself
+            // to its lists; the static getters need one in the scene.
+            if (Singleton == null)
+            {
+                Singleton = this;
+                SpecificSpawnPoints.Clear();
+                SpawnPoints.Clear();
+            }
             // A point with no id can only be chosen at random.
-            if (!string.IsNullOrEmpty(id) && !SpecificSpawnPoints.ContainsKey(id))
-                SpecificSpawnPoints.Add(id, this);
-            if (!SpawnPoints.Contains(this))
-                SpawnPoints.Add(this);
+            if (!string.IsNullOrEmpty(id) && !Singleton.SpecificSpawnPoints.ContainsKey(id))
+                Singleton.SpecificSpawnPoints.Add(id, this);
+            if (!Singleton.SpawnPoints.Contains(this))
+                Singleton.SpawnPoints.Add(this);
         }
 
         /// <summary>
