@@ -52,7 +52,7 @@ namespace Ixvavo.MultiplayerRPG
         /// </summary>
         protected void DoAttack(int actionId, ItemData.EquipablePosition equippedPosition, NetworkInstanceId netId)
         {
-            GameObject go = ClientScene.FindLocalObject(netId);
+            GameObject go = NetworkServer.FindLocalObject(netId);
             if (go != null)
                 DoAttack(actionId, equippedPosition, go.GetComponent<CharacterHandler>());
             else

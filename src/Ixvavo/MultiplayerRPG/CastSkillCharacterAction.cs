@@ -57,7 +57,7 @@ namespace Ixvavo.MultiplayerRPG
 
         protected void DoCastSkill(int actionId, string skillDataName, NetworkInstanceId netId)
         {
-            GameObject go = ClientScene.FindLocalObject(netId);
+            GameObject go = NetworkServer.FindLocalObject(netId);
             if (go != null)
                 DoCastSkill(actionId, skillDataName, go.GetComponent<CharacterHandler>());
             else
