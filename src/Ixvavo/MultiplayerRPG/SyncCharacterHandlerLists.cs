@@ -17,12 +17,12 @@ namespace Ixvavo.MultiplayerRPG
         public static readonly List<SyncCharacterHandlerLists> UpdatingClients = new List<SyncCharacterHandlerLists>();
         protected bool isReadyToSyncLists = false;
 
-        public override void OnStartClient()
+        public override void OnStartServer()
         {
-            base.OnStartClient();
+            base.OnStartServer();
             isReadyToSyncLists = true;
-            // Only server-side instances are registered, so a command handler run on the server
-            // walks the server's copies.
+            // Only server-side instances are registered, also on a server with no local client, so
+            // a command handler run on the server walks the server's copies.
             if (isServer)
                 UpdatingClients.Add(this);
         }
