@@ -27,6 +27,11 @@ namespace Ixvavo.MultiplayerRPG
                 UpdatingClients.Add(this);
         }
 
+        private void OnDestroy()
+        {
+            UpdatingClients.Remove(this);
+        }
+
         public override void OnStartLocalPlayer()
         {
             base.OnStartLocalPlayer();
