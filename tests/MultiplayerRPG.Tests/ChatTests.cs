@@ -51,6 +51,10 @@ namespace MultiplayerRPG.Tests
             }
             otherWindow.Messages[1].OnSenderClick();
             Assert.Equal("@Hero ", otherWindow.messageInputField.text);
+            // Another channel rebuilds the window from the stored history.
+            window.channelId = "party";
+            TestWorld.Run(1);
+            Assert.Same(ChatManager.Singleton.Messages[0], Assert.Single(window.Messages).chatMessage);
 
             Assert.Equal(2, ChatNetworkManager.Singleton.chatManager.Users.Count);
             otherChat.client.Disconnect();

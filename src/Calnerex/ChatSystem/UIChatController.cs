@@ -106,9 +106,11 @@ namespace Calnerex.ChatSystem
 
         protected override void UpdateData()
         {
-            // Clear stamps lastClearTime to now, so the replay below only shows history received
-            // strictly after that time.
+            // Clear stamps lastClearTime to now; the earlier stamp is put back, so the replay below
+            // shows the history received since the player last cleared the messages.
+            var clearTime = lastClearTime;
             Clear();
+            lastClearTime = clearTime;
             for (var i = 0; i < ChatManager.Singleton.Messages.Count; ++i)
             {
                 var chatMessage = ChatManager.Singleton.Messages[i];
