@@ -16,7 +16,7 @@ namespace UnityEngine.AI
         public bool autoTraverseOffMeshLink { get; set; } = true;
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
-        public bool isOnNavMesh { get { return true; } }
+        public bool isOnNavMesh { get { return isActiveAndEnabled; } }
         public Vector3 velocity { get; set; }
         public float remainingDistance { get { return hasPath ? Vector3.Distance(simPosition, m_Destination) : 0f; } }
         public Vector3 nextPosition

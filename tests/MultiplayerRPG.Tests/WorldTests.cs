@@ -117,6 +117,8 @@ namespace MultiplayerRPG.Tests
             Input.mousePosition = new Vector3(-6f, 4f, 0f);
             Input.SetMouseButton(0, true);
             TestWorld.Run(1);
+            // The click plans its path on the agent that Awake left disabled.
+            Assert.True(clicks.NavAgent.hasPath);
             Input.SetMouseButton(0, false);
             TestWorld.Seconds(2f);
             Assert.True(Vector3.Distance(new Vector3(-6f, me.transform.position.y, 4f), me.transform.position) <= clicks.stopDistance + 0.01f);

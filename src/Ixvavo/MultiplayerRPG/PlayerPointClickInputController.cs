@@ -165,13 +165,14 @@ namespace Ixvavo.MultiplayerRPG
                 return;
             
             Vector3 moveDirection = Vector3.zero;
+            // A disabled agent is never on the navmesh, so it is enabled before the check.
+            NavAgent.enabled = true;
             if (NavAgent.isOnNavMesh)
             {
                 // Path is asked for only once per destination; SetTarget resets the flag so a new
                 // path is made.
                 if (!isSetNavAgentDestination)
                 {
-                    NavAgent.enabled = true;
                     NavAgent.SetDestination(moveDestination);
                     // The agent only plans; position and rotation stay with the motor.
                     NavAgent.updatePosition = false;
