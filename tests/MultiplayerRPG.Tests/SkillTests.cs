@@ -121,6 +121,13 @@ namespace MultiplayerRPG.Tests
             TestWorld.Run(2);
             HotKey();
             Assert.Single(me.Status.Buffs);
+
+            // Another character with Iron Skin on no hotkey: the slot's key casts nothing.
+            UI.exit.OnClickExit();
+            TestWorld.Until(() => TestWorld.Lobby.gameObject.activeInHierarchy);
+            var other = EnterWithSkills(ExampleData.ironSkin);
+            HotKey();
+            Assert.Empty(other.Status.Buffs);
         }
 
         [Fact]

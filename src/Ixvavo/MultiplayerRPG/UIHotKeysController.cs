@@ -102,8 +102,8 @@ namespace Ixvavo.MultiplayerRPG
         }
 
         /// <summary>
-        /// Rebuilds everything from scratch: icons are destroyed and the index map is emptied
-        /// before the hotkeys are applied again.
+        /// Rebuilds everything from scratch: slots are unbound with their icons destroyed and the
+        /// index map is emptied before the hotkeys are applied again.
         /// </summary>
         protected override void UpdateData()
         {
@@ -150,7 +150,7 @@ namespace Ixvavo.MultiplayerRPG
             {
                 var hotkeySlot = hotkeys[i];
                 if (hotkeySlot != null)
-                    hotkeySlot.DestroyActivateIcon();
+                    hotkeySlot.SetupHotKeySlot(CharacterHotKey.Empty, false);
             }
         }
 
