@@ -81,6 +81,10 @@ namespace MultiplayerRPG.Tests
             UI.trade.lockButton.onClick.Invoke();
             other.TradeHandler.LockTrade();
             TestWorld.Run(2);
+            // Both locked: an item dropped on the offer area is not taken.
+            UI.inventory.Items.Single(i => i.characterItem.DataName == ExampleData.potion.name).OnClick();
+            UI.trade.OnClickItemArea();
+            Assert.False(UI.itemAmount.IsVisible);
             UI.trade.confirmButton.onClick.Invoke();
             other.TradeHandler.ConfirmTrade();
             TestWorld.Seconds(1f);

@@ -128,12 +128,12 @@ namespace Ixvavo.MultiplayerRPG
         }
 
         /// <summary>
-        /// Offers cannot change while locked; dropping an item adds it, asking for an amount if it
+        /// Offers cannot change once locked; dropping an item adds it, asking for an amount if it
         /// stacks.
         /// </summary>
         public void OnClickItemArea()
         {
-            if (currentPlayerState == TRADE_STATE_LOCK)
+            if (currentPlayerState != TRADE_STATE_NEW)
                 return;
             var selectedItem = UIInGameController.Singleton.SelectedItem;
             if (selectedItem != null)
