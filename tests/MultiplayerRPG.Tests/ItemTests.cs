@@ -62,6 +62,14 @@ namespace MultiplayerRPG.Tests
             Give(me, ExampleData.potion, 5);
             Assert.Equal(new[] { 10, 7 }, Stacks(me, ExampleData.potion));
             Assert.Equal(new[] { "10/10", "7/10" }, UI.inventory.Items.Select(i => i.labelAmount.text));
+            // The info dialog of a selected stack, emptied, keeps nothing of its description.
+            UI.inventory.Items[0].OnClick();
+            TestWorld.Run(1);
+            Assert.Contains(ExampleData.potion.title, UI.itemInfoDialog.labelFullDescription.text);
+            UI.itemInfoDialog.characterItem = CharacterItem.Empty;
+            TestWorld.Run(1);
+            Assert.Equal("", UI.itemInfoDialog.labelFullDescription.text);
+            UI.DestroySelectedIcon();
 
             // In the example's mode, a click on a drop a little way off: the player walks to it and picks it up.
             me.GetComponent<PlayerMixInputController>().controllerMode = TestWorld.ExampleControllerMode;

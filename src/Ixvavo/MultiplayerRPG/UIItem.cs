@@ -411,9 +411,6 @@ namespace Ixvavo.MultiplayerRPG
             return "Unknow";
         }
 
-        /// <summary>
-        /// labelFullDescription is not reset here, so it keeps its last text when the slot empties.
-        /// </summary>
         protected override void Clear()
         {
             if (iconImage != null)
@@ -422,6 +419,8 @@ namespace Ixvavo.MultiplayerRPG
                 labelTitle.text = string.Empty;
             if (labelDescription != null)
                 labelDescription.text = string.Empty;
+            if (labelFullDescription != null)
+                labelFullDescription.text = string.Empty;
             if (labelType != null)
                 labelType.text = string.Empty;
             if (labelAmount != null)
