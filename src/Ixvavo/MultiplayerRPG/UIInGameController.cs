@@ -273,16 +273,17 @@ namespace Ixvavo.MultiplayerRPG
             if (!showOpponentCharacterStatus || target == null || !(target is CharacterHandler))
                 return;
             CharacterHandler opponentCharacter = target as CharacterHandler;
+            var shownOpponentCharacterStatus = opponentCharacterStatusList.Find(s => s != null && s.gameObject.activeSelf && s.characterStatus == opponentCharacter.Status);
             for (int i = 0; i < opponentCharacterStatusList.Count; ++i)
             {
                 UICharacterStatus opponentCharacterStatus = opponentCharacterStatusList[i];
                 if (opponentCharacterStatus != null)
                 {
-                    // A bar is reused when it is free or already shows this same target, so
-                    // hitting one enemy repeatedly refreshes its bar rather than taking a second
-                    // slot. Example: with 3 slots and bars already on enemies A and B, hitting A
-                    // again reuses A's slot, and hitting C takes the third one.
-                    if (!opponentCharacterStatus.gameObject.activeSelf || opponentCharacterStatus.characterStatus == opponentCharacter.Status)
+                    // A bar that already shows this same target is reused, else the first free
+                    // one, so hitting one enemy repeatedly refreshes its bar rather than taking a
+                    // second slot. Example: with 3 slots and bars already on enemies A and B,
+                    // hitting A again reuses A's slot, and hitting C takes the third one.
+                    if ((shownOpponentCharacterStatus == null && !opponentCharacterStatus.gameObject.activeSelf) || opponentCharacterStatus == shownOpponentCharacterStatus)
                     {
                         opponentCharacterStatus.characterStatus = opponentCharacter.Status;
                         opponentCharacterStatus.gameObject.SetActive(true);
@@ -479,6 +480,12 @@ namespace Ixvavo.MultiplayerRPG
                 itemInfoDialog.Hide();
             if (skillInfoDialog != null)
                 skillInfoDialog.Hide();
+            if (shop != null)
+                shop.Hide();
+            if (itemCraftInfoToolTip != null)
+                itemCraftInfoToolTip.Hide();
+            if (itemCraftInfoDialog != null)
+                itemCraftInfoDialog.Hide();
         }
         public virtual void ShowItemInfoToolTip(UIItem item)
         {
