@@ -106,7 +106,7 @@ namespace Ixvavo.MultiplayerRPG
                 // the container may be scaled.
                 newGameObject.transform.localScale = Vector3.one;
                 newGameObject.gameObject.SetActive(true);
-                Craftables.Add(newGameObject);
+                (container == uiCraftingContainer ? Craftings : Craftables).Add(newGameObject);
             }
         }
 
