@@ -25,7 +25,7 @@ namespace MultiplayerRPG.Tests
         /// <summary>
         /// MMO host: a new account logs in, creates two, deletes one and selects the other (the login server answers with
         /// the game server); a new start of the program on the same data as a dedicated server (Server button) takes the
-        /// same account's Join and lists the one left.
+        /// same account's Join and lists the one left; a second load of the account's characters is done only with that one.
         /// </summary>
         static void RunJob(bool mysql)
         {
@@ -60,6 +60,13 @@ namespace MultiplayerRPG.Tests
             lobby.lobbyStartScene.OnJoinButtonClick();
             TestWorld.Until(() => lobby.sceneState == UILobbyController.SceneState.CharacterList);
             Assert.Equal(new[] { "B" + tag }, lobby.characterListScene.SelectableCharacters.Values.Select(s => s.characterDatabase.CharacterName));
+
+            PlayerDatabase player = null;
+            GlobalNetworkManager.DatabaseHandler.GetPlayerByUsername("u" + tag, p => player = p);
+            player.UpdateRequireDatabases();
+            var loaded = -1;
+            player.UpdateRequireDatabases(() => loaded = player.Characters.Count);
+            Assert.Equal(1, loaded);
         }
 
         /// <summary>

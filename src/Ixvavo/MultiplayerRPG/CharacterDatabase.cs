@@ -358,12 +358,13 @@ namespace Ixvavo.MultiplayerRPG
         protected Action onUpdateRequireDatabasesDone;
         /// <summary>
         /// Storing the callback first matters: a handler that answers synchronously would otherwise
-        /// call Validate before the callback exists. The loaded flags are never reset, so a second
-        /// call may fire the callback as soon as the first reply arrives.
+        /// call Validate before the callback exists. The loaded flags are reset, so a second call
+        /// fires the callback only once all five collections have been loaded again.
         /// </summary>
         public void UpdateRequireDatabases(Action onDone = null)
         {
             onUpdateRequireDatabasesDone = onDone;
+            isInventoryLoaded = isEquipmentsLoaded = isSkillLevelsLoaded = isHotKeysLoaded = isQuestsLoaded = false;
             UpdateInventoryFromDatabase();
             UpdateEquipmentsFromDatabase();
             UpdateSkillLevelsFromDatabase();

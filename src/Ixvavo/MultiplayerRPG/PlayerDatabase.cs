@@ -144,11 +144,13 @@ namespace Ixvavo.MultiplayerRPG
 
         /// <summary>
         /// A second call before the first finishes replaces the pending callback, so only the newer
-        /// onDone runs.
+        /// onDone runs. The loaded flag is reset, so a new load is done only once its own query has
+        /// returned.
         /// </summary>
         public void UpdateRequireDatabases(Action onDone = null)
         {
             onUpdateRequireDatabasesDone = onDone;
+            isCharactersLoaded = false;
             UpdateCharactersFromDatabase();
         }
 
