@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Example;
 using Ixvavo.MultiplayerRPG;
+using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
@@ -67,6 +68,56 @@ namespace MultiplayerRPG.Tests
             var loaded = -1;
             player.UpdateRequireDatabases(() => loaded = player.Characters.Count);
             Assert.Equal(1, loaded);
+        }
+
+        /// <summary>
+        /// A character save that fails while it stores the items again (a lost connection) keeps the rows it had: the
+        /// skill level and the item.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FailedCharacterSaveKeepsItsRows(bool mysql)
+        {
+            TestWorld.Start(HostType.MMO, null, mysql);
+            var handler = GlobalNetworkManager.DatabaseHandler;
+            var character = new CharacterDatabase();
+            character.Id = handler.GenerateCharacterId();
+            character.PlayerId = "p" + character.Id;
+            character.DataName = ExampleData.warrior.name;
+            character.SkillLevels.SaveRecord(new CharacterSkillLevelDatabase { characterId = character.Id, dataName = "PowerStrike", level = 1 });
+            character.Inventory.SaveRecord(new CharacterItemDatabase { itemId = handler.GenerateItemId(), playerId = character.PlayerId, characterId = character.Id, dataName = ExampleData.potion.name, amount = 2 });
+            handler.SaveCharacterDatabase(character);
+            var owner = new GameObject("failing");
+            var failing = mysql ? (BaseDatabaseHandler)owner.AddComponent<ItemSaveFailsOnMySQL>() : owner.AddComponent<ItemSaveFailsOnLiteDB>();
+            Assert.Throws<InvalidOperationException>(() => failing.SaveCharacterDatabase(character));
+            CharacterDatabase saved = null;
+            handler.GetCharacter(character.Id, c => saved = c);
+            saved.UpdateRequireDatabases();
+            Assert.Single(saved.SkillLevels);
+            Assert.Equal(2, saved.Inventory.Values.Single().amount);
+        }
+
+        class ItemSaveFailsOnLiteDB : LiteDBDatabaseHandler
+        {
+            public override void SaveInventoryDatabase(CharacterItemDatabase item, Action<DatabaseResult> result = null)
+            {
+                throw new InvalidOperationException("Lost connection");
+            }
+        }
+
+        class ItemSaveFailsOnMySQL : MySQLDatabaseHandler
+        {
+            public ItemSaveFailsOnMySQL()
+            {
+                username = password = "rpg";
+                databaseName = "multiplayerrpg";
+            }
+
+            public override void SaveInventoryDatabase(CharacterItemDatabase item, Action<DatabaseResult> result = null)
+            {
+                throw new InvalidOperationException("Lost connection");
+            }
         }
 
         /// <summary>

@@ -200,17 +200,28 @@ namespace Ixvavo.MultiplayerRPG
             if (string.IsNullOrEmpty(character.Id))
                 character.Id = GenerateCharacterId();
             Characters.Upsert(character);
-            DeleteCharacterRelatedData(character);
-            foreach (var skillLevel in character.SkillLevels.Values)
-                SaveSkillLevelDatabase(skillLevel);
-            foreach (var item in character.Inventory.Values)
-                SaveInventoryDatabase(item);
-            foreach (var item in character.Equipments.Values)
-                SaveEquipmentDatabase(item);
-            foreach (var hotKey in character.HotKeys.Values)
-                SaveHotKeyDatabase(hotKey);
-            foreach (var quest in character.Quests.Values)
-                SaveQuestDatabase(quest);
+            // One transaction, so a failed save keeps the deleted records
+            Database.BeginTrans();
+            try
+            {
+                DeleteCharacterRelatedData(character);
+                foreach (var skillLevel in character.SkillLevels.Values)
+                    SaveSkillLevelDatabase(skillLevel);
+                foreach (var item in character.Inventory.Values)
+                    SaveInventoryDatabase(item);
+                foreach (var item in character.Equipments.Values)
+                    SaveEquipmentDatabase(item);
+                foreach (var hotKey in character.HotKeys.Values)
+                    SaveHotKeyDatabase(hotKey);
+                foreach (var quest in character.Quests.Values)
+                    SaveQuestDatabase(quest);
+                Database.Commit();
+            }
+            catch
+            {
+                Database.Rollback();
+                throw;
+            }
             Done(result);
         }
 

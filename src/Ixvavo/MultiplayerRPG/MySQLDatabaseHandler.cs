@@ -22,9 +22,13 @@ namespace Ixvavo.MultiplayerRPG
         public string password = string.Empty;
 
         protected List<MySqlConnection> allConnections = new List<MySqlConnection>();
+        // While set, every query runs on it, inside its transaction
+        protected MySqlConnection transactionConnection;
 
         public MySqlConnection CreateNewConnection()
         {
+            if (transactionConnection != null)
+                return transactionConnection;
             var newConnection = new MySqlConnection(new MySqlConnectionStringBuilder()
             {
                 Server = host,
@@ -42,7 +46,7 @@ namespace Ixvavo.MultiplayerRPG
 
         protected void RemoveAndCloseConnection(MySqlConnection connection)
         {
-            if (connection == null)
+            if (connection == null || connection == transactionConnection)
                 return;
             connection.Close();
             if (allConnections.Contains(connection))
@@ -164,31 +168,48 @@ namespace Ixvavo.MultiplayerRPG
                 RemoveAndCloseConnection(connection);
             }
 
-            // Save nessary data
-            DeleteCharacterRelatedData(character);
-            foreach (var skillLevel in character.SkillLevels.Values)
+            // Save nessary data, in one transaction, so a failed save keeps the deleted rows
+            transactionConnection = CreateNewConnection();
+            MySqlTransaction transaction = transactionConnection.BeginTransaction();
+            try
             {
-                SaveSkillLevelDatabase(skillLevel);
-            }
+                DeleteCharacterRelatedData(character);
+                foreach (var skillLevel in character.SkillLevels.Values)
+                {
+                    SaveSkillLevelDatabase(skillLevel);
+                }
 
-            foreach (var item in character.Inventory.Values)
-            {
-                SaveInventoryDatabase(item);
-            }
+                foreach (var item in character.Inventory.Values)
+                {
+                    SaveInventoryDatabase(item);
+                }
 
-            foreach (var item in character.Equipments.Values)
-            {
-                SaveEquipmentDatabase(item);
-            }
+                foreach (var item in character.Equipments.Values)
+                {
+                    SaveEquipmentDatabase(item);
+                }
 
-            foreach (var hotKey in character.HotKeys.Values)
-            {
-                SaveHotKeyDatabase(hotKey);
-            }
+                foreach (var hotKey in character.HotKeys.Values)
+                {
+                    SaveHotKeyDatabase(hotKey);
+                }
 
-            foreach (var quest in character.Quests.Values)
+                foreach (var quest in character.Quests.Values)
+                {
+                    SaveQuestDatabase(quest);
+                }
+                transaction.Commit();
+            }
+            catch
             {
-                SaveQuestDatabase(quest);
+                transaction.Rollback();
+                throw;
+            }
+            finally
+            {
+                var connection = transactionConnection;
+                transactionConnection = null;
+                RemoveAndCloseConnection(connection);
             }
 
             if (result != null)
