@@ -82,7 +82,7 @@ namespace Ixvavo.MultiplayerRPG
                 " WHERE playerId LIKE @playerId LIMIT 1;\n";
             AddParameter(updateCmd, "@characterId", characterId);
             AddParameter(updateCmd, "@playerId", playerId);
-            updateCmd.ExecuteNonQuery();
+            Execute(updateCmd, updateCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
 
             if (result != null)
@@ -101,7 +101,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT characterId FROM " + CharacterTable + " WHERE characterId LIKE @characterId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", character.Id);
-                object characterId = cmd.ExecuteScalar();
+                object characterId = Execute(cmd, cmd.ExecuteScalar);
                 RemoveAndCloseConnection(connection);
                 if (characterId == null)
                 {
@@ -113,7 +113,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@characterId", character.Id);
                     AddParameter(cmd, "@playerId", character.PlayerId);
-                    cmd.ExecuteNonQuery();
+                    Execute(cmd, cmd.ExecuteNonQuery);
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -164,7 +164,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@isSetRespawnPosition", sqlIsSetRespawnPosition);
                 AddParameter(updateCmd, "@isCharacterSpawnedOnce", sqlIsCharacterSpawnedOnce);
                 AddParameter(updateCmd, "@characterId", character.Id);
-                updateCmd.ExecuteNonQuery();
+                Execute(updateCmd, updateCmd.ExecuteNonQuery);
                 RemoveAndCloseConnection(connection);
             }
 
@@ -230,7 +230,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT itemId FROM " + InventoryTable + " WHERE itemId LIKE @itemId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@itemId", item.Id);
-                object itemId = cmd.ExecuteScalar();
+                object itemId = Execute(cmd, cmd.ExecuteScalar);
                 RemoveAndCloseConnection(connection);
                 if (itemId == null)
                 {
@@ -243,7 +243,7 @@ namespace Ixvavo.MultiplayerRPG
                     AddParameter(cmd, "@itemId", item.Id);
                     AddParameter(cmd, "@playerId", item.PlayerId);
                     AddParameter(cmd, "@characterId", item.CharacterId);
-                    cmd.ExecuteNonQuery();
+                    Execute(cmd, cmd.ExecuteNonQuery);
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -265,7 +265,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@amount", item.amount);
                 AddParameter(updateCmd, "@equippedPosition", (int)item.equippedPosition);
                 AddParameter(updateCmd, "@itemId", item.Id);
-                updateCmd.ExecuteNonQuery();
+                Execute(updateCmd, updateCmd.ExecuteNonQuery);
                 RemoveAndCloseConnection(connection);
             }
 
@@ -285,7 +285,7 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@keyId", hotkey.keyId);
                 AddParameter(cmd, "@characterId", hotkey.characterId);
-                object keyId = cmd.ExecuteScalar();
+                object keyId = Execute(cmd, cmd.ExecuteScalar);
                 RemoveAndCloseConnection(connection);
                 if (keyId == null)
                 {
@@ -297,7 +297,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@keyId", hotkey.keyId);
                     AddParameter(cmd, "@characterId", hotkey.characterId);
-                    cmd.ExecuteNonQuery();
+                    Execute(cmd, cmd.ExecuteNonQuery);
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -315,7 +315,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@activateSkillDataName", hotkey.activateSkillDataName);
                 AddParameter(updateCmd, "@keyId", hotkey.keyId);
                 AddParameter(updateCmd, "@characterId", hotkey.characterId);
-                updateCmd.ExecuteNonQuery();
+                Execute(updateCmd, updateCmd.ExecuteNonQuery);
                 RemoveAndCloseConnection(connection);
             }
 
@@ -338,7 +338,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT itemId FROM " + InventoryTable + " WHERE itemId LIKE @itemId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@itemId", item.Id);
-                object itemId = cmd.ExecuteScalar();
+                object itemId = Execute(cmd, cmd.ExecuteScalar);
                 RemoveAndCloseConnection(connection);
                 if (itemId == null)
                 {
@@ -351,7 +351,7 @@ namespace Ixvavo.MultiplayerRPG
                     AddParameter(cmd, "@itemId", item.Id);
                     AddParameter(cmd, "@playerId", item.PlayerId);
                     AddParameter(cmd, "@characterId", item.CharacterId);
-                    cmd.ExecuteNonQuery();
+                    Execute(cmd, cmd.ExecuteNonQuery);
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -373,7 +373,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@amount", item.amount);
                 AddParameter(updateCmd, "@equippedPosition", (int)item.equippedPosition);
                 AddParameter(updateCmd, "@itemId", item.Id);
-                updateCmd.ExecuteNonQuery();
+                Execute(updateCmd, updateCmd.ExecuteNonQuery);
                 RemoveAndCloseConnection(connection);
             }
 
@@ -394,7 +394,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT playerId FROM " + PlayerTable + " WHERE playerId LIKE @playerId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@playerId", player.Id);
-                object playerId = cmd.ExecuteScalar();
+                object playerId = Execute(cmd, cmd.ExecuteScalar);
                 RemoveAndCloseConnection(connection);
                 if (playerId == null)
                 {
@@ -407,7 +407,7 @@ namespace Ixvavo.MultiplayerRPG
                     AddParameter(cmd, "@playerId", player.Id);
                     AddParameter(cmd, "@username", player.username);
                     AddParameter(cmd, "@password", player.password);
-                    cmd.ExecuteNonQuery();
+                    Execute(cmd, cmd.ExecuteNonQuery);
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -426,7 +426,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@loginToken", player.loginToken);
                 AddParameter(updateCmd, "@selectedCharacterId", player.selectedCharacterId);
                 AddParameter(updateCmd, "@playerId", player.Id);
-                updateCmd.ExecuteNonQuery();
+                Execute(updateCmd, updateCmd.ExecuteNonQuery);
                 RemoveAndCloseConnection(connection);
             }
 
@@ -446,7 +446,7 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", quest.CharacterId);
                 AddParameter(cmd, "@dataName", quest.DataName);
-                object characterId = cmd.ExecuteScalar();
+                object characterId = Execute(cmd, cmd.ExecuteScalar);
                 RemoveAndCloseConnection(connection);
                 if (characterId == null)
                 {
@@ -458,7 +458,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@characterId", quest.CharacterId);
                     AddParameter(cmd, "@dataName", quest.DataName);
-                    cmd.ExecuteNonQuery();
+                    Execute(cmd, cmd.ExecuteNonQuery);
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -477,7 +477,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@isClear", sqlIsClear);
                 AddParameter(updateCmd, "@characterId", quest.CharacterId);
                 AddParameter(updateCmd, "@dataName", quest.DataName);
-                updateCmd.ExecuteNonQuery();
+                Execute(updateCmd, updateCmd.ExecuteNonQuery);
                 RemoveAndCloseConnection(connection);
             }
 
@@ -497,7 +497,7 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", skillLevel.characterId);
                 AddParameter(cmd, "@dataName", skillLevel.dataName);
-                object characterId = cmd.ExecuteScalar();
+                object characterId = Execute(cmd, cmd.ExecuteScalar);
                 RemoveAndCloseConnection(connection);
                 if (characterId == null)
                 {
@@ -509,7 +509,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@characterId", skillLevel.characterId);
                     AddParameter(cmd, "@dataName", skillLevel.dataName);
-                    cmd.ExecuteNonQuery();
+                    Execute(cmd, cmd.ExecuteNonQuery);
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -525,7 +525,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@level", skillLevel.level);
                 AddParameter(updateCmd, "@characterId", skillLevel.characterId);
                 AddParameter(updateCmd, "@dataName", skillLevel.dataName);
-                updateCmd.ExecuteNonQuery();
+                Execute(updateCmd, updateCmd.ExecuteNonQuery);
                 RemoveAndCloseConnection(connection);
             }
 
@@ -545,7 +545,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", character.Id);
             AddParameter(deleteCmd, "@playerId", character.playerId);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -562,7 +562,7 @@ namespace Ixvavo.MultiplayerRPG
             queryString += "DELETE FROM " + QuestTable + " WHERE characterId LIKE @characterId;\n";
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", character.Id);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
         }
 
@@ -575,7 +575,7 @@ namespace Ixvavo.MultiplayerRPG
             AddParameter(deleteCmd, "@itemId", item.Id);
             AddParameter(deleteCmd, "@playerId", item.PlayerId);
             AddParameter(deleteCmd, "@characterId", item.CharacterId);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -590,7 +590,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@keyId", hotkey.KeyId);
             AddParameter(deleteCmd, "@characterId", hotkey.characterId);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -606,7 +606,7 @@ namespace Ixvavo.MultiplayerRPG
             AddParameter(deleteCmd, "@itemId", item.Id);
             AddParameter(deleteCmd, "@playerId", item.PlayerId);
             AddParameter(deleteCmd, "@characterId", item.CharacterId);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -620,7 +620,7 @@ namespace Ixvavo.MultiplayerRPG
             string queryString = "DELETE FROM " + PlayerTable + " WHERE playerId=@playerId;\n";
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@playerId", player.Id);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
             foreach (var character in player.Characters.Values)
             {
@@ -639,7 +639,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", quest.CharacterId);
             AddParameter(deleteCmd, "@dataName", quest.DataName);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -654,7 +654,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", skillLevel.characterId);
             AddParameter(deleteCmd, "@dataName", skillLevel.dataName);
-            deleteCmd.ExecuteNonQuery();
+            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -868,7 +868,7 @@ namespace Ixvavo.MultiplayerRPG
                 connection = CreateNewConnection();
             MySqlCommand selectSQL = connection.CreateCommand();
             selectSQL.CommandText = str;
-            return selectSQL.ExecuteReader();
+            return Execute(selectSQL, selectSQL.ExecuteReader);
         }
 
         public MySqlDataReader CreateLoadExecuteReader(string str, MySqlConnection connection, params MySqlParameter[] parameters)
@@ -878,7 +878,7 @@ namespace Ixvavo.MultiplayerRPG
             MySqlCommand selectSQL = connection.CreateCommand();
             selectSQL.CommandText = str;
             selectSQL.Parameters.AddRange(parameters);
-            return selectSQL.ExecuteReader();
+            return Execute(selectSQL, selectSQL.ExecuteReader);
         }
 
         private static MySqlParameter CreateParameter(string name, object value)
@@ -889,6 +889,20 @@ namespace Ixvavo.MultiplayerRPG
         private static void AddParameter(MySqlCommand cmd, string name, object value)
         {
             cmd.Parameters.Add(CreateParameter(name, value));
+        }
+
+        private T Execute<T>(MySqlCommand cmd, Func<T> execute)
+        {
+            // A query that throws still closes and removes its connection
+            try
+            {
+                return execute();
+            }
+            catch
+            {
+                RemoveAndCloseConnection(cmd.Connection);
+                throw;
+            }
         }
         #endregion
 
