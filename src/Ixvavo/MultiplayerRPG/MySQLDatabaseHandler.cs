@@ -1184,7 +1184,7 @@ namespace Ixvavo.MultiplayerRPG
             bool isExists = false;
             MySqlDataReader reader = null;
             MySqlConnection connection = CreateNewConnection();
-            reader = CreateLoadExecuteReader("SELECT characterId FROM " + CharacterTable + " WHERE characterName LIKE @characterName LIMIT 1;\n", connection,
+            reader = CreateLoadExecuteReader("SELECT characterId FROM " + CharacterTable + " WHERE characterName=@characterName LIMIT 1;\n", connection,
                 CreateParameter("@characterName", characterName));
             if (reader != null)
             {
