@@ -27,7 +27,7 @@ namespace Ixvavo.MultiplayerRPG
             inputCamera = null;
             // Random start offset so many AI characters spawned together do not all run their
             // characteristic check on the same frame.
-            aiUpdateElapsed = Random.Range(0f, aiUpdateInterval);
+            aiUpdateElapsed = Time.unscaledTime + Random.Range(0f, aiUpdateInterval);
         }
 
         protected override void LateUpdate()
@@ -50,10 +50,9 @@ namespace Ixvavo.MultiplayerRPG
             }
             else
             {
-                // Keeps the handler's shared target in sync so allies using the Assist rule can
-                // copy it.
-                if(TargetEntity != null)
-                    Handler.currentTarget = TargetEntity;
+                // Keeps the handler's shared target in sync, cleared too when a chase ends, so
+                // allies using the Assist rule can copy it.
+                Handler.currentTarget = TargetEntity;
 
                 if (Handler.disableMovements)
                     StopMovement();
