@@ -170,40 +170,37 @@ namespace Ixvavo.MultiplayerRPG
 
             // Save nessary data, in one transaction, so a failed save keeps the deleted rows
             transactionConnection = CreateNewConnection();
-            MySqlTransaction transaction = transactionConnection.BeginTransaction();
             try
             {
-                DeleteCharacterRelatedData(character);
-                foreach (var skillLevel in character.SkillLevels.Values)
+                using (MySqlTransaction transaction = transactionConnection.BeginTransaction())
                 {
-                    SaveSkillLevelDatabase(skillLevel);
-                }
+                    DeleteCharacterRelatedData(character);
+                    foreach (var skillLevel in character.SkillLevels.Values)
+                    {
+                        SaveSkillLevelDatabase(skillLevel);
+                    }
 
-                foreach (var item in character.Inventory.Values)
-                {
-                    SaveInventoryDatabase(item);
-                }
+                    foreach (var item in character.Inventory.Values)
+                    {
+                        SaveInventoryDatabase(item);
+                    }
 
-                foreach (var item in character.Equipments.Values)
-                {
-                    SaveEquipmentDatabase(item);
-                }
+                    foreach (var item in character.Equipments.Values)
+                    {
+                        SaveEquipmentDatabase(item);
+                    }
 
-                foreach (var hotKey in character.HotKeys.Values)
-                {
-                    SaveHotKeyDatabase(hotKey);
-                }
+                    foreach (var hotKey in character.HotKeys.Values)
+                    {
+                        SaveHotKeyDatabase(hotKey);
+                    }
 
-                foreach (var quest in character.Quests.Values)
-                {
-                    SaveQuestDatabase(quest);
+                    foreach (var quest in character.Quests.Values)
+                    {
+                        SaveQuestDatabase(quest);
+                    }
+                    transaction.Commit();
                 }
-                transaction.Commit();
-            }
-            catch
-            {
-                transaction.Rollback();
-                throw;
             }
             finally
             {
