@@ -82,7 +82,7 @@ namespace Ixvavo.MultiplayerRPG
                 " WHERE playerId LIKE @playerId LIMIT 1;\n";
             AddParameter(updateCmd, "@characterId", characterId);
             AddParameter(updateCmd, "@playerId", playerId);
-            Execute(updateCmd, updateCmd.ExecuteNonQuery);
+            updateCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
 
             if (result != null)
@@ -101,7 +101,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT characterId FROM " + CharacterTable + " WHERE characterId LIKE @characterId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", character.Id);
-                object characterId = Execute(cmd, cmd.ExecuteScalar);
+                object characterId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
                 if (characterId == null)
                 {
@@ -113,7 +113,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@characterId", character.Id);
                     AddParameter(cmd, "@playerId", character.PlayerId);
-                    Execute(cmd, cmd.ExecuteNonQuery);
+                    cmd.ExecuteNonQuery();
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -164,7 +164,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@isSetRespawnPosition", sqlIsSetRespawnPosition);
                 AddParameter(updateCmd, "@isCharacterSpawnedOnce", sqlIsCharacterSpawnedOnce);
                 AddParameter(updateCmd, "@characterId", character.Id);
-                Execute(updateCmd, updateCmd.ExecuteNonQuery);
+                updateCmd.ExecuteNonQuery();
                 RemoveAndCloseConnection(connection);
             }
 
@@ -227,7 +227,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT itemId FROM " + InventoryTable + " WHERE itemId LIKE @itemId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@itemId", item.Id);
-                object itemId = Execute(cmd, cmd.ExecuteScalar);
+                object itemId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
                 if (itemId == null)
                 {
@@ -240,7 +240,7 @@ namespace Ixvavo.MultiplayerRPG
                     AddParameter(cmd, "@itemId", item.Id);
                     AddParameter(cmd, "@playerId", item.PlayerId);
                     AddParameter(cmd, "@characterId", item.CharacterId);
-                    Execute(cmd, cmd.ExecuteNonQuery);
+                    cmd.ExecuteNonQuery();
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -262,7 +262,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@amount", item.amount);
                 AddParameter(updateCmd, "@equippedPosition", (int)item.equippedPosition);
                 AddParameter(updateCmd, "@itemId", item.Id);
-                Execute(updateCmd, updateCmd.ExecuteNonQuery);
+                updateCmd.ExecuteNonQuery();
                 RemoveAndCloseConnection(connection);
             }
 
@@ -282,7 +282,7 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@keyId", hotkey.keyId);
                 AddParameter(cmd, "@characterId", hotkey.characterId);
-                object keyId = Execute(cmd, cmd.ExecuteScalar);
+                object keyId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
                 if (keyId == null)
                 {
@@ -294,7 +294,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@keyId", hotkey.keyId);
                     AddParameter(cmd, "@characterId", hotkey.characterId);
-                    Execute(cmd, cmd.ExecuteNonQuery);
+                    cmd.ExecuteNonQuery();
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -312,7 +312,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@activateSkillDataName", hotkey.activateSkillDataName);
                 AddParameter(updateCmd, "@keyId", hotkey.keyId);
                 AddParameter(updateCmd, "@characterId", hotkey.characterId);
-                Execute(updateCmd, updateCmd.ExecuteNonQuery);
+                updateCmd.ExecuteNonQuery();
                 RemoveAndCloseConnection(connection);
             }
 
@@ -335,7 +335,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT itemId FROM " + InventoryTable + " WHERE itemId LIKE @itemId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@itemId", item.Id);
-                object itemId = Execute(cmd, cmd.ExecuteScalar);
+                object itemId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
                 if (itemId == null)
                 {
@@ -348,7 +348,7 @@ namespace Ixvavo.MultiplayerRPG
                     AddParameter(cmd, "@itemId", item.Id);
                     AddParameter(cmd, "@playerId", item.PlayerId);
                     AddParameter(cmd, "@characterId", item.CharacterId);
-                    Execute(cmd, cmd.ExecuteNonQuery);
+                    cmd.ExecuteNonQuery();
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -370,7 +370,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@amount", item.amount);
                 AddParameter(updateCmd, "@equippedPosition", (int)item.equippedPosition);
                 AddParameter(updateCmd, "@itemId", item.Id);
-                Execute(updateCmd, updateCmd.ExecuteNonQuery);
+                updateCmd.ExecuteNonQuery();
                 RemoveAndCloseConnection(connection);
             }
 
@@ -391,7 +391,7 @@ namespace Ixvavo.MultiplayerRPG
                 queryString = "SELECT playerId FROM " + PlayerTable + " WHERE playerId LIKE @playerId LIMIT 1;\n";
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@playerId", player.Id);
-                object playerId = Execute(cmd, cmd.ExecuteScalar);
+                object playerId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
                 if (playerId == null)
                 {
@@ -404,7 +404,7 @@ namespace Ixvavo.MultiplayerRPG
                     AddParameter(cmd, "@playerId", player.Id);
                     AddParameter(cmd, "@username", player.username);
                     AddParameter(cmd, "@password", player.password);
-                    Execute(cmd, cmd.ExecuteNonQuery);
+                    cmd.ExecuteNonQuery();
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -423,7 +423,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@loginToken", player.loginToken);
                 AddParameter(updateCmd, "@selectedCharacterId", player.selectedCharacterId);
                 AddParameter(updateCmd, "@playerId", player.Id);
-                Execute(updateCmd, updateCmd.ExecuteNonQuery);
+                updateCmd.ExecuteNonQuery();
                 RemoveAndCloseConnection(connection);
             }
 
@@ -443,7 +443,7 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", quest.CharacterId);
                 AddParameter(cmd, "@dataName", quest.DataName);
-                object characterId = Execute(cmd, cmd.ExecuteScalar);
+                object characterId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
                 if (characterId == null)
                 {
@@ -455,7 +455,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@characterId", quest.CharacterId);
                     AddParameter(cmd, "@dataName", quest.DataName);
-                    Execute(cmd, cmd.ExecuteNonQuery);
+                    cmd.ExecuteNonQuery();
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -474,7 +474,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@isClear", sqlIsClear);
                 AddParameter(updateCmd, "@characterId", quest.CharacterId);
                 AddParameter(updateCmd, "@dataName", quest.DataName);
-                Execute(updateCmd, updateCmd.ExecuteNonQuery);
+                updateCmd.ExecuteNonQuery();
                 RemoveAndCloseConnection(connection);
             }
 
@@ -494,7 +494,7 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", skillLevel.characterId);
                 AddParameter(cmd, "@dataName", skillLevel.dataName);
-                object characterId = Execute(cmd, cmd.ExecuteScalar);
+                object characterId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
                 if (characterId == null)
                 {
@@ -506,7 +506,7 @@ namespace Ixvavo.MultiplayerRPG
                     cmd.CommandText = queryString;
                     AddParameter(cmd, "@characterId", skillLevel.characterId);
                     AddParameter(cmd, "@dataName", skillLevel.dataName);
-                    Execute(cmd, cmd.ExecuteNonQuery);
+                    cmd.ExecuteNonQuery();
                     RemoveAndCloseConnection(connection);
                 }
             }
@@ -522,7 +522,7 @@ namespace Ixvavo.MultiplayerRPG
                 AddParameter(updateCmd, "@level", skillLevel.level);
                 AddParameter(updateCmd, "@characterId", skillLevel.characterId);
                 AddParameter(updateCmd, "@dataName", skillLevel.dataName);
-                Execute(updateCmd, updateCmd.ExecuteNonQuery);
+                updateCmd.ExecuteNonQuery();
                 RemoveAndCloseConnection(connection);
             }
 
@@ -542,7 +542,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", character.Id);
             AddParameter(deleteCmd, "@playerId", character.playerId);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -559,7 +559,7 @@ namespace Ixvavo.MultiplayerRPG
             queryString += "DELETE FROM " + QuestTable + " WHERE characterId LIKE @characterId;\n";
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", character.Id);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
         }
 
@@ -572,7 +572,7 @@ namespace Ixvavo.MultiplayerRPG
             AddParameter(deleteCmd, "@itemId", item.Id);
             AddParameter(deleteCmd, "@playerId", item.PlayerId);
             AddParameter(deleteCmd, "@characterId", item.CharacterId);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -587,7 +587,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@keyId", hotkey.KeyId);
             AddParameter(deleteCmd, "@characterId", hotkey.characterId);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -603,7 +603,7 @@ namespace Ixvavo.MultiplayerRPG
             AddParameter(deleteCmd, "@itemId", item.Id);
             AddParameter(deleteCmd, "@playerId", item.PlayerId);
             AddParameter(deleteCmd, "@characterId", item.CharacterId);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -617,7 +617,7 @@ namespace Ixvavo.MultiplayerRPG
             string queryString = "DELETE FROM " + PlayerTable + " WHERE playerId=@playerId;\n";
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@playerId", player.Id);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
             foreach (var character in player.Characters.Values)
             {
@@ -636,7 +636,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", quest.CharacterId);
             AddParameter(deleteCmd, "@dataName", quest.DataName);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -651,7 +651,7 @@ namespace Ixvavo.MultiplayerRPG
             deleteCmd.CommandText = queryString;
             AddParameter(deleteCmd, "@characterId", skillLevel.characterId);
             AddParameter(deleteCmd, "@dataName", skillLevel.dataName);
-            Execute(deleteCmd, deleteCmd.ExecuteNonQuery);
+            deleteCmd.ExecuteNonQuery();
             RemoveAndCloseConnection(connection);
             // Notify success
             if (result != null)
@@ -865,7 +865,7 @@ namespace Ixvavo.MultiplayerRPG
                 connection = CreateNewConnection();
             MySqlCommand selectSQL = connection.CreateCommand();
             selectSQL.CommandText = str;
-            return Execute(selectSQL, selectSQL.ExecuteReader);
+            return selectSQL.ExecuteReader();
         }
 
         public MySqlDataReader CreateLoadExecuteReader(string str, MySqlConnection connection, params MySqlParameter[] parameters)
@@ -875,7 +875,7 @@ namespace Ixvavo.MultiplayerRPG
             MySqlCommand selectSQL = connection.CreateCommand();
             selectSQL.CommandText = str;
             selectSQL.Parameters.AddRange(parameters);
-            return Execute(selectSQL, selectSQL.ExecuteReader);
+            return selectSQL.ExecuteReader();
         }
 
         private static MySqlParameter CreateParameter(string name, object value)
@@ -886,20 +886,6 @@ namespace Ixvavo.MultiplayerRPG
         private static void AddParameter(MySqlCommand cmd, string name, object value)
         {
             cmd.Parameters.Add(CreateParameter(name, value));
-        }
-
-        private T Execute<T>(MySqlCommand cmd, Func<T> execute)
-        {
-            // A query that throws still closes and removes its connection
-            try
-            {
-                return execute();
-            }
-            catch
-            {
-                RemoveAndCloseConnection(cmd.Connection);
-                throw;
-            }
         }
         #endregion
 
