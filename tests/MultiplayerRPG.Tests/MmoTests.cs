@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Example;
 using Ixvavo.MultiplayerRPG;
+using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
@@ -25,7 +26,7 @@ namespace MultiplayerRPG.Tests
         /// <summary>
         /// MMO host: a new account logs in, creates two, deletes one and selects the other (the login server answers with
         /// the game server); a new start of the program on the same data as a dedicated server (Server button) takes the
-        /// same account's Join and lists the one left.
+        /// same account's Join and lists the one left; a second load of the account's characters is done only with that one.
         /// </summary>
         static void RunJob(bool mysql)
         {
@@ -60,6 +61,63 @@ namespace MultiplayerRPG.Tests
             lobby.lobbyStartScene.OnJoinButtonClick();
             TestWorld.Until(() => lobby.sceneState == UILobbyController.SceneState.CharacterList);
             Assert.Equal(new[] { "B" + tag }, lobby.characterListScene.SelectableCharacters.Values.Select(s => s.characterDatabase.CharacterName));
+
+            PlayerDatabase player = null;
+            GlobalNetworkManager.DatabaseHandler.GetPlayerByUsername("u" + tag, p => player = p);
+            player.UpdateRequireDatabases();
+            var loaded = -1;
+            player.UpdateRequireDatabases(() => loaded = player.Characters.Count);
+            Assert.Equal(1, loaded);
+        }
+
+        /// <summary>
+        /// A character save that fails while it stores the items again (a lost connection) keeps the rows it had: the
+        /// skill level and the item.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FailedCharacterSaveKeepsItsRows(bool mysql)
+        {
+            TestWorld.Start(HostType.MMO, null, mysql);
+            var handler = GlobalNetworkManager.DatabaseHandler;
+            var character = new CharacterDatabase();
+            character.Id = handler.GenerateCharacterId();
+            character.PlayerId = "p" + character.Id;
+            character.DataName = ExampleData.warrior.name;
+            character.SkillLevels.SaveRecord(new CharacterSkillLevelDatabase { characterId = character.Id, dataName = "PowerStrike", level = 1 });
+            character.Inventory.SaveRecord(new CharacterItemDatabase { itemId = handler.GenerateItemId(), playerId = character.PlayerId, characterId = character.Id, dataName = ExampleData.potion.name, amount = 2 });
+            handler.SaveCharacterDatabase(character);
+            var owner = new GameObject("failing");
+            var failing = mysql ? (BaseDatabaseHandler)owner.AddComponent<ItemSaveFailsOnMySQL>() : owner.AddComponent<ItemSaveFailsOnLiteDB>();
+            Assert.Throws<InvalidOperationException>(() => failing.SaveCharacterDatabase(character));
+            CharacterDatabase saved = null;
+            handler.GetCharacter(character.Id, c => saved = c);
+            saved.UpdateRequireDatabases();
+            Assert.Single(saved.SkillLevels);
+            Assert.Equal(2, saved.Inventory.Values.Single().amount);
+        }
+
+        class ItemSaveFailsOnLiteDB : LiteDBDatabaseHandler
+        {
+            public override void SaveInventoryDatabase(CharacterItemDatabase item, Action<DatabaseResult> result = null)
+            {
+                throw new InvalidOperationException("Lost connection");
+            }
+        }
+
+        class ItemSaveFailsOnMySQL : MySQLDatabaseHandler
+        {
+            public ItemSaveFailsOnMySQL()
+            {
+                username = password = "rpg";
+                databaseName = "multiplayerrpg";
+            }
+
+            public override void SaveInventoryDatabase(CharacterItemDatabase item, Action<DatabaseResult> result = null)
+            {
+                throw new InvalidOperationException("Lost connection");
+            }
         }
 
         /// <summary>
