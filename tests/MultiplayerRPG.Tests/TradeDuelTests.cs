@@ -150,9 +150,11 @@ namespace MultiplayerRPG.Tests
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var other = TestWorld.JoinSecondPlayer("Other", ExampleData.mage);
 
-            // Declined: no duel, and players do not hurt each other outside one.
+            // Declined: no duel, a late accept opens none, and players do not hurt each other outside one.
             ActivateAndPick(other, UI.playerContextMenu.duelButton);
             other.DuelHandler.DeclineDuel(me);
+            TestWorld.Run(2);
+            other.DuelHandler.AcceptDuel(me);
             TestWorld.Run(2);
             Assert.False(UI.duel.IsVisible);
             Hold("Fire1", 30);

@@ -10,6 +10,7 @@ namespace Ixvavo.MultiplayerRPG
         public const short DuelResultDraw = 0;
         [SyncVar]
         public float lastMatchAcceptTime;
+        private PlayerCharacterHandler duelRequester;
 
         public PlayerCharacterHandler TargetPlayer { get; protected set; }
         public PlayerDuelHandler TargetDuelHandler
@@ -57,6 +58,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             lastMatchAcceptTime = 0;
             TargetPlayer = null;
+            duelRequester = null;
         }
 
         public void SendDuelRequest()
@@ -124,12 +126,15 @@ namespace Ixvavo.MultiplayerRPG
             if (!PlayerHandler.IsPassActivePlayerConditions(targetNetId, out target))
                 return;
 
+            target.DuelHandler.duelRequester = PlayerHandler;
             target.DuelHandler.RpcReceiveDuelRequest(netId);
         }
 
         [Command]
         void CmdAcceptDuel(NetworkInstanceId targetNetId)
         {
+            if (duelRequester == null || duelRequester.netId != targetNetId)
+                return;
             PlayerCharacterHandler target;
             if (!PlayerHandler.IsPassActivePlayerConditions(targetNetId, out target))
             {
@@ -151,8 +156,9 @@ namespace Ixvavo.MultiplayerRPG
         void CmdDeclineDuel(NetworkInstanceId targetNetId)
         {
             PlayerCharacterHandler target;
-            if (UnityUtils.TryGetByNetId(targetNetId, out target))
+            if (UnityUtils.TryGetByNetId(targetNetId, out target) && target == duelRequester)
                 target.DuelHandler.DoDeclineDuel();
+            duelRequester = null;
             DoDeclineDuel();
         }
 
