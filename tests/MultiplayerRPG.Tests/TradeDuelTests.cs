@@ -124,10 +124,13 @@ namespace MultiplayerRPG.Tests
             Assert.False(UI.tradeRequest.IsVisible);
             Assert.Equal(PlayerTradeHandler.TradeStateNone, other.TradeHandler.currentTradeState);
 
-            // Both offer and lock, then the host walks away.
+            // A third player's decline naming the host leaves the host's trade open; both offer and lock, then the host walks away.
             ActivateAndPick(other, UI.playerContextMenu.tradeButton);
             other.TradeHandler.AcceptTrade(me);
             TestWorld.Run(2);
+            TestWorld.JoinSecondPlayer("Third").TradeHandler.DeclineTrade(me);
+            TestWorld.Run(2);
+            Assert.True(UI.trade.IsVisible);
             UI.trade.offerMoneyButton.onClick.Invoke();
             UI.itemAmount.amountField.text = "30";
             UI.itemAmount.OnEnterAmount();
