@@ -50,6 +50,23 @@ namespace MultiplayerRPG.Tests
         }
 
         [Fact]
+        public void AnAttackEndedBeforeItsHitDoesNoDamage()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            var goblin = TestWorld.FaceAGoblin(me);
+            var hp = goblin.Status.CurrentHp;
+            me.Attack(null);
+            var action = me.GetComponent<AttackCharacterAction>();
+            Assert.True(action.IsDoingAction);
+            action.EndAction();
+            TestWorld.Run(2);
+            Assert.False(action.IsDoingAction);
+            TestWorld.Seconds(1f);
+            Assert.Equal(hp, goblin.Status.CurrentHp);
+        }
+
+        [Fact]
         public void ClickedGoblinsAreWalkedToAndKilledAndTheSecondKillLevelsUp()
         {
             TestWorld.Start(HostType.Multiplayer);

@@ -120,7 +120,8 @@ namespace Ixvavo.MultiplayerRPG
         {
             if (!IsDoingAction)
                 return;
-            // Cancel action
+            // Cancel action: marked as executed, so UpdateAction ends it without running its logic
+            IsActionExecuted = true;
             ActionTimeElapsed = GameNetworkManager.ServerTime - totalActionDuration;
             UpdateAction();
         }
