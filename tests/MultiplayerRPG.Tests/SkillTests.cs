@@ -179,6 +179,7 @@ namespace MultiplayerRPG.Tests
             TestWorld.Run(1);
             me.ApplyBuffs(CharacterBuff.APPLIER_TYPE_SKILL, ExampleData.ironSkin.name, new[] { buff });
             Assert.Single(other.Status.Buffs);
+            Assert.Empty(me.Status.Buffs);
             Assert.All(TestWorld.Goblins(), g => Assert.Empty(g.Status.Buffs));
 
             other.Teleport(me.transform.position + new Vector3(4f, 0f, 0f));

@@ -210,9 +210,9 @@ namespace Ixvavo.MultiplayerRPG
                             }
                             else
                             {
-                                // Anyone who is not a teammate, including all teamless characters,
-                                // counts as an enemy here.
-                                if (!applyingCharacter.IsSameTeamWith(characterHandler))
+                                // Anyone but the caster who is not a teammate, including all teamless
+                                // characters, counts as an enemy here.
+                                if (applyingCharacter != characterHandler && !applyingCharacter.IsSameTeamWith(characterHandler))
                                     applyingCharacter.Status.AddBuff(buff);
                             }
                         }
