@@ -123,6 +123,44 @@ namespace MultiplayerRPG.Tests
             Assert.False(me.Skills.IsSkillAvailable(ExampleData.powerStrike.name, out skill));
         }
 
+        /// <summary>An item in the inventory, then its entry and the equipment slot clicked.</summary>
+        static void Equip(PlayerCharacterHandler me, ItemData item, ItemData.EquipablePosition position)
+        {
+            me.Inventory.AddItemByDataName(item.name, 1);
+            TestWorld.Run(2);
+            Entry(item).OnClick();
+            UI.equipment.Slots[position].OnClick();
+            TestWorld.Run(3);
+        }
+
+        /// <summary>An equipment item of this world's game data only (the demo data has no shield nor two-handed weapon).</summary>
+        static ItemData HandItem(string name, ItemData.EquipPosition position)
+        {
+            var item = ScriptableObject.CreateInstance<ItemData>();
+            item.name = name;
+            item.type = ItemData.ItemType.Equipment;
+            item.maxAmount = 1;
+            item.equipPosition = position;
+            GameNetworkManagerConfig.ItemDataMap[name] = item;
+            return item;
+        }
+
+        [Fact]
+        public void ATwoHandedWeaponReplacesWhatBothHandsHold()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            var shield = HandItem("Shield", ItemData.EquipPosition.Shield);
+            var axe = HandItem("GreatAxe", ItemData.EquipPosition.TwoHandWeapon);
+            TestWorld.PressKey(UI.showInventoryKey);
+            Equip(me, ExampleData.sword, ItemData.EquipablePosition.Hand1);
+            Equip(me, shield, ItemData.EquipablePosition.Hand2);
+            Assert.Equal(2, me.Equipment.Equipments.Count);
+            Equip(me, axe, ItemData.EquipablePosition.Hand1);
+            Assert.Equal(axe.name, Assert.Single(me.Equipment.Equipments).DataName);
+            Assert.Equal(new[] { ExampleData.sword.name, shield.name }, me.Inventory.Items.Select(i => i.DataName));
+        }
+
         [Fact]
         public void ClickingOneSlotThenAnotherMergesOrSwapsThem()
         {

@@ -301,9 +301,9 @@ namespace Ixvavo.MultiplayerRPG
                 var unequipCount = 0;
                 if (unEquipItems != null)
                     unequipCount = unEquipItems.Count;
-                // More than one item to replace is refused, so equipping a two-handed weapon while
-                // holding something in both hands fails until a hand is emptied.
-                if (unequipCount > 1)
+                // More than the two hand items to replace is refused, so a two-handed weapon is
+                // equipped over whatever both hands hold.
+                if (unequipCount > 2)
                     return false;
                 // Every item being replaced must fit in the backpack, e.g. 19 of 20 slots used
                 // with one item to unequip passes, but 20 of 20 does not.
