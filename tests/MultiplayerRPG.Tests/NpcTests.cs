@@ -213,6 +213,20 @@ namespace MultiplayerRPG.Tests
         }
 
         [Fact]
+        public void AnNpcTakesDamageOnlyFromTheAttackersOfItsSetting()
+        {
+            TestWorld.Start(HostType.Multiplayer);
+            GlobalNetworkManager.Config.npcHandlerPrototype.receivingDamage = NpcHandler.ReceivingDamage.MONSTER;
+            var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
+            var merchant = Merchant();
+            var hp = merchant.Status.CurrentHp;
+            merchant.ReceiveDamage(me, 10, true);
+            Assert.Equal(hp, merchant.Status.CurrentHp);
+            merchant.ReceiveDamage(TestWorld.Goblins()[0], 10, true);
+            Assert.Equal(hp - 10, merchant.Status.CurrentHp);
+        }
+
+        [Fact]
         public void TalkingOutOfRangeAndBuyingWithoutMoneyOrRoomAreRefused()
         {
             TestWorld.Start(HostType.Multiplayer);

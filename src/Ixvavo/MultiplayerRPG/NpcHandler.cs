@@ -19,7 +19,7 @@ namespace Ixvavo.MultiplayerRPG
             ALL,
         }
 
-        public ReceivingDamage receivingDamage;
+        public ReceivingDamage receivingDamage = ReceivingDamage.ALL;
         public NpcScript npcScript;
         [System.NonSerialized]
         public CharacterHandler attacker;
@@ -114,9 +114,6 @@ namespace Ixvavo.MultiplayerRPG
             // The NPC respawns where it stood when the server started it.
             isSetRespawnPosition = true;
             respawnPosition = position;
-            // This overrides whatever value was set in the inspector, so every NPC starts out
-            // accepting damage from all attackers.
-            receivingDamage = ReceivingDamage.ALL;
             if (Data != null)
             {
                 Status.CharacterName = Data.characterName;
