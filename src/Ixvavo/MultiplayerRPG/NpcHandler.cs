@@ -199,11 +199,6 @@ namespace Ixvavo.MultiplayerRPG
 
         public override void ReceiveDamage(GameEntity attacker, int damage, bool isDamageIgnoreCharacterDefend)
         {
-            // The attacker is recorded before the receiving-damage filter, so a character whose
-            // hit is then ignored still becomes the one paid on death. A non-character attacker
-            // leaves the previously recorded attacker in place.
-            if (attacker is MonsterHandler || attacker is NpcHandler || attacker is PlayerCharacterHandler || attacker is CharacterHandler)
-                this.attacker = attacker as CharacterHandler;
             // ALL has no case here, so it falls through and the damage is applied from any
             // attacker.
             switch (receivingDamage)
@@ -223,6 +218,11 @@ namespace Ixvavo.MultiplayerRPG
                         return;
                     break;
             }
+            // The attacker is recorded after the receiving-damage filter, so a character whose
+            // hit is ignored is not the one paid on death. A non-character attacker leaves the
+            // previously recorded attacker in place.
+            if (attacker is MonsterHandler || attacker is NpcHandler || attacker is PlayerCharacterHandler || attacker is CharacterHandler)
+                this.attacker = attacker as CharacterHandler;
             AI.NotifyAttecked(attacker);
             base.ReceiveDamage(attacker, damage, isDamageIgnoreCharacterDefend);
         }
