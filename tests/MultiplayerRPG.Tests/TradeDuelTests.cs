@@ -128,10 +128,13 @@ namespace MultiplayerRPG.Tests
             Assert.False(UI.tradeRequest.IsVisible);
             Assert.Equal(PlayerTradeHandler.TradeStateNone, other.TradeHandler.currentTradeState);
 
-            // Both offer and lock, then the host walks away.
+            // A third player's decline naming the host leaves the host's trade open; both offer and lock, then the host walks away.
             ActivateAndPick(other, UI.playerContextMenu.tradeButton);
             other.TradeHandler.AcceptTrade(me);
             TestWorld.Run(2);
+            TestWorld.JoinSecondPlayer("Third").TradeHandler.DeclineTrade(me);
+            TestWorld.Run(2);
+            Assert.True(UI.trade.IsVisible);
             UI.trade.offerMoneyButton.onClick.Invoke();
             UI.itemAmount.amountField.text = "30";
             UI.itemAmount.OnEnterAmount();
@@ -154,9 +157,11 @@ namespace MultiplayerRPG.Tests
             var me = TestWorld.EnterMultiplayer("Hero", ExampleData.warrior);
             var other = TestWorld.JoinSecondPlayer("Other", ExampleData.mage);
 
-            // Declined: no duel, and players do not hurt each other outside one.
+            // Declined: no duel, a late accept opens none, and players do not hurt each other outside one.
             ActivateAndPick(other, UI.playerContextMenu.duelButton);
             other.DuelHandler.DeclineDuel(me);
+            TestWorld.Run(2);
+            other.DuelHandler.AcceptDuel(me);
             TestWorld.Run(2);
             Assert.False(UI.duel.IsVisible);
             Hold("Fire1", 30);
