@@ -128,6 +128,18 @@ namespace MultiplayerRPG.Tests
             Assert.False(UI.tradeRequest.IsVisible);
             Assert.Equal(PlayerTradeHandler.TradeStateNone, other.TradeHandler.currentTradeState);
 
+            // In a locked trade the other cancels: both sides are cleared and the host's window closes.
+            ActivateAndPick(other, UI.playerContextMenu.tradeButton);
+            other.TradeHandler.AcceptTrade(me);
+            TestWorld.Run(2);
+            UI.trade.lockButton.onClick.Invoke();
+            other.TradeHandler.LockTrade();
+            TestWorld.Run(2);
+            other.TradeHandler.DeclineTrade(me);
+            TestWorld.Run(2);
+            Assert.False(UI.trade.IsVisible);
+            Assert.Equal(new[] { PlayerTradeHandler.TradeStateNone, PlayerTradeHandler.TradeStateNone }, new[] { me.TradeHandler.currentTradeState, other.TradeHandler.currentTradeState });
+
             // A third player's decline naming the host leaves the host's trade open; both offer and lock, then the host walks away.
             ActivateAndPick(other, UI.playerContextMenu.tradeButton);
             other.TradeHandler.AcceptTrade(me);

@@ -198,7 +198,7 @@ namespace Ixvavo.MultiplayerRPG
         private void CmdDeclineTrade(NetworkInstanceId targetNetId)
         {
             PlayerCharacterHandler target;
-            if (UnityUtils.TryGetByNetId<PlayerCharacterHandler>(targetNetId, out target) && target == tradeRequester && target.TradeHandler.currentTradeState == TradeStateNone)
+            if (UnityUtils.TryGetByNetId<PlayerCharacterHandler>(targetNetId, out target) && (target == TargetPlayer || (target == tradeRequester && target.TradeHandler.currentTradeState == TradeStateNone)))
                 target.TradeHandler.DoDeclineTrade();
             DoDeclineTrade();
         }
