@@ -35,8 +35,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             // Only the id is used, so any record with a matching id removes the stored one even if
             // it is a different instance.
-            var found = this.Remove(data.Id);
-            return found;
+            return this.Remove(data.Id);
         }
 
         public void SaveList(List<T> list)
