@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Networking;
 using MySql.Data.MySqlClient;
 
 namespace Ixvavo.MultiplayerRPG
@@ -39,7 +40,7 @@ namespace Ixvavo.MultiplayerRPG
             }.ToString());
             newConnection.Open();
             allConnections.Add(newConnection);
-            if (logLevel <= 0)
+            if (logLevel <= LogFilter.FilterLevel.Developer)
                 Debug.Log("Added MySQL Connection amount: " + allConnections.Count);
             return newConnection;
         }
@@ -52,7 +53,7 @@ namespace Ixvavo.MultiplayerRPG
             if (allConnections.Contains(connection))
             {
                 allConnections.Remove(connection);
-                if (logLevel <= 0)
+                if (logLevel <= LogFilter.FilterLevel.Developer)
                     Debug.Log("Removed MySQL Connection amount: " + allConnections.Count);
             }
         }
