@@ -283,9 +283,9 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@keyId", hotkey.keyId);
                 AddParameter(cmd, "@characterId", hotkey.characterId);
-                object keyId = cmd.ExecuteScalar();
+                object listId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
-                if (keyId == null)
+                if (listId == null)
                 {
                     // No found, create new empty row
                     connection = CreateNewConnection();
@@ -444,9 +444,9 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", quest.CharacterId);
                 AddParameter(cmd, "@dataName", quest.DataName);
-                object characterId = cmd.ExecuteScalar();
+                object listId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
-                if (characterId == null)
+                if (listId == null)
                 {
                     // No found, create new empty row
                     connection = CreateNewConnection();
@@ -495,9 +495,9 @@ namespace Ixvavo.MultiplayerRPG
                 cmd.CommandText = queryString;
                 AddParameter(cmd, "@characterId", skillLevel.characterId);
                 AddParameter(cmd, "@dataName", skillLevel.dataName);
-                object characterId = cmd.ExecuteScalar();
+                object listId = cmd.ExecuteScalar();
                 RemoveAndCloseConnection(connection);
-                if (characterId == null)
+                if (listId == null)
                 {
                     // No found, create new empty row
                     connection = CreateNewConnection();
