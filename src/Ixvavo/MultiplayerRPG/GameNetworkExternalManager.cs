@@ -102,7 +102,7 @@ namespace Ixvavo.MultiplayerRPG
             message.Init(networkManager.MapScene, networkManager.machineNetworkAddress, networkManager.networkPort);
             // Uses loginNetworkClient without a null check; it relies on StartLoginClient having
             // run, which OnStartServer does before any scene finishes loading.
-            loginNetworkClient.connection.Send(60, message);
+            loginNetworkClient.connection.Send(MsgConnectRequestBetweenServers.GameToLoginMsgId, message);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace Ixvavo.MultiplayerRPG
             var message = new MsgConnectRequestBetweenServers();
             message.Init(networkManager.MapScene, networkManager.machineNetworkAddress, networkManager.networkPort);
             // Relies on StartIAPClient having run first, as with the login link.
-            iapNetworkClient.connection.Send(65, message);
+            iapNetworkClient.connection.Send(MsgConnectRequestBetweenServers.GameToIAPMsgId, message);
         }
 
         public virtual void RegisterLoginClientMessages(NetworkClient client)
@@ -121,7 +121,7 @@ namespace Ixvavo.MultiplayerRPG
             client.RegisterHandler(MsgType.Connect, OnLoginClientConnectCallback);
             client.RegisterHandler(MsgType.Disconnect, OnLoginClientDisconnectCallback);
             client.RegisterHandler(MsgType.Error, OnLoginClientErrorCallback);
-            client.RegisterHandler(63, OnLoginServerConnectResponse);
+            client.RegisterHandler(MsgConnectResponseBetweenServers.LoginToAnyMsgId, OnLoginServerConnectResponse);
         }
 
         public virtual void RegisterIAPClientMessages(NetworkClient client)
@@ -129,7 +129,7 @@ namespace Ixvavo.MultiplayerRPG
             client.RegisterHandler(MsgType.Connect, OnIAPClientConnectCallback);
             client.RegisterHandler(MsgType.Disconnect, OnIAPClientDisconnectCallback);
             client.RegisterHandler(MsgType.Error, OnIAPClientErrorCallback);
-            client.RegisterHandler(66, OnIAPServerConnectResponse);
+            client.RegisterHandler(MsgConnectResponseBetweenServers.IAPToMsgId, OnIAPServerConnectResponse);
             client.RegisterHandler(67, OnIAPServerBuyProductResponse);
         }
 

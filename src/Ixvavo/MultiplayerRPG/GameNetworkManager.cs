@@ -158,7 +158,7 @@ namespace Ixvavo.MultiplayerRPG
             {
                 var message = new MsgServerTimeFromServer();
                 message.time = ServerTime;
-                NetworkServer.SendToAll(59, message);
+                NetworkServer.SendToAll(MsgServerTimeFromServer.MsgId, message);
                 serverTimeUpdateTimeElapsed = ServerTime;
             }
 
@@ -211,7 +211,7 @@ namespace Ixvavo.MultiplayerRPG
             var error = new MsgErrorFromServer();
             error.errorCode = errorCode;
             error.causesDisconnect = causesDisconnect;
-            conn.Send(53, error);
+            conn.Send(MsgErrorFromServer.MsgId, error);
         }
 
         protected void FinishSceneLoading()
@@ -417,8 +417,8 @@ namespace Ixvavo.MultiplayerRPG
 
         public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId, NetworkReader extraMsg)
         {
-            // No extra message means the client sent no character data, so the client gets error 1
-            // without a disconnect.
+            // No extra message means the client sent no character data, so the client gets
+            // ErrorInvalidMessage without a disconnect.
             if (extraMsg != null)
             {
                 switch (GlobalNetworkManager.Singleton.hostType)
@@ -435,7 +435,7 @@ namespace Ixvavo.MultiplayerRPG
             else
             {
                 // Failed to add character to server
-                ClientSendError(conn, 1, false);
+                ClientSendError(conn, MsgErrorFromServer.ErrorInvalidMessage, false);
             }
         }
 
@@ -496,9 +496,9 @@ namespace Ixvavo.MultiplayerRPG
 
         public virtual void RegisterGameClientMessages(NetworkClient client)
         {
-            client.RegisterHandler(53, GameNetworkManagerMessage.OnClientError);
-            client.RegisterHandler(59, GameNetworkManagerMessage.OnClientServerTimeReceived);
-            client.RegisterHandler(58, GameNetworkManagerMessage.OnClientCharacterAddedToGame);
+            client.RegisterHandler(MsgErrorFromServer.MsgId, GameNetworkManagerMessage.OnClientError);
+            client.RegisterHandler(MsgServerTimeFromServer.MsgId, GameNetworkManagerMessage.OnClientServerTimeReceived);
+            client.RegisterHandler(MsgCharacterAddedToGameFromServer.MsgId, GameNetworkManagerMessage.OnClientCharacterAddedToGame);
         }
 
         public void AddMMOPlayerCharacter(string characterId)
@@ -579,8 +579,8 @@ namespace Ixvavo.MultiplayerRPG
         {
             if (characterHandler == null)
                 return;
-            // A duplicate character id is ignored, so the client receives message 58 only on first
-            // registration.
+            // A duplicate character id is ignored, so the client receives
+            // MsgCharacterAddedToGameFromServer only on first registration.
             if (!RegisteredCharacterHandlers.ContainsKey(characterHandler.CharacterId))
             {
                 RegisteredCharacterHandlers.Add(characterHandler.CharacterId, characterHandler);
@@ -589,7 +589,7 @@ namespace Ixvavo.MultiplayerRPG
                 message.loginToken = loginToken;
                 message.characterId = characterHandler.CharacterId;
                 message.characterName = characterHandler.Status.CharacterName;
-                characterHandler.connectionToClient.Send(58, message);
+                characterHandler.connectionToClient.Send(MsgCharacterAddedToGameFromServer.MsgId, message);
             }
         }
 

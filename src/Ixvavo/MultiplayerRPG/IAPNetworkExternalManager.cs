@@ -18,8 +18,7 @@ namespace Ixvavo.MultiplayerRPG
             // Sends the purchase server's address and port so the login server can tell clients
             // where to connect.
             msg.Init(string.Empty, networkManager.machineNetworkAddress, networkManager.networkPort);
-            // 62 is the message type the login server expects for this request.
-            loginNetworkClient.connection.Send(62, msg);
+            loginNetworkClient.connection.Send(MsgConnectRequestBetweenServers.IAPToLoginMsgId, msg);
         }
     }
 }

@@ -99,36 +99,32 @@ namespace Ixvavo.MultiplayerRPG
             var message = new MsgErrorFromServer();
             message.errorCode = errorCode;
             message.causesDisconnect = causesDisconnect;
-            // Id 53 is the client's error handler registered below.
-            conn.Send(53, message);
+            conn.Send(MsgErrorFromServer.MsgId, message);
         }
 
         #region Override Register Messages
         protected override void RegisterServerMessages()
         {
             base.RegisterServerMessages();
-            // Ids 48 to 52 are client requests, 60 to 62 are connection requests from other
-            // servers.
-            server.RegisterHandler(48, LoginNetworkManagerMessage.OnServerLogin);
-            server.RegisterHandler(49, LoginNetworkManagerMessage.OnServerCharacterCreate);
-            server.RegisterHandler(50, LoginNetworkManagerMessage.OnServerCharacterDelete);
-            server.RegisterHandler(51, LoginNetworkManagerMessage.OnServerCharacterSelect);
-            server.RegisterHandler(52, LoginNetworkManagerMessage.OnServerCharacterJoin);
+            server.RegisterHandler(MsgLoginFromClient.MsgId, LoginNetworkManagerMessage.OnServerLogin);
+            server.RegisterHandler(MsgCharacterCreateFromClient.MsgId, LoginNetworkManagerMessage.OnServerCharacterCreate);
+            server.RegisterHandler(MsgCharacterDeleteFromClient.MsgId, LoginNetworkManagerMessage.OnServerCharacterDelete);
+            server.RegisterHandler(MsgCharacterSelectFromClient.MsgId, LoginNetworkManagerMessage.OnServerCharacterSelect);
+            server.RegisterHandler(MsgCharacterJoinFromClient.MsgId, LoginNetworkManagerMessage.OnServerCharacterJoin);
 
-            server.RegisterHandler(60, LoginNetworkManagerMessage.OnGameServerConnectRequest);
-            server.RegisterHandler(61, LoginNetworkManagerMessage.OnChatServerConnectRequest);
-            server.RegisterHandler(62, LoginNetworkManagerMessage.OnIAPServerConnectRequest);
+            server.RegisterHandler(MsgConnectRequestBetweenServers.GameToLoginMsgId, LoginNetworkManagerMessage.OnGameServerConnectRequest);
+            server.RegisterHandler(MsgConnectRequestBetweenServers.ChatToLoginMsgId, LoginNetworkManagerMessage.OnChatServerConnectRequest);
+            server.RegisterHandler(MsgConnectRequestBetweenServers.IAPToLoginMsgId, LoginNetworkManagerMessage.OnIAPServerConnectRequest);
         }
 
         protected override void RegisterClientMessages(NetworkClient client)
         {
             base.RegisterClientMessages(client);
-            // Ids 53 to 57 are replies the server sends to the client.
-            client.RegisterHandler(53, LoginNetworkManagerMessage.OnClientError);
-            client.RegisterHandler(54, LoginNetworkManagerMessage.OnClientPlayerReceived);
-            client.RegisterHandler(55, LoginNetworkManagerMessage.OnClientCharacterCreated);
-            client.RegisterHandler(56, LoginNetworkManagerMessage.OnClientCharacterDeleted);
-            client.RegisterHandler(57, LoginNetworkManagerMessage.OnClientGameServerReceive);
+            client.RegisterHandler(MsgErrorFromServer.MsgId, LoginNetworkManagerMessage.OnClientError);
+            client.RegisterHandler(MsgPlayerReceiveFromServer.MsgId, LoginNetworkManagerMessage.OnClientPlayerReceived);
+            client.RegisterHandler(MsgCharacterCreateFromServer.MsgId, LoginNetworkManagerMessage.OnClientCharacterCreated);
+            client.RegisterHandler(MsgCharacterDeleteFromServer.MsgId, LoginNetworkManagerMessage.OnClientCharacterDeleted);
+            client.RegisterHandler(MsgGameServerReceiveFromServer.MsgId, LoginNetworkManagerMessage.OnClientGameServerReceive);
         }
         #endregion
 
@@ -214,7 +210,7 @@ namespace Ixvavo.MultiplayerRPG
                 var message = new MsgLoginFromClient();
                 message.username = GlobalNetworkManager.LoginUsername;
                 message.password = GlobalNetworkManager.LoginPassword;
-                connection.Send(48, message);
+                connection.Send(MsgLoginFromClient.MsgId, message);
                 isLoggingIn = false;
             }
         }
@@ -229,7 +225,7 @@ namespace Ixvavo.MultiplayerRPG
                 message.loginToken = PlayerDatabase.me.loginToken;
                 message.dataName = characterDataName;
                 message.name = characterName;
-                connection.Send(49, message);
+                connection.Send(MsgCharacterCreateFromClient.MsgId, message);
             }
         }
 
@@ -242,7 +238,7 @@ namespace Ixvavo.MultiplayerRPG
                 message.playerId = PlayerDatabase.me.playerId;
                 message.loginToken = PlayerDatabase.me.loginToken;
                 message.characterId = characterId;
-                connection.Send(50, message);
+                connection.Send(MsgCharacterDeleteFromClient.MsgId, message);
             }
         }
 
@@ -284,7 +280,7 @@ namespace Ixvavo.MultiplayerRPG
                 message.characterId = GlobalNetworkManager.AddToScenePlayerCharacterId = characterId;
                 message.playerId = PlayerDatabase.me.playerId;
                 message.loginToken = PlayerDatabase.me.loginToken;
-                connection.Send(51, message);
+                connection.Send(MsgCharacterSelectFromClient.MsgId, message);
             }
         }
 
@@ -296,7 +292,7 @@ namespace Ixvavo.MultiplayerRPG
                 var message = new MsgCharacterJoinFromClient();
                 // The character json is kept globally in the same way for use after joining.
                 message.jsonCharacter = GlobalNetworkManager.AddToSceneCharacterJson = jsonData;
-                connection.Send(52, message);
+                connection.Send(MsgCharacterJoinFromClient.MsgId, message);
             }
         }
 
