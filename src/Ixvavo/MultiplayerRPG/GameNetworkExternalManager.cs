@@ -129,7 +129,7 @@ namespace Ixvavo.MultiplayerRPG
             client.RegisterHandler(MsgType.Connect, OnIAPClientConnectCallback);
             client.RegisterHandler(MsgType.Disconnect, OnIAPClientDisconnectCallback);
             client.RegisterHandler(MsgType.Error, OnIAPClientErrorCallback);
-            client.RegisterHandler(MsgConnectResponseBetweenServers.IAPToMsgId, OnIAPServerConnectResponse);
+            client.RegisterHandler(MsgConnectResponseBetweenServers.IAPToAnyMsgId, OnIAPServerConnectResponse);
             client.RegisterHandler(67, OnIAPServerBuyProductResponse);
         }
 

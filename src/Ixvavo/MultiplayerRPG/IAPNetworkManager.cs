@@ -82,7 +82,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             base.RegisterClientMessages(client);
             client.RegisterHandler(IAPNetworkManagerMessage.ResponseProductsId, IAPNetworkManagerMessage.OnClientProductsResponse<GameIAPProduct>);
-            client.RegisterHandler(MsgConnectResponseBetweenServers.IAPToMsgId, OnIAPServerConnectResponse);
+            client.RegisterHandler(MsgConnectResponseBetweenServers.IAPToAnyMsgId, OnIAPServerConnectResponse);
         }
 
         protected void OnClientProductsResponse(List<BaseIAPProduct> products)
@@ -144,7 +144,7 @@ namespace Ixvavo.MultiplayerRPG
             MsgConnectResponseBetweenServers sendMessage = new MsgConnectResponseBetweenServers();
             sendMessage.Init(isSuccess);
             // A reply is sent on every path, so the requester always learns whether it succeeded.
-            netMsg.conn.Send(MsgConnectResponseBetweenServers.IAPToMsgId, sendMessage);
+            netMsg.conn.Send(MsgConnectResponseBetweenServers.IAPToAnyMsgId, sendMessage);
         }
 
         protected void OnIAPServerConnectResponse(NetworkMessage netMsg)

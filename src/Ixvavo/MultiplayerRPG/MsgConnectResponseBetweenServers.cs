@@ -11,7 +11,7 @@ namespace Ixvavo.MultiplayerRPG
     /// </summary>
     public class MsgConnectResponseBetweenServers : MessageBase
     {
-        public const short IAPToMsgId = 66;
+        public const short IAPToAnyMsgId = 66;
         public const short LoginToAnyMsgId = 63;
         public long ticks;
         public bool isSuccess;
