@@ -101,7 +101,7 @@ namespace Ixvavo.MultiplayerRPG
                 return;
             }
             var sendMessage = new MsgRequestProductsFromClient();
-            client.connection.Send((short)IAPNetworkManagerMessage.RequestProductsId, sendMessage);
+            client.connection.Send(IAPNetworkManagerMessage.RequestProductsId, sendMessage);
         }
 
         public override void OnStopServer()

@@ -55,8 +55,7 @@ namespace Ixvavo.MultiplayerRPG
             client.RegisterHandler(MsgType.Connect, OnLoginClientConnectCallback);
             client.RegisterHandler(MsgType.Disconnect, OnLoginClientDisconnectCallback);
             client.RegisterHandler(MsgType.Error, OnLoginClientErrorCallback);
-            var msgId = MsgConnectResponseBetweenServers.LoginToAnyMsgId;
-            client.RegisterHandler(msgId, OnLoginServerConnectResponse);
+            client.RegisterHandler(MsgConnectResponseBetweenServers.LoginToAnyMsgId, OnLoginServerConnectResponse);
         }
 
         protected virtual void OnLoginClientConnectCallback(NetworkMessage netMsg)
