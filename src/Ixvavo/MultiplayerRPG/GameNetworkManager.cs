@@ -273,8 +273,7 @@ namespace Ixvavo.MultiplayerRPG
         }
         private IEnumerator ClientChangeSceneRoutine(string newSceneName)
         {
-            // A dedicated server skips the scene-start event, likely a loading screen, and loads
-            // straight away.
+            // A dedicated server skips the scene-start event and loads straight away.
             if (!isDedicateServer)
                 yield return Events.RaiseOnChangeSceneStart(newSceneName);
 

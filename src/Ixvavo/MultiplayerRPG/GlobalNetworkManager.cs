@@ -125,7 +125,7 @@ namespace Ixvavo.MultiplayerRPG
             // loaded in.
             LoginScene = SceneManager.GetActiveScene().name;
 
-            // A UNET host runs every server itself, overriding the inspector flags.
+            // A Multiplayer host runs every server itself, overriding the inspector flags.
             if (hostType == HostType.Multiplayer)
             {
                 hostLoginServer = true;

@@ -314,7 +314,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             base.OnStartClient(client);
             Events.RaiseOnStartClient();
-            // Offline player data is loaded only for the Online host type.
+            // Offline player data is loaded only for the Multiplayer host type.
             LoadOfflinePlayer();
         }
 

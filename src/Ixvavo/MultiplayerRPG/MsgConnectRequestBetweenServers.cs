@@ -24,8 +24,7 @@ namespace Ixvavo.MultiplayerRPG
 
         public void Init(string sceneName, string networkAddress, int networkPort)
         {
-            // Ticks make each token differ between requests, but the receiver shown here never
-            // checks their age.
+            // Ticks make each token differ between requests; receivers do not check their age.
             this.ticks = DateTime.UtcNow.Ticks;
             this.sceneName = sceneName;
             this.networkAddress = networkAddress;
