@@ -73,7 +73,7 @@ namespace Ixvavo.MultiplayerRPG
             localMoveX = 0;
             localMoveY = 0;
             localMoveZ = 0;
-            if (CanConrolMovement())
+            if (CanControlMovement())
             {
                 // Only the sign of each axis is kept (-1, 0 or 1), so the command fires on a
                 // change of direction, not of speed.
@@ -127,7 +127,7 @@ namespace Ixvavo.MultiplayerRPG
             return Handler.IsPassControlCondition();
         }
 
-        public virtual bool CanConrolMovement()
+        public virtual bool CanControlMovement()
         {
             return canControl && !Handler.IsFreezeMovement;
         }

@@ -105,7 +105,7 @@ namespace Ixvavo.MultiplayerRPG
 
         public StatusCalculation AddStatus
         {
-            get { return StatusCalculation.CreateCalcuatedStatus(Data.status, Level, Data.equipDamageType); }
+            get { return StatusCalculation.CreateCalculatedStatus(Data.status, Level, Data.equipDamageType); }
         }
 
         public int RequireLevel

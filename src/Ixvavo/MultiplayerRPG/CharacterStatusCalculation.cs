@@ -23,7 +23,7 @@ namespace Ixvavo.MultiplayerRPG
             {
                 // Base stats come from the character data scaled by level, with no weapon damage
                 // type applied.
-                StatusCalculation tempCalculationStatus = StatusCalculation.CreateCalcuatedStatus(characterData.status, level, ItemData.EquipDamageType.None);
+                StatusCalculation tempCalculationStatus = StatusCalculation.CreateCalculatedStatus(characterData.status, level, ItemData.EquipDamageType.None);
                 tempCalculationStatus.statusStr += addStr;
                 tempCalculationStatus.statusAgi += addAgi;
                 tempCalculationStatus.statusInt += addInt;

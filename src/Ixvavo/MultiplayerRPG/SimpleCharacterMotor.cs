@@ -52,7 +52,7 @@ namespace Ixvavo.MultiplayerRPG
             if (Handler == null || !ShouldUpdate())
                 return;
             var moveDirection = Vector3.zero;
-            if (CanConrolMovement())
+            if (CanControlMovement())
             {
                 moveDirection = new Vector3(inputMoveDirection.x, 0f, inputMoveDirection.z);
                 if (moveDirection.sqrMagnitude > 1f)
@@ -65,7 +65,7 @@ namespace Ixvavo.MultiplayerRPG
             }
             var verticalSpeed = velocity.y - gravity * Time.deltaTime;
             if (IsGrounded)
-                verticalSpeed = inputJump && CanConrolMovement() ? jumpSpeed : -gravity * Time.deltaTime;
+                verticalSpeed = inputJump && CanControlMovement() ? jumpSpeed : -gravity * Time.deltaTime;
             velocity = new Vector3(moveDirection.x, verticalSpeed, moveDirection.z);
             CacheCharacterController.Move(velocity * Time.deltaTime);
             UpdateStates();

@@ -176,7 +176,7 @@ namespace Ixvavo.MultiplayerRPG
         /// With a Physical or Magical weapon, the status min/max damage moves into that channel and
         /// the status fields become 0, so the damage is counted only once.
         /// </summary>
-        public static StatusCalculation CreateCalcuatedStatus(Status status, int level, ItemData.EquipDamageType damageType = ItemData.EquipDamageType.None)
+        public static StatusCalculation CreateCalculatedStatus(Status status, int level, ItemData.EquipDamageType damageType = ItemData.EquipDamageType.None)
         {
             var result = new StatusCalculation();
             result.statusStr = Status.CalculateStr(status, level);
