@@ -86,7 +86,7 @@ namespace Ixvavo.MultiplayerRPG
                     haveAttacking = true;
                     if (attackActionIdsCount > 0)
                     {
-                        attackActionId = weapon.Data.GetRandomedSecondaryAttackActionIds();
+                        attackActionId = weapon.Data.GetRandomedSecondaryAttackActionId();
                         haveAttackAction = true;
                     }
                     currentAttackStep = 0;
@@ -126,7 +126,7 @@ namespace Ixvavo.MultiplayerRPG
                     if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.ByOrder)
                         attackActionId = weapon.Data.secondaryAttackActionIds[currentAttackStep];
                     else if (Handler.Data.attackActionSequence == CharacterData.AttackActionSequence.Random)
-                        attackActionId = weapon.Data.GetRandomedSecondaryAttackActionIds();
+                        attackActionId = weapon.Data.GetRandomedSecondaryAttackActionId();
 
                     currentAttackStep++;
                     haveAttackAction = true;

@@ -36,9 +36,9 @@ namespace Ixvavo.MultiplayerRPG
             Transform characterTransform = characterHandler.transform;
             // Without a spawn transform, the offset falls back to the CharacterController's center
             // relative to the character's position.
-            CharacterControllerWeaponDamageOffset bwdo = new CharacterControllerWeaponDamageOffset();
-            bwdo.Init(characterHandler);
-            return characterTransform.position + bwdo.GetOffset(characterTransform);
+            CharacterControllerWeaponDamageOffset weaponDamageOffset = new CharacterControllerWeaponDamageOffset();
+            weaponDamageOffset.Init(characterHandler);
+            return characterTransform.position + weaponDamageOffset.GetOffset(characterTransform);
         }
 
         public static void SpawnWeaponDamage(this CharacterHandler characterHandler, string dataName, Vector3 position, Quaternion rotation)
@@ -123,43 +123,43 @@ namespace Ixvavo.MultiplayerRPG
 
         public static int FindAnimatorSkillCastActionId(this CharacterHandler characterHandler, string dataName)
         {
-            int animatorHash = 0;
+            int actionId = 0;
             int skillIndex = characterHandler.Skills.GetSkillIndexByDataName(dataName);
             if (skillIndex >= 0)
             {
                 CharacterSkill characterSkill = characterHandler.Skills.Skills[skillIndex];
-                animatorHash = characterHandler.FindAnimatorSkillCastActionId(characterSkill);
+                actionId = characterHandler.FindAnimatorSkillCastActionId(characterSkill);
             }
-            return animatorHash;
+            return actionId;
         }
 
         public static int FindAnimatorSkillCastActionId(this CharacterHandler characterHandler, CharacterSkill skill)
         {
-            int animatorHash = 0;
+            int actionId = 0;
             // An empty skill gives 0, the same value as a skill that is not found by name.
             if (!skill.IsEmpty())
-                animatorHash = skill.Data.castActionId;
-            return animatorHash;
+                actionId = skill.Data.castActionId;
+            return actionId;
         }
 
         public static int FindAnimatorSkillActiveActionId(this CharacterHandler characterHandler, string dataName)
         {
-            int animatorHash = 0;
+            int actionId = 0;
             int skillIndex = characterHandler.Skills.GetSkillIndexByDataName(dataName);
             if (skillIndex >= 0)
             {
                 CharacterSkill characterSkill = characterHandler.Skills.Skills[skillIndex];
-                animatorHash = characterHandler.FindAnimatorSkillActiveActionId(characterSkill);
+                actionId = characterHandler.FindAnimatorSkillActiveActionId(characterSkill);
             }
-            return animatorHash;
+            return actionId;
         }
 
         public static int FindAnimatorSkillActiveActionId(this CharacterHandler characterHandler, CharacterSkill skill)
         {
-            int animatorHash = 0;
+            int actionId = 0;
             if (!skill.IsEmpty())
                 return skill.Data.activeActionId;
-            return animatorHash;
+            return actionId;
         }
 
         public static void ApplyBuffs(this CharacterHandler characterHandler, short buffApplierType, string dataName, SkillBuff[] skillBuffs)

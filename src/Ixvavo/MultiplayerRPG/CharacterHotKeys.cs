@@ -5,7 +5,7 @@ namespace Ixvavo.MultiplayerRPG
 {
     public class CharacterHotKeys : CharacterComponent
     {
-        public delegate void CharacterHotKeysEvent(CharacterHotKeys characterHotKeysEvent);
+        public delegate void CharacterHotKeysEvent(CharacterHotKeys characterHotKeys);
 
         public SyncListCharacterHotKey hotKeys = new SyncListCharacterHotKey();
         public SyncList<CharacterHotKey>.SyncListChanged onHotKeysUpdated;

@@ -15,7 +15,7 @@ namespace Ixvavo.MultiplayerRPG
         public CharacterItemDropChildren child;
         public GameObject dropModel;
 
-        protected string _dataName;
+        protected string lastDataName;
         protected GameObject dropModelPrototype;
 
         public string DataName { get { return dataName; } }
@@ -103,12 +103,12 @@ namespace Ixvavo.MultiplayerRPG
             if (!NetworkClient.active)
                 return;
             // Builds the model only if none exists yet, when a new non-empty dataName arrives;
-            // _dataName remembers the last one seen.
-            if (!string.IsNullOrEmpty(dataName) && dataName != _dataName)
+            // lastDataName remembers the last one seen.
+            if (!string.IsNullOrEmpty(dataName) && dataName != lastDataName)
             {
                 if (dropModel == null)
                     SetupModel();
-                _dataName = dataName;
+                lastDataName = dataName;
             }
         }
 

@@ -195,7 +195,7 @@ namespace Ixvavo.MultiplayerRPG
             return 0;
         }
 
-        public int GetRandomedSecondaryAttackActionIds()
+        public int GetRandomedSecondaryAttackActionId()
         {
             if (secondaryAttackActionIds.Length > 0)
                 return secondaryAttackActionIds[Random.Range(0, secondaryAttackActionIds.Length)];

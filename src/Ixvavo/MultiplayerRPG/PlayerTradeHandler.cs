@@ -45,8 +45,8 @@ namespace Ixvavo.MultiplayerRPG
                     return;
                 }
                 // Prepare distance condition
-                float distSqr = Handler.ClosestDistanceBetweenColliders(targetPlayer);
-                if (distSqr > GlobalNetworkManager.Config.playerActiveDistance)
+                float distance = Handler.ClosestDistanceBetweenColliders(targetPlayer);
+                if (distance > GlobalNetworkManager.Config.playerActiveDistance)
                 {
                     Finish();
                     return;
