@@ -8,7 +8,7 @@ namespace Ixvavo.MultiplayerRPG
     /// the action started. The execute step fires once ActionExecuteDuration has passed, and the
     /// action ends after TotalActionDuration.
     /// </summary>
-    [NetworkSettings(channel = 1, sendInterval = 0.1f)]
+    [NetworkSettings(channel = GlobalNetworkManager.ChannelUnreliable, sendInterval = 0.1f)]
     public abstract class BaseCharacterAction : CharacterComponent
     {
         public bool isActionFreezeMovement = false;
@@ -139,7 +139,7 @@ namespace Ixvavo.MultiplayerRPG
 
         public override int GetNetworkChannel()
         {
-            return 1;
+            return GlobalNetworkManager.ChannelUnreliable;
         }
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine.Networking;
 
 namespace Ixvavo.MultiplayerRPG
 {
-    [NetworkSettings(channel = 1, sendInterval = 1f)]
+    [NetworkSettings(channel = GlobalNetworkManager.ChannelUnreliable, sendInterval = 1f)]
     public abstract class BaseCharacterMotor : NetworkBehaviour
     {
         [System.NonSerialized]

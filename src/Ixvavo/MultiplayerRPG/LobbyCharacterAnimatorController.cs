@@ -28,11 +28,11 @@ namespace Ixvavo.MultiplayerRPG
             // Nothing is set until an actor is assigned and the data name is known.
             if (IsReady())
             {
-                actor.animator.SetBool("IsDead", false);
+                actor.animator.SetBool(CharacterData.ANIMATOR_PARAM_BOOL_DEAD, false);
                 if (playState == PlayState.MOVING)
-                    actor.animator.SetFloat("MoveSpeed", 1f);
+                    actor.animator.SetFloat(CharacterData.ANIMATOR_PARAM_FLOAT_MOVE_SPEED, 1f);
                 else
-                    actor.animator.SetFloat("MoveSpeed", 0f);
+                    actor.animator.SetFloat(CharacterData.ANIMATOR_PARAM_FLOAT_MOVE_SPEED, 0f);
             }
         }
 

@@ -346,7 +346,7 @@ namespace Ixvavo.MultiplayerRPG
             if (TradeHandler != null && TradeHandler.TargetTradeHandler != null)
                 TradeHandler.TargetTradeHandler.Finish();
             if (DuelHandler != null && DuelHandler.TargetDuelHandler != null)
-                DuelHandler.TargetDuelHandler.Finish(1);
+                DuelHandler.TargetDuelHandler.Finish(PlayerDuelHandler.DuelResultWin);
         }
     }
 }
