@@ -142,8 +142,7 @@ namespace Ixvavo.MultiplayerRPG
             // Adds characterMoveSpeed on top of motorSpeed, e.g. motorSpeed 5 and
             // characterMoveSpeed 3 give rate 0.6 and 5 + 3 = 8.
             var rate = characterMoveSpeed / motorSpeed;
-            var totalMoveSpeed = motorSpeed + ((motorSpeed * rate));
-            return totalMoveSpeed;
+            return motorSpeed + (motorSpeed * rate);
         }
 
         public virtual bool IsJumping

@@ -156,10 +156,9 @@ namespace Ixvavo.MultiplayerRPG
 
         public static int FindAnimatorSkillActiveActionId(this CharacterHandler characterHandler, CharacterSkill skill)
         {
-            int actionId = 0;
             if (!skill.IsEmpty())
                 return skill.Data.activeActionId;
-            return actionId;
+            return 0;
         }
 
         public static void ApplyBuffs(this CharacterHandler characterHandler, short buffApplierType, string dataName, SkillBuff[] skillBuffs)

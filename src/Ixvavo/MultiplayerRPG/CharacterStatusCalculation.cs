@@ -161,8 +161,7 @@ namespace Ixvavo.MultiplayerRPG
             get
             {
                 var calculatingStatus = TotalStatusWithBuffs;
-                float armor = calculatingStatus.statusArmor + Status.CalculateAgiAddArmor(calculatingStatus.statusAgi);
-                return armor;
+                return calculatingStatus.statusArmor + Status.CalculateAgiAddArmor(calculatingStatus.statusAgi);
             }
         }
 

@@ -110,10 +110,9 @@ namespace Ixvavo.MultiplayerRPG
             if (Motor != null)
                 Motor.enabled = !disableMovements;
             RandomReward();
-            var position = transform.position;
             // The NPC respawns where it stood when the server started it.
             isSetRespawnPosition = true;
-            respawnPosition = position;
+            respawnPosition = transform.position;
             if (Data != null)
             {
                 Status.CharacterName = Data.characterName;
@@ -221,7 +220,7 @@ namespace Ixvavo.MultiplayerRPG
             // The attacker is recorded after the receiving-damage filter, so a character whose
             // hit is ignored is not the one paid on death. A non-character attacker leaves the
             // previously recorded attacker in place.
-            if (attacker is MonsterHandler || attacker is NpcHandler || attacker is PlayerCharacterHandler || attacker is CharacterHandler)
+            if (attacker is CharacterHandler)
                 this.attacker = attacker as CharacterHandler;
             AI.NotifyAttecked(attacker);
             base.ReceiveDamage(attacker, damage, isDamageIgnoreCharacterDefend);

@@ -29,7 +29,6 @@ namespace Ixvavo.MultiplayerRPG
                 return;
 
             var target = TargetPlayer;
-            var duelHanlder = TargetDuelHandler;
             if (target != null)
             {
                 var player = PlayerHandler;

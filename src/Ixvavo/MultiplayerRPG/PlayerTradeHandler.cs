@@ -35,7 +35,6 @@ namespace Ixvavo.MultiplayerRPG
                 return;
 
             PlayerCharacterHandler targetPlayer = TargetPlayer;
-            PlayerTradeHandler targetTradeHandler = TargetTradeHandler;            
             if (targetPlayer != null)
             {
                 PlayerCharacterHandler playerHandler = PlayerHandler;
@@ -156,7 +155,6 @@ namespace Ixvavo.MultiplayerRPG
 
         public void Finish()
         {
-            PlayerTradeHandler target = TargetTradeHandler;
             ClearData();
             RpcFinishTrade();
         }
