@@ -57,7 +57,7 @@ namespace Ixvavo.MultiplayerRPG
             if ((GameNetworkManager.ServerTime - lastAttackTime) >= AttackComboDuration)
                 currentAttackStep = 0;
 
-            // With two weapons, currentAttackStep only alternates between 0 and 1: in Sequence
+            // With two weapons, currentAttackStep only alternates between 0 and 1: in ByOrder
             // mode step 0 picks the main hand and the next call picks the off hand.
             if (haveDualWeapon)
             {
@@ -138,7 +138,7 @@ namespace Ixvavo.MultiplayerRPG
             if (!haveAttackAction)
             {
                 attackActionIdsCount = Handler.Data.attackActionIds.Length;
-                // If the character's attackActionIds is empty, the count is 0 and the Sequence
+                // If the character's attackActionIds is empty, the count is 0 and the ByOrder
                 // branch indexes an empty array, so character data is expected to hold at least
                 // one action.
                 if (currentAttackStep >= attackActionIdsCount)

@@ -21,8 +21,7 @@ namespace Ixvavo.MultiplayerRPG
 
         public static Quaternion GetLookAtActionTargetRotation(this CharacterHandler characterHandler)
         {
-            // The flag arguments appear to limit the look rotation to certain axes, but their
-            // exact meaning depends on GetLookAtRotation.
+            // Only the Y rotation follows the target; X and Z keep their current values.
             return characterHandler.transform.GetLookAtRotation(characterHandler.GetActionTargetVector3(), false, true, false);
         }
 
@@ -58,7 +57,7 @@ namespace Ixvavo.MultiplayerRPG
                 // projectile.
                 characterHandler.transform.rotation = rotation;
 
-                // Spawn weapon damage buttle prefab
+                // Spawn weapon damage bullet prefab
                 CharacterWeaponDamage weaponDamageSpawning = GameObject.Instantiate<CharacterWeaponDamage>(GameNetworkManagerConfig.WeaponDamageMap[dataName]);
                 weaponDamageSpawning.damageMin = minDamage;
                 weaponDamageSpawning.damageMax = maxDamage;

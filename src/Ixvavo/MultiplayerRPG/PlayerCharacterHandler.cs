@@ -187,9 +187,8 @@ namespace Ixvavo.MultiplayerRPG
             if (onSetMe != null)
                 onSetMe(this);
 
-            // The test reads the InputController property but assigns the inputController field.
-            // The property is expected to return that field, so the added component is the one
-            // that Init is called on next.
+            // InputController returns the inputController field, filling it by GetComponent when
+            // empty, so the component added here is the one that Init is called on next.
             if (InputController == null)
                 inputController = gameObject.AddComponent<PlayerKeyInputController>();
 
