@@ -72,10 +72,10 @@ namespace Ixvavo.MultiplayerRPG
             GameObject targetMessage = null;
             switch (result)
             {
-                case 1:
+                case PlayerDuelHandler.DuelResultWin:
                     targetMessage = winMessage;
                     break;
-                case -1:
+                case PlayerDuelHandler.DuelResultLose:
                     targetMessage = loseMessage;
                     break;
                 default:

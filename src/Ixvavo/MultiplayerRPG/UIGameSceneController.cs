@@ -43,37 +43,37 @@ namespace Ixvavo.MultiplayerRPG
                 messageDialog.IsShowButtonCancel = false;
                 messageDialog.Title = "Error";
                 messageDialog.ButtonYesText = "OK";
-                // Codes outside 1–10 leave the previous message text in the dialog.
+                // Codes without a case here leave the previous message text in the dialog.
                 switch (message.errorCode)
                 {
-                    case 1:
+                    case MsgErrorFromServer.ErrorInvalidMessage:
                         messageDialog.Message = "Invalid message from client";
                         break;
-                    case 2:
+                    case MsgErrorFromServer.ErrorInvalidData:
                         messageDialog.Message = "Invalid data from client";
                         break;
-                    case 3:
+                    case MsgErrorFromServer.ErrorInvalidHostType:
                         messageDialog.Message = "Invalid server type";
                         break;
-                    case 4:
+                    case MsgErrorFromServer.ErrorInvalidLoginUserNameLength:
                         messageDialog.Message = "Invalid username length\nUsername must be " + LoginNetworkManager.Singleton.accountMinLength + "-" + LoginNetworkManager.Singleton.accountMaxLength + " characters";
                         break;
-                    case 5:
+                    case MsgErrorFromServer.ErrorInvalidLoginUserName:
                         messageDialog.Message = "Invalid username";
                         break;
-                    case 6:
+                    case MsgErrorFromServer.ErrorInvalidLoginAccount:
                         messageDialog.Message = "Invalid username or password";
                         break;
-                    case 7:
+                    case MsgErrorFromServer.ErrorAccountLoggedIn:
                         messageDialog.Message = "The account is already logged in";
                         break;
-                    case 8:
+                    case MsgErrorFromServer.ErrorSceneNotReady:
                         messageDialog.Message = "Scene server is not ready";
                         break;
-                    case 9:
+                    case MsgErrorFromServer.ErrorCharacterNameAlreadyExists:
                         messageDialog.Message = "Character name already exists";
                         break;
-                    case 10:
+                    case MsgErrorFromServer.ErrorDatabase:
                         messageDialog.Message = "Database error";
                         break;
                 }
