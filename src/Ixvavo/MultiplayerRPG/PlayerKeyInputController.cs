@@ -89,7 +89,7 @@ namespace Ixvavo.MultiplayerRPG
 
                     // Check cast skill
                     if (CrossPlatformInputManager.GetButton("Fire2"))
-                        ((CharacterHandler)playerCharacterHandler).CastSkill(null);
+                        playerCharacterHandler.CastSkill(null);
 
                     // Check pick item
                     if (CrossPlatformInputManager.GetButton("PickItem"))

@@ -99,7 +99,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             if (!characterItemCraft.IsEmpty())
             {
-                var newGameObject = Instantiate(prototype) as UIItemCraft;
+                var newGameObject = Instantiate(prototype);
                 newGameObject.characterItemCraft = characterItemCraft;
                 newGameObject.transform.SetParent(container);
                 // Resets scale after reparenting, since SetParent keeps world scale by default and

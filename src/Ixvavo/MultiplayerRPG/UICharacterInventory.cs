@@ -76,7 +76,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             if (!characterItem.IsEmpty())
             {
-                var newGameObject = Instantiate(uiItemPrototype) as UIItem;
+                var newGameObject = Instantiate(uiItemPrototype);
                 newGameObject.characterItem = characterItem;
                 newGameObject.transform.SetParent(uiItemContainer);
                 newGameObject.transform.localScale = Vector3.one;

@@ -100,7 +100,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             if (!characterQuest.IsEmpty())
             {
-                var newGameObject = Instantiate(uiQuestPrototype) as UIQuest;
+                var newGameObject = Instantiate(uiQuestPrototype);
                 // Gives each entry a back-reference so it can call SetQuestInformation when
                 // selected.
                 newGameObject.characterQuests = this;

@@ -77,7 +77,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             if (!characterSkill.IsEmpty())
             {
-                var newGameObject = Instantiate(uiSkillPrototype) as UISkill;
+                var newGameObject = Instantiate(uiSkillPrototype);
                 newGameObject.characterSkill = characterSkill;
                 newGameObject.transform.SetParent(uiSkillContainer);
                 newGameObject.transform.localScale = Vector3.one;

@@ -22,7 +22,7 @@ namespace Ixvavo.MultiplayerRPG
 
         private void AddEntry(GameIAPProduct product)
         {
-            var newEntry = Instantiate(entryPrototype) as UIIAPEntry;
+            var newEntry = Instantiate(entryPrototype);
             newEntry.product = product;
             newEntry.transform.SetParent(entryContainer);
             newEntry.transform.localScale = Vector3.one;

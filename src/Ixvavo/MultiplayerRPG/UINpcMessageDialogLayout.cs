@@ -18,7 +18,7 @@ namespace Ixvavo.MultiplayerRPG
                 for (var i = 0; i < dialog.menus.Length; ++i)
                 {
                     var menu = dialog.menus[i];
-                    var newMenu = Instantiate(uiMenuPrototype) as UINpcDialogMenu;
+                    var newMenu = Instantiate(uiMenuPrototype);
                     newMenu.Setup(dialogIndex, i, menu);
                     newMenu.transform.SetParent(menuContainer);
                     newMenu.transform.localScale = Vector3.one;

@@ -29,7 +29,7 @@ namespace Ixvavo.MultiplayerRPG
                     item.npcSellItemIndex = i;
                     item.npcSellPrice = sellItem.price;
 
-                    var newItem = Instantiate(uiSellItemPrototype) as UIItem;
+                    var newItem = Instantiate(uiSellItemPrototype);
                     newItem.characterItem = item;
                     newItem.transform.SetParent(sellItemContainer);
                     newItem.transform.localScale = Vector3.one;

@@ -95,7 +95,7 @@ namespace Ixvavo.MultiplayerRPG
 
         public void AddTask(QuestTask questTask, int currentProgress)
         {
-            var newTask = Instantiate(taskPrototype) as UIQuestTask;
+            var newTask = Instantiate(taskPrototype);
             newTask.questTask = questTask;
             newTask.currentProgress = currentProgress;
             newTask.transform.SetParent(taskContainer);

@@ -84,7 +84,7 @@ namespace Ixvavo.MultiplayerRPG
                 }
                 else
                 {
-                    ui = Instantiate(uiTradeItemPrototype) as UIItem;
+                    ui = Instantiate(uiTradeItemPrototype);
                     ui.transform.SetParent(container);
                     ui.transform.localScale = Vector3.one;
                     list.Add(ui);
