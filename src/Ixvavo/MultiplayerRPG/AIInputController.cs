@@ -194,7 +194,7 @@ namespace Ixvavo.MultiplayerRPG
         /// Fights back when hit, unless the characteristic is NoneAttack or a target is already
         /// set.
         /// </summary>
-        public void NotifyAttecked(GameEntity attacker)
+        public void NotifyAttacked(GameEntity attacker)
         {
             if (Handler.Data.characteristic != CharacterData.Characteristic.NoneAttack && TargetEntity == null)
                 SetTarget(attacker);

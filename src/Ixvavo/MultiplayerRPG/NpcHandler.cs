@@ -222,7 +222,7 @@ namespace Ixvavo.MultiplayerRPG
             // previously recorded attacker in place.
             if (attacker is CharacterHandler)
                 this.attacker = attacker as CharacterHandler;
-            AI.NotifyAttecked(attacker);
+            AI.NotifyAttacked(attacker);
             base.ReceiveDamage(attacker, damage, isDamageIgnoreCharacterDefend);
         }
         
