@@ -378,7 +378,7 @@ namespace Ixvavo.MultiplayerRPG
         {
             RaycastHit[] hits = Physics.RaycastAll(ray);
             GameEntity entity = null;
-            RaycastHit? lastHit = null;
+            RaycastHit? firstHit = null;
             for (int i = 0; i < hits.Length; ++i)
             {
                 entity = hits[i].collider.GetComponent<GameEntity>();
@@ -391,8 +391,8 @@ namespace Ixvavo.MultiplayerRPG
                 if (entity != null)
                     break;
 
-                if (lastHit == null)
-                    lastHit = hits[i];
+                if (firstHit == null)
+                    firstHit = hits[i];
             }
 
             if (hits.Length > 0)
@@ -423,8 +423,8 @@ namespace Ixvavo.MultiplayerRPG
                         }
                     }
                 }
-                else if (lastHit != null)
-                    SetTarget(lastHit.Value.point);
+                else if (firstHit != null)
+                    SetTarget(firstHit.Value.point);
             }
         }
 

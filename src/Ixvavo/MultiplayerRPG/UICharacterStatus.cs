@@ -255,15 +255,15 @@ namespace Ixvavo.MultiplayerRPG
             var plus = equipmentStatus + buffStatus;
             // A zero part becomes an empty string rather than "(+0)", so stats without bonuses
             // show only the base number.
-            var status1 = plus != 0 ? string.Format(statusGenericAddFormat, plus.ToString("N0")) : string.Empty;
+            var bonusText = plus != 0 ? string.Format(statusGenericAddFormat, plus.ToString("N0")) : string.Empty;
             // A total of exactly 0 is also left blank, so a zero stat shows no number at all.
-            var status2 = totalStatus != 0 ? string.Format(statusGenericAmountFormat, totalStatus.ToString("N0")) : string.Empty;
-            var status3 = equipmentStatus != 0 ? string.Format(statusGenericAddFormat, equipmentStatus.ToString("N0")) : string.Empty;
-            var status4 = buffStatus != 0 ? string.Format(statusGenericAddFormat, buffStatus.ToString("N0")) : string.Empty;
+            var totalText = totalStatus != 0 ? string.Format(statusGenericAmountFormat, totalStatus.ToString("N0")) : string.Empty;
+            var equipmentText = equipmentStatus != 0 ? string.Format(statusGenericAddFormat, equipmentStatus.ToString("N0")) : string.Empty;
+            var buffText = buffStatus != 0 ? string.Format(statusGenericAddFormat, buffStatus.ToString("N0")) : string.Empty;
             // Arguments are placed as total, combined bonus, equipment share, buff share. The
             // default format uses only {0} and {1}, so the separate shares appear only when a
             // custom format refers to {2} and {3}.
-            return string.Format(statusGenericFormat, status2, status1, status3, status4);
+            return string.Format(statusGenericFormat, totalText, bonusText, equipmentText, buffText);
         }
 
         protected string GetStatusDamage(float totalMin, float totalMax, float equipmentMin, float equipmentMax, float buffMin, float buffMax)
@@ -272,13 +272,13 @@ namespace Ixvavo.MultiplayerRPG
             var maxPlus = equipmentMax + buffMax;
             // The range is shown when either end of the bonus is nonzero, so a bonus such as 0~4
             // still appears.
-            var status1 = minPlus != 0 || maxPlus != 0 ? string.Format(statusDamageAmountFormat, minPlus.ToString("N0"), maxPlus.ToString("N0")) : string.Empty;
-            var status2 = totalMin != 0 || totalMax != 0 ? string.Format(statusDamageAmountFormat, totalMin.ToString("N0"), totalMax.ToString("N0")) : string.Empty;
-            var status3 = equipmentMin != 0 || equipmentMax != 0 ? string.Format(statusDamageAmountFormat, equipmentMin.ToString("N0"), equipmentMax.ToString("N0")) : string.Empty;
-            var status4 = buffMin != 0 || buffMax != 0 ? string.Format(statusDamageAmountFormat, buffMin.ToString("N0"), buffMax.ToString("N0")) : string.Empty;
+            var bonusText = minPlus != 0 || maxPlus != 0 ? string.Format(statusDamageAmountFormat, minPlus.ToString("N0"), maxPlus.ToString("N0")) : string.Empty;
+            var totalText = totalMin != 0 || totalMax != 0 ? string.Format(statusDamageAmountFormat, totalMin.ToString("N0"), totalMax.ToString("N0")) : string.Empty;
+            var equipmentText = equipmentMin != 0 || equipmentMax != 0 ? string.Format(statusDamageAmountFormat, equipmentMin.ToString("N0"), equipmentMax.ToString("N0")) : string.Empty;
+            var buffText = buffMin != 0 || buffMax != 0 ? string.Format(statusDamageAmountFormat, buffMin.ToString("N0"), buffMax.ToString("N0")) : string.Empty;
             // Positions match GetStatus: total range, combined bonus range, equipment range, buff
             // range.
-            return string.Format(statusDamageFormat, status2, status1, status3, status4);
+            return string.Format(statusDamageFormat, totalText, bonusText, equipmentText, buffText);
         }
 
         protected string GetStatusHpMana(float current, float totalStatus, float equipmentStatus, float buffStatus)
@@ -286,15 +286,15 @@ namespace Ixvavo.MultiplayerRPG
             var plus = equipmentStatus + buffStatus;
             // Current and maximum are passed without N0 formatting, unlike the other parts, so no
             // digit grouping is applied to them.
-            var status1 = string.Format(statusHpManaAmountFormat, current, totalStatus);
-            var status2 = plus != 0 ? string.Format(statusGenericAddFormat, plus.ToString("N0")) : string.Empty;
-            var status3 = totalStatus != 0 ? string.Format(statusGenericAmountFormat, totalStatus.ToString("N0")) : string.Empty;
-            var status4 = equipmentStatus != 0 ? string.Format(statusGenericAddFormat, equipmentStatus.ToString("N0")) : string.Empty;
-            var status5 = buffStatus != 0 ? string.Format(statusGenericAddFormat, buffStatus.ToString("N0")) : string.Empty;
+            var currentMaxText = string.Format(statusHpManaAmountFormat, current, totalStatus);
+            var bonusText = plus != 0 ? string.Format(statusGenericAddFormat, plus.ToString("N0")) : string.Empty;
+            var totalText = totalStatus != 0 ? string.Format(statusGenericAmountFormat, totalStatus.ToString("N0")) : string.Empty;
+            var equipmentText = equipmentStatus != 0 ? string.Format(statusGenericAddFormat, equipmentStatus.ToString("N0")) : string.Empty;
+            var buffText = buffStatus != 0 ? string.Format(statusGenericAddFormat, buffStatus.ToString("N0")) : string.Empty;
             // Here the order differs: {0} is current/max, {1} is the total, {2} is the combined
             // bonus, {3} the equipment share and {4} the buff share. The default format shows only
             // {0}.
-            return string.Format(statusHpManaFormat, status1, status3, status2, status4, status5);
+            return string.Format(statusHpManaFormat, currentMaxText, totalText, bonusText, equipmentText, buffText);
         }
 
         /// <summary>

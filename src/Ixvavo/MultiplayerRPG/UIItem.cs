@@ -490,12 +490,12 @@ namespace Ixvavo.MultiplayerRPG
 
                 // A negative index means the item is not in the inventory, such as an equipped
                 // item.
-                var indexOfSelectedItem = inventory.GetItemIndexById(characterItem.ItemId);
-                var indexOfSelectedSwappingItem = inventory.GetItemIndexById(selectedItem.ItemId);
+                var itemIndex = inventory.GetItemIndexById(characterItem.ItemId);
+                var selectedItemIndex = inventory.GetItemIndexById(selectedItem.ItemId);
                 // Move item in inventory
-                if (indexOfSelectedItem >= 0 && indexOfSelectedSwappingItem >= 0)
+                if (itemIndex >= 0 && selectedItemIndex >= 0)
                 {
-                    inventory.SwapOrMergeItem(indexOfSelectedItem, indexOfSelectedSwappingItem);
+                    inventory.SwapOrMergeItem(itemIndex, selectedItemIndex);
                     UIInGameController.Singleton.DestroySelectedIcon();
                 }
                 // Swap equip item
@@ -512,7 +512,7 @@ namespace Ixvavo.MultiplayerRPG
                 {
                     if (equipment.CanEquip(characterItem, selectedItem.EquippedPosition))
                     {
-                        equipment.Equip(indexOfSelectedItem, selectedItem.EquippedPosition);
+                        equipment.Equip(itemIndex, selectedItem.EquippedPosition);
                         UIInGameController.Singleton.DestroySelectedIcon();
                     }
                 }
@@ -521,7 +521,7 @@ namespace Ixvavo.MultiplayerRPG
                 {
                     if (equipment.CanEquip(selectedItem, characterItem.EquippedPosition))
                     {
-                        equipment.Equip(indexOfSelectedSwappingItem, characterItem.EquippedPosition);
+                        equipment.Equip(selectedItemIndex, characterItem.EquippedPosition);
                         UIInGameController.Singleton.DestroySelectedIcon();
                     }
                 }

@@ -73,14 +73,14 @@ namespace Ixvavo.MultiplayerRPG
         /// </summary>
         protected void SetTradeItems(PlayerCharacterHandler player, List<UIItem> list, Transform container)
         {
-            int SpawnCount = 0;
-            for (; SpawnCount < player.TradeHandler.tradeItems.Count; ++SpawnCount)
+            int spawnCount = 0;
+            for (; spawnCount < player.TradeHandler.tradeItems.Count; ++spawnCount)
             {
-                var item = player.TradeHandler.tradeItems[SpawnCount];
+                var item = player.TradeHandler.tradeItems[spawnCount];
                 UIItem ui = null;
-                if (SpawnCount < list.Count)
+                if (spawnCount < list.Count)
                 {
-                    ui = list[SpawnCount];
+                    ui = list[spawnCount];
                 }
                 else
                 {
@@ -92,9 +92,9 @@ namespace Ixvavo.MultiplayerRPG
                 ui.characterItem = item;
                 ui.gameObject.SetActive(true);
             }
-            for (; SpawnCount < list.Count; ++SpawnCount)
+            for (; spawnCount < list.Count; ++spawnCount)
             {
-                list[SpawnCount].gameObject.SetActive(false);
+                list[spawnCount].gameObject.SetActive(false);
             }
         }
 
