@@ -57,7 +57,7 @@ namespace Ixvavo.MultiplayerRPG
 
         protected virtual void UpdateLogic()
         {
-            // Scaled by deltaTime, so at 30 and 60 frames per second the text rises 0.5 per frame.
+            // Scaled by deltaTime, so the text rises translateUpSpeed units a second at any frame rate.
             transform.Translate(Vector3.up * Time.deltaTime * translateUpSpeed);
         }
     }
